@@ -1,0 +1,98 @@
+using DORNEVIO.Entities;
+using DORNEVIO.Helpers;
+using DORNEVIO.Models;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Newtonsoft.Json;
+using System;
+
+namespace DORNEVIO.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class MedicineCategoryController : Controller
+    {
+        MasterModel masterModel = new MasterModel();
+
+        MedicineCategoryModel model = new MedicineCategoryModel();
+
+        [HttpPost]
+        [Route("Save")]
+        public IActionResult Save(MedicineCategoryEntity entity)
+        {
+            try
+            {
+                string EmpCode = Request.Headers["Authorization"];
+                if (EmpCode == null) return Ok(new { status = false, message = "Unauthorized access!" });
+                var TokenChk = masterModel.CheckToken(EmpCode);
+                var AccessChk = masterModel.CheckAceess(true);
+
+                Ret result = TokenChk.IstokenExpired==true ? TokenChk : AccessChk.status ? model.Save(entity, TokenChk.data) : AccessChk;
+                
+                return Ok(new { status = result.status, Istokenexpired = TokenChk.IstokenExpired ?? false, message = result.message, data = result.data });
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+
+        [HttpPost]
+        [Route("GetById")]
+        public IActionResult GetById(OnlyId obj)
+        {
+            try
+            {
+                string EmpCode = Request.Headers["Authorization"];
+                if (EmpCode == null) return Ok(new { status = false, message = "Unauthorized access!" });
+                var TokenChk = masterModel.CheckToken(EmpCode);
+                var AccessChk = masterModel.CheckAceess(true);
+                var result = TokenChk.IstokenExpired==true? TokenChk:AccessChk.status ? model.GetById(obj.Id) : AccessChk;
+
+                return Ok(new { status = result.status, Istokenexpired = TokenChk.IstokenExpired ?? false, message = result.message, data = result.data });
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+
+        [HttpPost]
+        [Route("GetAll")]
+        public IActionResult GetAll(OnlyId onlyId)
+        {
+            try
+            {
+                string EmpCode = Request.Headers["Authorization"];
+                var TokenChk = masterModel.CheckToken(EmpCode);
+                var AccessChk = masterModel.CheckAceess(true);
+                var result = TokenChk.IstokenExpired == true ? TokenChk : AccessChk.status ? model.GetAll(onlyId.Id) : AccessChk;
+                return Ok(new { status = result.status, Istokenexpired = TokenChk.IstokenExpired ?? false, message = result.message, data = result.data });
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+
+        [HttpPost]
+        [Route("UpdateStatus")]
+        public IActionResult UpdateStatus(StatusUpdate entity)
+        {
+            try
+            {
+                string EmpCode = Request.Headers["Authorization"];
+                
+                if (EmpCode == null) return Ok(new { status = false, message = "Unauthorized access!" });
+                var TokenChk = masterModel.CheckToken(EmpCode);
+                var AccessChk = masterModel.CheckAceess(true);
+                var result = TokenChk.IstokenExpired == true ? TokenChk : AccessChk.status ? model.UpdateStatus(entity) : AccessChk;
+                return Ok(new { status = result.status, Istokenexpired = TokenChk.IstokenExpired ?? false, message = result.message, data = result.data });
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using DORNEVIO.Entities;
+using DORNEVIO.Helpers;
+using DORNEVIO.Models;
+using Microsoft.AspNetCore.Mvc;
+
+namespace DORNEVIO.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class LabController : Controller
+    {
+        MasterModel masterModel = new MasterModel();
+        LabModel model = new LabModel();
+        [HttpPost]
+        [Route("Save")]
+        public IActionResult Save(LabEntity entity)
+        {
+            try
+            {
+                string? Authorization = Request.Headers["Authorization"];
+                if (Authorization == null) { return Ok(new { status = false, message = "Unauthorized access!" }); }
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.Save(entity, j.data) : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+
+        [HttpPost]
+        [Route("GetById")]
+        public IActionResult GetById(OnlyId obj)
+        {
+            try
+            {
+                string? Authorization = Request.Headers["Authorization"];
+                if (Authorization == null) { return Ok(new { status = false, message = "Unauthorized access!" }); }
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ?model.GetById(obj.Id) : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+        [HttpPost]
+        [Route("GetAll")]
+        public IActionResult GetAll()
+        {
+            try
+            {
+                var Authorization = Request.Headers["Authorization"];
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.GetAll() : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+
+        [HttpPost]
+        [Route("UpdateStatus")]
+        public IActionResult UpdateStatus(StatusUpdate entity)
+        {
+            try
+            {
+                string? Authorization = Request.Headers["Authorization"];
+                if (Authorization == null) { return Ok(new { status = false, message = "Unauthorized access!" }); }
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.UpdateStatus(entity) : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+    }
+
+
+}

@@ -1,0 +1,84 @@
+using DORNEVIO.Entities;
+using DORNEVIO.Helpers;
+using DORNEVIO.Models;
+using Microsoft.AspNetCore.Mvc;
+
+namespace DORNEVIO.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class LabDepartmentController : Controller
+    {
+        MasterModel masterModel = new MasterModel();
+        LabDepartmentModel model = new LabDepartmentModel();
+
+        [HttpPost]
+        [Route("Save")]
+        public IActionResult Save(LabDepartmentEntity entity)
+        {
+            try
+            {
+                string? Authorization = Request.Headers["Authorization"];             
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.Save(entity, j.data) : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+
+        [HttpPost]
+        [Route("GetById")]
+        public IActionResult GetById(OnlyId obj)
+        {
+            try
+            {
+                var Authorization = Request.Headers["Authorization"];
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.GetById(obj.Id) : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+        [HttpPost]
+        [Route("GetAll")]
+        public IActionResult GetAll()
+        {
+            try
+            {
+                var Authorization = Request.Headers["Authorization"];
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.GetAll() : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+
+        [HttpPost]
+        [Route("UpdateStatus")]
+        public IActionResult UpdateStatus(StatusUpdate entity)
+        {
+            try
+            {
+                var Authorization = Request.Headers["Authorization"];
+                var j = masterModel.CheckToken(Authorization);
+                var k = masterModel.CheckAceess(true);
+                var data = (j.IstokenExpired != true) ? (k.status ? model.UpdateStatus(entity) : k) : j;
+                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+            }
+            catch (Exception ex)
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+        }
+
+    }
+
+
+}

@@ -1,0 +1,6 @@
+namespace DORNEVIO.Entities
+{
+    public class AuthenticationEntity
+    {
+    }
+}

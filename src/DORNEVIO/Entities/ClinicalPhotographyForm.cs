@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+
+namespace DORNEVIO.Entities
+{
+    [Keyless]
+    public class ClinicalPhotographyForm
+    {
+        public int Id { get; set; }
+        public int AppointmentId { get; set; }
+        public string Description { get; set; }
+        public IFormFile UploadFile { get; set; }
+    }
+}

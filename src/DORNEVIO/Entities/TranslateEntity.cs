@@ -1,0 +1,7 @@
+namespace DORNEVIO.Entities
+{
+    public class TranslateEntity
+    {
+        public string PlainText { get; set; }
+    }
+}

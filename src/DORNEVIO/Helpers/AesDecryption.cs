@@ -1,0 +1,15 @@
+using System.Security.Cryptography;
+
+namespace DORNEVIO.Helpers
+{
+    public class AesDecryption
+    {
+     
+
+        public AesDecryption()
+        {
+           
+        }
+
+    }
+}

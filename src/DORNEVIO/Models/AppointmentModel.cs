@@ -1,0 +1,1910 @@
+using DORNEVIO.Entities;
+using DORNEVIO.Helpers;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Data.SqlClient;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Conventions;
+using Microsoft.VisualBasic;
+using Newtonsoft.Json.Serialization;
+using Valvavik.Helpers;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Intrinsics.Arm;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+using static System.Net.Mime.MediaTypeNames;
+
+namespace DORNEVIO.Models
+{
+    public class AppointmentModel : MasterModel
+    {
+        DornevioDbContext db = new DornevioDbContext();
+        AuditLog auditLog = new AuditLog();
+        private ZohoInvoices invoice = new ZohoInvoices();
+
+        #region "Save Notifications for Portal"
+        private void SaveNotifications(string type, string content, string adminContent, int UserId, string Path)
+        {
+            NotificationsEntity entity = new NotificationsEntity();
+            entity.Type = type;
+            entity.Content = content;
+            entity.AdminContent = adminContent;
+            entity.UserId = UserId;
+            entity.FilePath = Path;
+            entity.CreatedDate = DateTime.Now;
+            db.Notifications.Add(entity);
+            db.SaveChanges();
+        }
+        #endregion
+
+        #region "Convert PDF to Base64"
+        private string ConvertPDFToBase64(string filePath)
+        {
+            byte[] PDFBytes = System.IO.File.ReadAllBytes(filePath);
+            return Convert.ToBase64String(PDFBytes);
+        }
+        #endregion
+
+        public Ret UpdateInOutTiming(updateTimingEntity obj)
+        {
+            Ret clsRes;
+            try
+            {
+                string strMsg = "";
+                AppointmentEntity appointment = db.Appointments.Where(x => x.AppointmentId == obj.AppointmentId).FirstOrDefault();
+
+                if(obj.InTime != null)
+                {
+                    appointment.InTime = obj.InTime;
+                    strMsg = @"Appointment started successfully";
+                }
+                else
+                {
+                    appointment.OutTime = obj.OutTime;
+                    appointment.Status = obj.Status;
+                    strMsg = @"Appointment completed successfully";
+                }
+
+                db.SaveChanges();
+                clsRes = new Ret
+                {
+                    status = true,
+                    message = strMsg
+                };
+            }
+            catch (Exception ex)
+            {
+                clsRes = new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+            return clsRes;
+        }
+
+        public Ret GetAll(int roleId, int userId, JWT.JwtStatus jwData)
+        {
+            try
+            {
+                SqlParameter RoleId = new SqlParameter("@RoleId", roleId == 0 ? jwData.RoleId : roleId);
+                SqlParameter UserId = new SqlParameter("@UserId", userId == 0 ? jwData.UserId : userId);
+
+                List<AllAppointmentInfo> res = db.hth_GetAllAppointmentsByRole
+                                .FromSqlRaw("exec hth_GetAllAppointmentsByRole @RoleId,@UserId", RoleId, UserId)
+                                .ToList();
+
+                var res2 =  db.AppointmentResources.Join(db.Users, a => a.ClinicianId,b => b.UserId,(a, b) => new
+                        {
+                            a.Id,
+                            a.AppointmentId,
+                            a.ClinicianId,
+                            ClinicianName = b.UserName
+                        }).OrderBy(x => x.Id).ToList();
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment"),
+                    data = new { res, res2 }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+
+        }
+
+        public Ret GetAllNew(int Id)
+        {
+            try
+            {
+                SqlParameter PatientId = new SqlParameter("@PatientId", Id);
+
+                List<AllAppointmentInfo> res = db.hth_GetAllAppointmentsByRoleNew
+                                .FromSqlRaw("exec hth_GetAllAppointmentsByRoleNew @PatientId", PatientId)
+                                .ToList();
+
+                var res2 = db.AppointmentResources.Join(db.Users, a => a.ClinicianId, b => b.UserId, (a, b) => new
+                {
+                    a.Id,
+                    a.AppointmentId,
+                    a.ClinicianId,
+                    ClinicianName = b.UserName
+                }).OrderBy(x => x.Id).ToList();
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment"),
+                    data = new { res, res2 }
+                };
+
+
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+
+        }
+
+        public Ret SaveAppointmentPrescription(AppointmentPrescriptionEntity entity, JWT.JwtStatus jwtData)
+        {
+            Ret clsRes;
+            try
+            {
+                entity.AddedBy = jwtData.UserId;
+                entity.UpdatedDate = DateTime.Now;
+
+                AppointmentPrescriptionEntity exist = db.AppointmentPrescription.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+
+                if (exist == null) {
+                    db.AppointmentPrescription.Add(entity);
+                }
+                else {
+                    exist.Prescription = entity.Prescription;
+                    exist.FollowUpdate = entity.FollowUpdate;
+                    exist.AdmissionRequired = entity.AdmissionRequired;
+                    exist.Description = entity.Description;
+                    exist.DoctorNotes = entity.DoctorNotes;
+                    exist.LabTestSuggestion = entity.LabTestSuggestion;
+                    exist.UpdatedDate = DateTime.Now;
+                }
+
+                string strmsg = SaveSuccessMessage(entity.Id, "Appointment Prescription");
+                db.SaveChanges();
+                clsRes = new Ret
+                {
+                    status = true,
+                    message = strmsg
+                };
+            }
+            catch (Exception ex)
+            {
+                clsRes = new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
+            return clsRes;
+        }
+
+
+
+        public Ret GetByIdPresc(int Id)
+        {
+            try
+            {
+                object res = db.AppointmentPrescription.Where(x => x.AppointmentId == Id).FirstOrDefault();
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment Prescription"),
+                    data = res ?? new { }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+
+
+        }
+
+
+        public Ret GetMedicineForPresc(int Id)
+        {
+            try
+            {
+                List<MedicineEntity> res = db.Medicine.ToList();
+                if (res == null) return new Ret { status = true, message = NoDataMessage() };
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Medicine"),
+                    data = res
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret SaveAppointmentVitals(AppointmentVitalsEntity entity)
+        {
+            try
+            {
+
+                int flag = 0;
+
+                var exists = db.AppointmentVitals.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+                if(exists != null)
+                {
+                    db.AppointmentVitals.RemoveRange(db.AppointmentVitals.Where(x => x.AppointmentId == entity.AppointmentId));
+                    db.SaveChanges();
+                    flag = 1;
+                }
+
+                db.AppointmentVitals.Add(entity);
+                db.SaveChanges();
+
+                return new Ret
+                {
+                    status = true,
+                    message = SaveSuccessMessage(flag, "Appointment Vitals")
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret SaveAppointmentAllergies(AppointmentCollection collection)
+        {
+            try
+            {
+                int flag = 0;
+
+                var exists = db.AppointmentAllergies.Where(x => x.AppointmentId == collection.appointmentId).FirstOrDefault();
+                if (exists != null)
+                {
+                    db.AppointmentAllergies.RemoveRange(db.AppointmentAllergies.Where(x => x.AppointmentId == collection.appointmentId));
+                    db.SaveChanges();
+                    flag = 1;
+                }
+
+                foreach (var allergy in collection.Allergies)
+                {
+                    AppointmentAllergiesEntity AllergenReactions = new AppointmentAllergiesEntity
+                    {
+                        AppointmentId = allergy.AppointmentId,
+                        Allergy = allergy.Allergy,
+                        Reaction = allergy.Reaction
+                    };
+
+                    db.AppointmentAllergies.Add(AllergenReactions);
+                }
+
+                db.SaveChanges();
+
+                return new Ret
+                {
+                    status = true,
+                    message = SaveSuccessMessage(flag, "Appointment Allergies & Reactions")
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret SaveAppointmentCarePlan(AppointmentCarePlanEntity entity, JWT.JwtStatus jwData)
+        {
+            try
+            {
+                entity.AddedBy = jwData.UserId;
+
+                AppointmentCarePlanEntity exist = db.AppointmentCarePlan.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+
+                if (exist == null) {
+
+                    db.AppointmentCarePlan.Add(entity);
+                }
+                else {
+                    exist.CarePlanContent = entity.CarePlanContent;
+                }
+
+                db.SaveChanges();
+                Ret clsRes = new Ret
+                {
+                    status = true,
+                    message = SaveSuccessMessage(entity.AppointmentCarePlanId, "Appointment CarePlan")
+                };
+                return clsRes;
+            }
+            catch (Exception ex)
+            {
+                Ret clsRes = new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+                return clsRes;
+            }
+        }
+
+        public Ret GetAppointmentVitalsInfo(int Id) {
+            try
+            {
+                var res = db.AppointmentVitals.Where(x=>x.AppointmentId == Id).FirstOrDefault();
+                if(res == null)
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        message = NoDataMessage()
+                    };
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment Vitals"),
+                    data = res
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret GetAppointmentAllergiesInfo(int Id)
+        {
+            try
+            {
+                var res = db.AppointmentAllergies.Where(x => x.AppointmentId == Id).ToList();
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        message = NoDataMessage()
+                    };
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment Allergies"),
+                    data = res
+                };
+
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret GetAppointmentCarePlan(int Id)
+        {
+            try
+            {
+                var res = db.AppointmentCarePlan.Where(x => x.AppointmentId == Id).FirstOrDefault();
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        message = NoDataMessage()
+                    };
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment CarePlan"),
+                    data =  res
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        private string MailContentForAppointmentConsent(string PatientName, int appointmentId, decimal amount, string PaymentType, string PortfolioName)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Your appointment request is created successfully." + strGap;
+            body += "We look forward to seeing you!" + strGap;
+            body += strGap;
+            if (PaymentType == "Pay Later")
+            {
+                body += "To complete the appointment payment click on the below link" + strGap;
+                body += "For Android : https://play.google.com/store/apps/details?id=ANDROID_APP_ID&pcampaignid=web_share" + strGap;
+                body += "For IOS : https://apps.apple.com/in/app/home-care/idIOS_APP_ID" + strGap;
+                body += strGap;
+            }
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForAppointmentConsentDroobiHealth()
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Thank you for subscribing to the Diabetes Care Program by Renvovan Home Healthcare Services! You've taken an important step towards taking care of your health." + strGap;
+            body += "Please activate your premium subscription with 5 easy steps: " + strGap;
+            body += " 1. Open this link: https://droobihealth.app.link/RENVOVAN " + strGap +
+                " 2. A browser window will open. Click 'Get the App.' " + strGap +
+                " 3. Let the App Store (iPhone) or Play Store (Android) open to see the Droobi Health app. Download it." + strGap +
+                " 4. Click 'Open' after the download is completed and tap 'Allow' on all the pop-ups that show up." + strGap +
+                " 5. Create an account and enter your health details." + strGap +
+                " That's it! You will now have premium access and the Renvovan logo will appear on your app home screen. You can start tracking your health data and chatting with your health experts." + strGap +
+                " For any support, please contact us on :  +966500000000 " + strGap + strGap;
+
+            body += "Auto Generated Email" + strGap;
+
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForPresc(string PatientName)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Please find your appointment prescription attached." + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForFeedBack(string PatientName, int appointmentId)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Your appointment has been completed successfully" + strGap;
+            body += "Please give your feedback by clicking on below link." + strGap;
+            body += "https://portal.homecare.example/feedback/" + appointmentId.ToString() + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForPayment(string PatientName, decimal Amount)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "We have received your payment of Amount :" + Convert.ToDecimal(Amount).ToString("0.00") + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForBooked(string PatientName,string PhyName, string Date, string Time, string Type, string teleConsultation, int AppointmentId)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Your "+ Type + " is done successfully with Dr." + PhyName + strGap;
+            body += "On " + Date + " At " + Time + strGap;
+            if(teleConsultation == "Yes")
+                body += $"Please join the teleconsultation call using followed link:{strGap}https://meet.homecare.example:8443/{AppointmentId}{strGap}";
+            body += "For more details login to the portal with your credentails." + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForPhysicianChange(string PatientName, string PhyName, string Date, string Time, string teleConsultation, int AppointmentId)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PhyName + "," + strGap;
+            body += strGap;
+            body += "We are pleased to inform you that a new appointment has been scheduled for you." + strGap;
+            body += "The details are as follows:" + strGap;
+            body += "Patient Name : " + PatientName + strGap;
+            body += "Appointment Date : " + Convert.ToDateTime(Date).ToString("dd/MM/yyyy") + strGap;
+            body += "Appointment Time : " + Time + strGap;
+            if (teleConsultation == "Yes")
+                body += $"Please join the teleconsultation call using followed link:{strGap}https://meet.homecare.example:8443/{AppointmentId}{strGap}";
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForAppointmentTimeChangeForPatient(string PatientName, string Date, string Time, string teleConsultation, int appointmentId)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Your appointment is resecheduled to " + Date + " at " + Time + strGap;
+            if (teleConsultation == "Yes")
+                body += $"Please join the teleconsultation call using followed link:{strGap}https://meet.homecare.example:8443/{appointmentId}{strGap}";
+            body += "For more details login to the portal with your credentails." + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForAppointmentTimeChangeForPhy(string PhyName,string PatientName, string Date, string Time, string teleConsultation, int appointmentId)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PhyName + "," + strGap;
+            body += strGap;
+            body += $"This is to inform you that your appointment with {PatientName} has been rescheduled to {Convert.ToDateTime(Date).ToString("dd/MM/yyyy")} at {Time}." + strGap;
+            if (teleConsultation == "Yes")
+                body += $"Please join the teleconsultation call using followed link:{strGap}https://meet.homecare.example:8443/{appointmentId}{strGap}";
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForConsulted(string PatientName,string PhyName)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Your appointment consultation is done with Dr." + PhyName + strGap;
+            body += "For more information login to the server with your credentails and check the appointment details." + strGap;
+
+            body += strGap;
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForLabAppointment(string PatientName)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "Please find your lab appointment receipt attached." + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private string MailContentForMedicineBill(string PatientName)
+        {
+            CommonLogic Cm = new CommonLogic();
+            ConfigKeyInfo cs = Cm.getConfigValues();
+            string body = "";
+            string strGap = "<br />";
+            body += "Dear " + PatientName + "," + strGap;
+            body += strGap;
+            body += "We hope this message finds you well." + strGap;
+            body += "We are writing to provide you with a copy of your recent medicine bill." + strGap;
+            body += "Please find the attached file below." + strGap;
+            body += strGap;
+
+            body += "Auto Generated Email" + strGap;
+            body += "Renvovan" + strGap;
+
+            return body;
+        }
+
+        private void sendemail(string to, string subject, string body, string type, string NewFileNameWithFullPath)
+        {
+            try
+            {
+                SendMail sg = new SendMail();
+                if (type == "attachment")
+                    sg.SendEmailWithAttachment(to, "", subject, body, "", NewFileNameWithFullPath);
+                else
+                    sg.SendEmailWithTemplate(to, "", subject, body, "", "");
+            }
+            catch (Exception ex)
+            {
+                Log.Information("sendmail appointment at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+            }
+        }
+
+        private void sendemail(string to, string subject, string body)
+        {
+            try
+            {
+                SendMail sg = new SendMail();
+                sg.SendEmailWithTemplate(to, "", subject, body, "", "");
+            }
+            catch (Exception ex)
+            {
+                Log.Information("sendmail appointment at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+            }
+        }
+
+        public Ret Dashboard(JWT.JwtStatus jwData, string fromDate, string toDate, int portfolioId)
+        {
+            try
+            {
+                SqlParameter UserId = new SqlParameter("@UserId", jwData.UserId);
+                SqlParameter FromDate = new SqlParameter("@FromDate", fromDate);
+                SqlParameter ToDate = new SqlParameter("@ToDate", toDate);
+                SqlParameter PortfolioId = new SqlParameter("@portfolioId", portfolioId);
+
+                List<AppointmentDashboard> resData = db.hth_AppointmentDashboard.FromSqlRaw("exec hth_AppointmentDashboard @UserId,@FromDate,@ToDate,@portfolioId", UserId, FromDate, ToDate, PortfolioId).ToList();
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(resData, "Dashboard"),
+                    data = resData.FirstOrDefault()
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
+        }
+
+        #region "Save Clinical Photography Form"
+        public Ret SaveClinicalPhotography(ClinicalPhotographyForm entityForm, JWT.JwtStatus jwData)
+        {
+
+            try
+            {
+                string strmsg;
+                CommonLogic cm = new CommonLogic();
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string strErr = "";
+                ClinicalPhotographyEntity entity = new ClinicalPhotographyEntity();
+
+                if (entityForm.UploadFile != null)
+                {
+                    string fileExtension = Path.GetExtension(entityForm.UploadFile.FileName.ToString());
+                    NewFileName += fileExtension;
+                    if (!Directory.Exists(Path.GetFullPath("Uploads/ClinicalPhotography/")))
+                    {
+                        Directory.CreateDirectory(Path.GetFullPath("Uploads/ClinicalPhotography/"));
+                    }
+                    string NewFileNameWithFullPath = Path.GetFullPath("Uploads/ClinicalPhotography/" + NewFileName).Replace("~\\", "");
+
+                    bool uploaded = cm.upload(entityForm.UploadFile, NewFileNameWithFullPath, false);
+
+                    if (!uploaded)
+                    {
+                        strErr = "Failed to upload image.";
+                    }
+                }
+
+                entity.Description = entityForm.Description;
+                entity.AppointmentId = entityForm.AppointmentId;
+                entity.FileName = NewFileName;
+                entity.AddedBy = jwData.UserId;
+                entity.CreatedDate = DateTime.Now;
+
+
+                db.ClinicalPhotography.Add(entity);
+                strmsg = SaveSuccessMessage(entityForm.Id, "Clinical Photography");
+                db.SaveChanges();
+                return new Ret
+                {
+                    status = true,
+                    message = strmsg,
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("Save Facility at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
+        }
+        #endregion
+
+        #region "Get Appointments Clinical Photography Form"
+
+        public Ret GetClinicalPhotography(int Id)
+        {
+            try
+            {
+                var res = db.ClinicalPhotography
+                    .Join(
+                        db.Users,
+                        a => a.AddedBy,
+                        b => b.UserId,
+                        (a, b) => new
+                        {
+                            a.Id,
+                            a.AppointmentId,
+                            a.FileName,
+                            a.Description,
+                            a.CreatedDate,
+                            a.AddedBy,
+                            b.UserName
+                        }
+                    ).Where(x => x.AppointmentId == Id).ToList();
+
+                if (res == null || res.Count == 0)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res,
+                        message = "Data loded successfully."
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+        #endregion
+
+        public Ret UpdatePaymentStatus(StatusUpdate entity)
+        {
+            try
+            {
+                AppointmentEntity res = db.Appointments.Where(x => x.AppointmentId == entity.Id).FirstOrDefault();
+                res.PaymentStatus = entity.Status;
+                res.PaymentType = entity.PaymentType;
+                res.PaidAmount = (res.PaidAmount ?? 0) + entity.PaidAmount;
+
+                db.SaveChanges();
+
+                UserEntity user = db.Users.Where(x=> x.UserId == res.PatientId).FirstOrDefault();
+
+                SaveNotifications("Appointment", "Your appointment request is created successfully.", "Appointment request is created for "+user.UserName+".", res.PatientId, "");
+
+                return new Ret
+                {
+                    status = true,
+                    message = UpdateStatusMessage("Payment")
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+
+        public Ret UpdateConsentStatus(StatusUpdate entity)
+        {
+            try
+            {
+                AppointmentEntity res = db.Appointments.Where(x => x.AppointmentId == entity.Id).FirstOrDefault();
+                res.IsConsentSend = entity.IsConsentSend;
+
+                db.SaveChanges();
+                return new Ret
+                {
+                    status = true,
+                    message = UpdateStatusMessage("Consent")
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret UpdateStatus(StatusUpdate entity)
+        {
+            try
+            {
+                AppointmentEntity res = db.Appointments.Where(x => x.AppointmentId == entity.Id).FirstOrDefault();
+                res.Status = entity.Status;
+
+                db.SaveChanges();
+                return new Ret
+                {
+                    status = true,
+                    message = UpdateStatusMessage("Payment")
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+
+        public Ret GetAllTodayAppointmentsById()
+        {
+            try
+            {
+                object res = db.hth_GetAllTodayAppointments
+                                .FromSqlRaw("exec hth_GetAllTodayAppointments")
+                                .ToList();
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment"),
+                    data = res ?? new { }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret GetPhysicianSlots(int Id,string date)
+        {
+            try
+            {
+                SqlParameter PhysicianId = new SqlParameter("@PhysicianId", Id);
+                SqlParameter Date = new SqlParameter("@Date", date);
+
+                object res = db.hth_GetPhysicianSlots
+                                .FromSqlRaw("exec hth_GetPhysicianSlots @PhysicianId,@Date", PhysicianId, Date)
+                                .ToList();
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Physician Slots"),
+                    data = res ?? new { }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret GetAvlPhysiciansBetweenGivenSlots(string StartTime, string EndTime)
+        {
+            try
+            {
+                SqlParameter startTime = new SqlParameter("@StartTime", StartTime);
+                SqlParameter endTime = new SqlParameter("@EndTime", EndTime);
+
+                var clinicians = db.hth_GetAvlPhysiciansBetweenGivenSlotsNew
+                                .FromSqlRaw("exec hth_GetAvlPhysiciansBetweenGivenSlotsNew @StartTime,@EndTime", startTime, endTime)
+                                .ToList();
+
+                var res = db.ClinicianPortfolio.Join(
+                        db.Users,
+                        a => a.UserId,
+                        b => b.UserId,
+                        (a, b) => new
+                        {
+                            a,
+                            b
+                        }
+                        ).Join(
+                        db.Portfolio,
+                        c=> c.a.PortfolioId,
+                        d=> d.PortfolioId,
+                        (c,d)=> new
+                        {
+                            c.a.UserId,
+                            c.a.PortfolioId,
+                            d.PortfolioName
+                        }
+                        ).ToList();
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(clinicians, "Physician Slots"),
+                    data = new { clinicians, res }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret GetAvlDriversBetweenGivenSlots(string StartTime, string EndTime)
+        {
+            try
+            {
+                SqlParameter startTime = new SqlParameter("@StartTime", StartTime);
+                SqlParameter endTime = new SqlParameter("@EndTime", EndTime);
+
+                object res = db.hth_GetAvlDriversBetweenGivenSlotsNew
+                                .FromSqlRaw("exec hth_GetAvlDriversBetweenGivenSlotsNew @StartTime,@EndTime", startTime, endTime)
+                                .ToList();
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Driver Slots"),
+                    data = res ?? new { }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+
+        public Ret GetAppointmentDetailsById(int Id)
+        {
+            try
+            {
+                AppointmentTranEntity res = db.AppointmentTran.Where(x => x.AppointmentId == Id).FirstOrDefault();
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment Details"),
+                    data = res
+                };
+            }
+            catch
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret GetCompletedAppointmentDetails()
+        {
+            try
+            {
+                var res = db.AppointmentTran
+                    .Join(
+                        db.Appointments,
+                        a=>a.AppointmentId,
+                        b=>b.AppointmentId,
+                        (a, b) => new
+                        {
+                            a.AppointmentId,
+                            a.Id,
+                            a.JsonContent,
+                            a.CreatedDate,
+                            b.Status
+                        }
+                    ).Where(x=>x.Status == "Completed").ToList();
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment Details"),
+                    data = res
+                };
+            }
+            catch
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+        }
+
+        public Ret SaveAppointmentDetails(AppointmentTranEntity entity, JWT.JwtStatus jwData)
+        {
+            Ret clsRes;
+            try
+            {
+                entity.AddedBy = jwData.UserId;
+                AppointmentTranEntity exist = db.AppointmentTran.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+                if(exist!= null)
+                    exist.JsonContent = entity.JsonContent;
+                else
+                    db.AppointmentTran.Add(entity);
+                string strmsg = SaveSuccessMessage(entity.Id, "Appointment");
+                db.SaveChanges();
+                clsRes = new Ret
+                {
+                    status = true,
+                    message = strmsg
+                };
+            }
+            catch (Exception ex)
+            {
+                clsRes = new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+            return clsRes;
+        }
+
+        public Ret DeletePatientEducation(int Id)
+        {
+            try
+            {
+                string resmsg = "";
+                PatientEducationEntity entity = db.PatientEducation.Where(x => x.Id == Id).FirstOrDefault();
+                string filePath = Path.GetFullPath("Uploads/PatientEducation/" + entity.FileName);
+
+                if (entity != null)
+                {
+                    db.PatientEducation.Remove(entity);
+                    db.SaveChanges();
+
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        System.IO.File.Delete(filePath);
+                    }
+                    resmsg = "Record deleted successfully.";
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = resmsg
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+        public Ret DeleteClinicalPhotography(int Id)
+        {
+            try
+            {
+                string resmsg = "";
+                ClinicalPhotographyEntity entity = db.ClinicalPhotography.Where(x => x.Id == Id).FirstOrDefault();
+                string filePath = Path.GetFullPath("Uploads/ClinicalPhotography/" + entity.FileName);
+
+                if (entity != null)
+                {
+                    db.ClinicalPhotography.Remove(entity);
+                    db.SaveChanges();
+
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        System.IO.File.Delete(filePath);
+                    }
+                    resmsg = "Record deleted successfully.";
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = resmsg
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+        public Ret SaveEndorsementFile(EndorsementFileForm entityForm, JWT.JwtStatus jwData)
+        {
+            try
+            {
+                string strmsg;
+                EndorsementFileEntity exists = db.EndorsementFile.Where(x => x.AppointmentId == entityForm.AppointmentId).FirstOrDefault();
+
+                if (exists != null)
+                {
+                    string filePath = Path.GetFullPath("Uploads/Endorsement/" + exists.FileName);
+
+                    db.EndorsementFile.Remove(exists);
+                    db.SaveChanges();
+
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        System.IO.File.Delete(filePath);
+                    }
+                }
+
+                CommonLogic cm = new CommonLogic();
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string strErr = "";
+                EndorsementFileEntity entity = new EndorsementFileEntity();
+
+                if (entityForm.UploadFile != null)
+                {
+                    string fileExtension = Path.GetExtension(entityForm.UploadFile.FileName.ToString());
+                    NewFileName += fileExtension;
+                    if (!Directory.Exists(Path.GetFullPath("Uploads/Endorsement/")))
+                    {
+                        Directory.CreateDirectory(Path.GetFullPath("Uploads/Endorsement/"));
+                    }
+                    string NewFileNameWithFullPath = Path.GetFullPath("Uploads/Endorsement/" + NewFileName).Replace("~\\", "");
+
+                    bool uploaded = cm.upload(entityForm.UploadFile, NewFileNameWithFullPath, false);
+
+                    if (!uploaded)
+                    {
+                        strErr = "Failed to upload image.";
+                    }
+                }
+
+                entity.Description = entityForm.Description;
+                entity.AppointmentId = entityForm.AppointmentId;
+                entity.FileName = NewFileName;
+                entity.AddedBy = jwData.UserId;
+                entity.CreatedDate = DateTime.Now;
+
+                db.EndorsementFile.Add(entity);
+                strmsg = SaveSuccessMessage(entityForm.Id, "Endorsement File");
+                db.SaveChanges();
+
+                return new Ret
+                {
+                    status = true,
+                    message = strmsg,
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("Save Facility at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
+        }
+
+        public Ret GetEndorsementFile(int Id)
+        {
+            try
+            {
+                
+                var res = db.EndorsementFile
+                    .Join(
+                        db.Users,
+                        a => a.AddedBy,
+                        b => b.UserId,
+                        (a, b) => new
+                        {
+                            a.Id,
+                            a.AppointmentId,
+                            a.FileName,
+                            a.Description,
+                            a.CreatedDate,
+                            a.AddedBy,
+                            b.UserName
+                        }
+                    ).Where(x=>x.AppointmentId == Id).ToList();
+
+                if (res == null || res.Count == 0)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res,
+                        message = "Data loded successfully."
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+
+        public Ret AddAppointmentPayment(AppointmentPaymentEntity entity)
+        {
+            try
+            {
+                CountdownEvent countDownEvent = new CountdownEvent(1);
+
+                var res = db.AppointmentPayment.Add(entity);
+                db.SaveChanges();
+
+                Task.Run(async () =>
+                {
+                    await Task.Delay(15000);
+                    countDownEvent.Signal();
+                });
+
+                countDownEvent.Wait();
+
+                ZohoPaymentReceive zoho = new ZohoPaymentReceive();
+                zoho.ZohoPaymentReceipt(entity);
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        message = SaveSuccessMessage(0, "Appointment Payment")
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+
+        public Ret GetAppointmentPaymentById(JWT.JwtStatus jwData)
+        {
+            try
+            {
+                
+                var res = db.AppointmentPayment.GroupJoin(
+                        db.Service,
+                        a => a.ServiceId,
+                        b => b.ServiceId,
+                        (a, lg1) => new { a, lg1 }
+                    ).SelectMany(x => x.lg1.DefaultIfEmpty(),
+                                (x, y) => new {
+                                    x.a.Id, 
+                                    x.a.AppointmentId, 
+                                    x.a.Amount, 
+                                    x.a.TransactionId, 
+                                    x.a.Status,
+                                    x.a.Response,
+                                    x.a.CreatedDate,
+                                    x.a.UserId,
+                                    x.a.ZohoPaymentId,
+                                    x.a.ServiceId,
+                                    y.ServiceName
+                                }).Where(x => x.UserId == jwData.UserId).ToList();
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res,
+                        message = "Data loded successfully."
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+
+        public Ret GetAllAppointmentPayment()
+        {
+            try
+            {
+
+                var res = db.AppointmentPayment.GroupJoin(
+                        db.Service,
+                        a => a.ServiceId,
+                        b => b.ServiceId,
+                        (a, lg1) => new { a, lg1 }
+                    ).SelectMany(x => x.lg1.DefaultIfEmpty(),
+                                (x, y) => new {
+                                    x.a.Id,
+                                    x.a.AppointmentId,
+                                    x.a.Amount,
+                                    x.a.TransactionId,
+                                    x.a.Status,
+                                    x.a.Response,
+                                    x.a.CreatedDate,
+                                    x.a.UserId,
+                                    x.a.ZohoPaymentId,
+                                    x.a.ServiceId,
+                                    y.ServiceName
+                                }).ToList();
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res,
+                        message = "Data loded successfully."
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+        public Ret UpdateDriverInOutTiming(updateTimingEntity obj)
+        {
+            Ret clsRes;
+            try
+            {
+                string strMsg = "";
+                AppointmentEntity appointment = db.Appointments.Where(x => x.AppointmentId == obj.AppointmentId).FirstOrDefault();
+
+                if (obj.InTime != null)
+                {
+                    appointment.DriverInTime = obj.InTime;
+                    strMsg = @"Check-In done successfully";
+                }
+                else
+                {
+                    appointment.DriverOutTime = obj.OutTime;
+                    strMsg = @"Check-Out done successfully";
+                }
+
+                db.SaveChanges();
+                clsRes = new Ret
+                {
+                    status = true,
+                    message = strMsg
+                };
+            }
+            catch (Exception ex)
+            {
+                clsRes = new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+            return clsRes;
+        }
+
+        public async Task<Ret> GetZohoPaymentMode(PatientDetails entity)
+        {
+            try
+            {
+                ZohoPaymentReceive payment = new ZohoPaymentReceive();
+                Ret res = await payment.GetZohoPaymentModes(entity);
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res.data,
+                        message = res.message
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+
+        #region "Cancel Appointments"
+        public Ret CancelAppointments(int AppointmentId, string CancelationReason)
+        {
+            try
+            {
+                SqlParameter appointmentId = new SqlParameter("@appointmentId", AppointmentId);
+                SqlParameter cancelationReason = new SqlParameter("@CancelationReason", CancelationReason == null ? "" : CancelationReason);
+
+                var res = db.hth_CancelAppointments
+                                .FromSqlRaw("exec hth_CancelAppointments @appointmentId,@CancelationReason", appointmentId, cancelationReason)
+                                .ToList();
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = "Failed to cancel appointments."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        message = "Appointment cancelled successfully."
+                    };
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Information("GetAll appointment at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+        #endregion
+
+        public Ret AssignDriver(int appointmentId, int driverId)
+        {
+            try
+            {
+                var res = db.Appointments.Where(x => x.AppointmentId == appointmentId).FirstOrDefault();
+
+                if(res != null)
+                {
+                    res.DriverId = driverId;
+                    db.SaveChanges();
+                }
+
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        data = res,
+                        message = "Failed to get data."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res,
+                        message = "Driver assigned successfully"
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("GetAll appointment at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+
+        public Ret MarkAsCompleted(updateTimingEntity obj)
+        {
+            Ret clsRes;
+            try
+            {
+                string strMsg = "";
+                AppointmentEntity appointment = db.Appointments.Where(x => x.AppointmentId == obj.AppointmentId).FirstOrDefault();
+                
+                if (appointment != null)
+                {
+                    appointment.InTime = obj.OutTime;
+                    appointment.OutTime = obj.OutTime;
+                    appointment.Status = obj.Status;
+                    appointment.IsMarkAsCompleted = "Yes";
+                    strMsg = @"Appointment completed successfully";
+                }
+
+                AppointmentResourcesEntity entity = new AppointmentResourcesEntity
+                {
+                    AppointmentId = obj.AppointmentId,
+                    ClinicianId = obj.ClinicianId,
+                };
+
+                db.AppointmentResources.Add(entity);
+
+                db.SaveChanges();
+                clsRes = new Ret
+                {
+                    status = true,
+                    message = strMsg
+                };
+            }
+            catch (Exception ex)
+            {
+                clsRes = new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
+            return clsRes;
+        }
+
+
+        #region "Upload Consultation Documents Form"
+        public Ret UploadConsultationDocuments(ClinicalPhotographyForm entityForm, JWT.JwtStatus jwData)
+        {
+
+            try
+            {
+                string strmsg;
+                CommonLogic cm = new CommonLogic();
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string strErr = "";
+                ConsultationDocuments entity = new ConsultationDocuments();
+
+                if (entityForm.UploadFile != null)
+                {
+                    string fileExtension = Path.GetExtension(entityForm.UploadFile.FileName.ToString());
+                    NewFileName += fileExtension;
+                    if (!Directory.Exists(Path.GetFullPath("Uploads/ConsultationDocuments/")))
+                    {
+                        Directory.CreateDirectory(Path.GetFullPath("Uploads/ConsultationDocuments/"));
+                    }
+                    string NewFileNameWithFullPath = Path.GetFullPath("Uploads/ConsultationDocuments/" + NewFileName).Replace("~\\", "");
+
+                    bool uploaded = cm.upload(entityForm.UploadFile, NewFileNameWithFullPath, false);
+
+                    if (!uploaded)
+                    {
+                        strErr = "Failed to upload image.";
+                    }
+                }
+
+                entity.Description = entityForm.Description;
+                entity.AppointmentId = entityForm.AppointmentId;
+                entity.FileName = NewFileName;
+                entity.AddedBy = jwData.UserId;
+                entity.CreatedDate = DateTime.Now;
+
+
+                db.ConsultationDocuments.Add(entity);
+                strmsg = SaveSuccessMessage(entityForm.Id, "Consultation Documents");
+                db.SaveChanges();
+                return new Ret
+                {
+                    status = true,
+                    message = strmsg,
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("AppointmentModel UploadConsultationDocuments at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
+        }
+        #endregion
+
+        #region "Get Consultation Documents"
+
+        public Ret GetConsultationDocuments(int Id)
+        {
+            try
+            {
+                var res = db.ConsultationDocuments
+                    .Join(
+                        db.Users,
+                        a => a.AddedBy,
+                        b => b.UserId,
+                        (a, b) => new
+                        {
+                            a.Id,
+                            a.AppointmentId,
+                            a.FileName,
+                            a.Description,
+                            a.CreatedDate,
+                            a.AddedBy,
+                            b.UserName
+                        }
+                    ).Where(x => x.AppointmentId == Id).ToList();
+
+                var res2 = db.ConsultationDocuments
+                    .Join(
+                        db.Users,
+                        a => a.AddedBy,
+                        b => b.UserId,
+                        (a, b) => new
+                        {
+                            a.Id,
+                            a.AppointmentId,
+                            a.FileName,
+                            a.Description,
+                            a.CreatedDate,
+                            a.AddedBy,
+                            b.UserName
+                        }
+                    ).ToList();
+
+                if (Id == 0 && res == null)
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res2,
+                        message = "Data loded successfully."
+                    };
+                }
+                else
+                {
+                    return new Ret
+                    {
+                        status = true,
+                        data = res,
+                        message = "Data loded successfully."
+                    };
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("GetConsultationDocuments at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+        #endregion
+
+        public Ret DeleteConsultationDocument(int Id)
+        {
+            try
+            {
+                string resmsg = "";
+                ConsultationDocuments entity = db.ConsultationDocuments.Where(x => x.Id == Id).FirstOrDefault();
+                string filePath = Path.GetFullPath("Uploads/ConsultationDocuments/" + entity.FileName);
+
+                if (entity != null)
+                {
+                    db.ConsultationDocuments.Remove(entity);
+                    db.SaveChanges();
+
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        System.IO.File.Delete(filePath);
+                    }
+                    resmsg = "Record deleted successfully.";
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = resmsg
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Log.Information("DeleteConsultationDocument at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = "Something went wrong. Please try again later!!"
+                };
+            }
+        }
+    }
+}

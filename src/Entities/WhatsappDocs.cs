@@ -1,0 +1,7 @@
+namespace DORNEVIO.Entities
+{
+    public class WhatsappDocs
+    {
+        public IFormFile Document { get; set; }
+    }
+}

@@ -1,0 +1,48 @@
+using DORNEVIO.Entities;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DORNEVIO.Models
+{
+    public class LocalZohoBookModel
+    {
+        DornevioDbContext db = new DornevioDbContext();
+
+        public Ret GetZohoAuthentication()
+        {
+            Ret ret = new Ret();
+            try
+            {
+                List<ZohoBooksEntity> zohoMaster = db.ZohoAuthentication.ToList();
+                ret.data = zohoMaster;
+            }
+            catch (Exception ex)
+            {
+            }
+            return ret;
+        }
+
+        public Ret UpdateZohoToken(string RefreshToken, string AccessToken)
+        {
+            Ret ret = new Ret();
+            try
+            {
+                ZohoBooksEntity dataForUpdate = db.ZohoAuthentication.Where(x => x.AuthId == 1).FirstOrDefault();
+
+                dataForUpdate.AccessToken = AccessToken;
+                dataForUpdate.TokenValidTime = RefreshToken == "Yes" ? DateTime.Now : dataForUpdate.TokenValidTime;
+
+                db.SaveChanges();
+
+                ret.status = true;
+            }
+            catch (Exception ex)
+            {
+            }
+
+            return ret;
+        }
+
+    }
+}

@@ -1,0 +1,99 @@
+#nullable disable
+using System;
+using Microsoft.AspNetCore.Mvc;
+using DORNEVIO.Models;
+using DORNEVIO.Entities;
+using Microsoft.AspNetCore.Http;
+using DORNEVIO.Helpers;
+
+namespace DORNEVIO.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class OfferController : ControllerBase
+    {
+        private OfferModel model = new OfferModel();
+        private MasterModel masterModel = new MasterModel();
+
+        [HttpPost]
+        [Route("Save")]
+        public IActionResult Save(OfferEntity entity)
+        {
+            try
+            {
+                string token = (string)Request.Headers["Authorization"];
+
+                Ret validate = masterModel.CheckToken(token);
+                Ret data = masterModel.CheckAceess(true);
+                Ret job = validate.IstokenExpired == true ? validate : data.status ? model.Save(entity, validate.data) : data;
+
+                return Ok(new { status = job.status, TokenExpired = validate.IstokenExpired ?? false, message = job.message, data = job.data });
+
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+
+        [HttpPost]
+        [Route("GetById")]
+        public IActionResult GetById(OnlyId obj)
+        {
+            try
+            {
+                string token = (string)Request.Headers["Authorization"];
+
+                Ret validate = masterModel.CheckToken(token);
+                Ret data = masterModel.CheckAceess(true);
+                Ret job = validate.IstokenExpired == true ? validate : data.status ? model.GetById(obj.Id) : data;
+                return Ok(new { status = job.status, TokenExpired = validate.IstokenExpired ?? false, message = job.message, data = job.data });
+
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+
+        [HttpPost]
+        [Route("GetAll")]
+        public IActionResult GetAll()
+        {
+            try
+            {
+                Ret job = model.GetAll();
+                return Ok(new { status = job.status, message = job.message, data = job.data });
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+            }
+        }
+
+        [HttpPost]
+        [Route("AddOfferImage")]
+
+        public IActionResult AddOfferImage([FromForm] ProfilePhoto entity)
+        {
+            try
+            {
+                var data = model.AddOfferImage(entity);
+                if (data.status)
+                {
+                    return Ok(new { status = data.status, message = data.message, data = data.data });
+                }
+                else
+                {
+                    return Ok(new { status = data.status, message = data.message, data = data.data });
+                }
+            }
+            catch (Exception ex)
+            {
+
+                Serilog.Log.Information("GetTermsConditions Config at " + DateTime.Now + " message " + ex.Message);
+                return Ok(new { status = "Error", message = $"Failed to get data. Error: {ex.Message}" });
+            }
+        }
+    }
+}
