@@ -2,9 +2,9 @@ namespace DORNEVIO.Entities
 {
     public class Ret
     {
-        public Object? status { get; set; }
+        public dynamic status { get; set; }
         public bool? IstokenExpired { get; set; }
-        public Object? data { get; set; }
+        public dynamic data { get; set; }
         public string? message { get; set; }
     }
 }

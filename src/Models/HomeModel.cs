@@ -134,6 +134,27 @@ namespace DORNEVIO.Models
             }
         }
 
+        public Ret GetFavouriteMedicine()
+        {
+            try
+            {
+                var toget = db.FavouriteMedicine.Join(db.Medicine, a => a.MedicineId, b => b.MedicineId, (a, b) => new
+                {
+                    a.MedicineId,
+                    b.MedicineName,
+                    a.AddedBy,
+                    a.CreatedDate
+                }).ToList();
+
+                return new Ret { status = true, message = FetchMessage(toget, "Favourite Medicine"), data = toget };
+            }
+            catch (System.Exception ex)
+            {
+                Serilog.Log.Information("get Favourite Medicine at " + System.DateTime.Now.ToString() + " message " + ex.Message);
+                return new Ret { status = false, message = "Something went wrong. Please try again later!!" };
+            }
+        }
+
         public Ret AddRemoveFavouriteMedicine(int Id, JWT.JwtStatus jwdata)
         {
             try
@@ -178,6 +199,7 @@ namespace DORNEVIO.Models
                     item.Email = Convert.ToBase64String(encrypted);
                     item.Mobile = Convert.ToBase64String(encryptedmobile);
                 }
+                db.SaveChanges();
 
                 return new Ret { status = true, message = SaveSuccessMessage(0, "Favourite Medicine") };
             }

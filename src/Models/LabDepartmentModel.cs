@@ -45,7 +45,7 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var data = db.LabDepartment.Where(x => x.LabDeptId == id).FirstOrDefault();
+                object data = db.LabDepartment.Where(x => x.LabDeptId == id).FirstOrDefault();
                 return new Ret { status = true, message = FetchMessage(data, "Lab Department"), data = data ?? new { } };
             }
             catch

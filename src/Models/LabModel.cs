@@ -45,7 +45,7 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var data = db.Loborations.Where(x => x.LabId == id).FirstOrDefault();
+                object data = db.Loborations.Where(x => x.LabId == id).FirstOrDefault();
                 return new Ret { status = true, message = FetchMessage(data, "Lab"), data = data ?? new { } };
             }
             catch

@@ -425,8 +425,8 @@ namespace DORNEVIO.Models
                     .Join(db.Portfolio, a => a.a.PortfolioId, c => c.PortfolioId, (a, c) => new { a, c })
                      .Select(a => new
                      {
-                         a.a.UserId,
-                         a.a.PortfolioId,
+                         a.a.a.UserId,
+                         a.a.a.PortfolioId,
                          a.c.PortfolioName
                      })
                     .ToList();
@@ -781,8 +781,8 @@ namespace DORNEVIO.Models
                     .Join(db.Portfolio, a => a.a.PortfolioId, c => c.PortfolioId, (a, c) => new { a, c })
                     .Select(a => new
                     {
-                        a.a.UserId,
-                        a.a.PortfolioId,
+                        a.a.a.UserId,
+                        a.a.a.PortfolioId,
                         a.c.PortfolioName,
                         a.c.ArabicPortfolioName,
                         a.c.OrderBy

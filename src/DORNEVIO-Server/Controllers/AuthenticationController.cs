@@ -24,6 +24,21 @@ namespace DORNEVIO.Controllers
         }
 
         [HttpPost]
+        [Route("Login")]
+        public IActionResult Login(LoginEntity entity)
+        {
+            try
+            {
+                Ret res = model.Login(entity, jwtSettings);
+                return Ok(new { status = res.status, message = res.message, data = res.data });
+            }
+            catch (Exception ex)
+            {
+                return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+            }
+        }
+
+        [HttpPost]
         [Route("UpdatePassword")]
         public IActionResult UpdatePassword(UpdatePasswordEntity entity)
         {

@@ -184,7 +184,7 @@ namespace DORNEVIO.Controllers
             return $"{plainText}";
         }
 
-        private static string DecryptStringFromBytes(byte[] cipherText, byte[] key, byte[] iv)
+        internal static string DecryptStringFromBytes(byte[] cipherText, byte[] key, byte[] iv)
         {
             if (cipherText == null || cipherText.Length <= 0)
             {
@@ -242,7 +242,7 @@ namespace DORNEVIO.Controllers
             return encryptedText;
         }
 
-        private static byte[] EncryptStringToBytes(string plainText, byte[] key, byte[] iv)
+        internal static byte[] EncryptStringToBytes(string plainText, byte[] key, byte[] iv)
         {
             if (plainText == null || plainText.Length <= 0)
             {

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
+using SqlServerStandIn;
 using System.Data.Common;
 using System.Linq.Expressions;
 
@@ -90,9 +91,21 @@ namespace DORNEVIO.Entities
             IConfigurationRoot configuration = new ConfigurationBuilder()
                .SetBasePath(AppDomain.CurrentDomain.BaseDirectory)
                .AddJsonFile("appsettings.json")
+               .AddJsonFile("appsettings." + Environment.GetEnvironmentVariable("ASPNETCORE_ENVIRONMENT") + ".json", optional: true)
+               .AddEnvironmentVariables()
                .Build();
 
+            if (configuration["DatabaseProvider"] == "SqlServerStandIn")
+                optionsBuilder.UseSqlServerStandIn(configuration.GetConnectionString("IdentityConnection"));
+            else
             optionsBuilder.UseSqlServer(configuration.GetConnectionString("IdentityConnection"), options => options.EnableRetryOnFailure());
+        }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            // procedure results, read only through FromSqlRaw("exec ..."), get no table of their own
+            foreach (var set in GetType().GetProperties().Where(x => x.Name.StartsWith("hth_") || x.Name.StartsWith("PKG_")))
+                modelBuilder.Entity(set.PropertyType.GetGenericArguments()[0]).ToTable((string)null);
         }
     }
 }

@@ -1906,5 +1906,30 @@ namespace DORNEVIO.Models
                 };
             }
         }
+
+        public Ret SaveAppointment(AppointmentEntity entity, JWT.JwtStatus jwData)
+        {
+            throw new NotImplementedException("Booking comes with the appointments issue.");
+        }
+
+        public Ret GetById(int Id)
+        {
+            throw new NotImplementedException("Reading an appointment comes with the appointments issue.");
+        }
+
+        public Ret UpdateTiming(updateTimingEntity entity, JWT.JwtStatus jwData)
+        {
+            throw new NotImplementedException("Rescheduling comes with the appointments issue.");
+        }
+
+        public Ret AddAppointmentResources(AppointmentResourceInfo entity, JWT.JwtStatus jwData)
+        {
+            throw new NotImplementedException("Assigning resources comes with the appointments issue.");
+        }
+
+        public Ret SavePackageAppointmentado(PackageAppointment entity, JWT.JwtStatus jwData)
+        {
+            throw new NotImplementedException("Package booking comes with the appointments issue.");
+        }
     }
 }

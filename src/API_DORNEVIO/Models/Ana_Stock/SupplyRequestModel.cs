@@ -95,6 +95,19 @@ namespace DORNEVIO.Models
             }
         }
 
+        public Ret GetAll()
+        {
+            try
+            {
+                var result = db.SupplyRequest.OrderByDescending(x => x.SupplyRequestId).ToList();
+                return new Ret { status = true, message = FetchMessage(result, "Supply Request"), data = result };
+            }
+            catch
+            {
+                return new Ret { status = false, message = NoDataMessage() };
+            }
+        }
+
         public Ret UpdateStatus(int Id, string Status, JwtStatus jwData)
         {
             try

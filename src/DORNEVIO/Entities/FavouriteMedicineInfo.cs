@@ -1,0 +1,7 @@
+namespace DORNEVIO.Entities
+{
+    public class FavouriteMedicineInfo
+    {
+        public string MedicineIds { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DORNEVIO.Entities
+{
+    public class OnlyId
+    {
+        public int Id { get; set; }
+    }
+}

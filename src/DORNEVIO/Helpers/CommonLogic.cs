@@ -1,0 +1,60 @@
+using DORNEVIO.Controllers;
+using DORNEVIO.Entities;
+using DORNEVIO.Models;
+using Microsoft.EntityFrameworkCore;
+using System.Text;
+
+namespace DORNEVIO.Helpers
+{
+    public class CommonLogic
+    {
+        // the key and IV of HomeController's GetEncryptedValue / GetDecryptedValue
+        private static readonly byte[] Key = Encoding.UTF8.GetBytes("CHANGE_ME_KEY_16");
+        private static readonly byte[] IV = Encoding.UTF8.GetBytes("CHANGE_ME_IV__16");
+
+        // appsettings.json, then appsettings.{ASPNETCORE_ENVIRONMENT}.json, then environment variables
+        public static IConfigurationRoot GetConfiguration()
+        {
+            return new ConfigurationBuilder()
+               .SetBasePath(AppDomain.CurrentDomain.BaseDirectory)
+               .AddJsonFile("appsettings.json")
+               .AddJsonFile("appsettings." + Environment.GetEnvironmentVariable("ASPNETCORE_ENVIRONMENT") + ".json", optional: true)
+               .AddEnvironmentVariables()
+               .Build();
+        }
+
+        public static byte[] EncryptStringToBytes(string plainText)
+        {
+            return HomeController.EncryptStringToBytes(plainText, Key, IV);
+        }
+
+        public static string DecryptStringFromBytes(byte[] cipherText)
+        {
+            return HomeController.DecryptStringFromBytes(cipherText, Key, IV);
+        }
+
+        public static string Encrypt(string plainText)
+        {
+            return Convert.ToBase64String(EncryptStringToBytes(plainText));
+        }
+
+        public static string TranslateText(string text)
+        {
+            throw new NotImplementedException("Translation comes with the messages-and-billing issue.");
+        }
+
+        public ConfigKeyInfo getConfigValues()
+        {
+            using var db = new DornevioDbContext();
+            var configKeyInfo = new ConfigKeyInfo();
+            foreach (Configs config in db.hth_GetConfigValues.FromSqlRaw("exec hth_GetConfigValues").ToList())
+                typeof(ConfigKeyInfo).GetProperty(config.ConfigKey)?.SetValue(configKeyInfo, config.ConfigValue);
+            return configKeyInfo;
+        }
+
+        public bool upload(IFormFile file, string fullPath, bool isUpdate)
+        {
+            return new UserModel().upload(file, fullPath, isUpdate);
+        }
+    }
+}

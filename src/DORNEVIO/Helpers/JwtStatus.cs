@@ -1,0 +1,10 @@
+global using JWT = DORNEVIO.Helpers.JWT;
+
+namespace DORNEVIO.Helpers.JWT
+{
+    public class JwtStatus
+    {
+        public int UserId { get; set; }
+        public int RoleId { get; set; }
+    }
+}
