@@ -40,6 +40,7 @@ namespace DORNEVIO.Models
                     entity.IsPackage = entityForm.IsPackage;
                     db.Service.Add(entity);
                     db.SaveChanges();
+                    services.SaveServices(entity);
                     if (entityForm.IsPackage == 1)
                     {
                         InsertPackageServices(entityForm.PackageServices, entity.ServiceId);
@@ -66,6 +67,7 @@ namespace DORNEVIO.Models
                         InsertPackageServices(entityForm.PackageServices, entity.ServiceId);
                         db.SaveChanges();
                     }
+                    services.UpdateService(entity);
                     message = SaveSuccessMessage(entityForm.ServiceId, entityForm.IsPackage == 0 ? "Service" : "Package");
                 }
 

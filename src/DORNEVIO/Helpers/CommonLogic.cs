@@ -2,6 +2,7 @@ using DORNEVIO.Controllers;
 using DORNEVIO.Entities;
 using DORNEVIO.Models;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
 using System.Text;
 
 namespace DORNEVIO.Helpers
@@ -38,9 +39,15 @@ namespace DORNEVIO.Helpers
             return Convert.ToBase64String(EncryptStringToBytes(plainText));
         }
 
+        // the Arabic text from the translation endpoint of section "Translation"
         public static string TranslateText(string text)
         {
-            throw new NotImplementedException("Translation comes with the messages-and-billing issue.");
+            IConfigurationSection translation = GetConfiguration().GetSection("Translation");
+            using var httpClient = new HttpClient();
+            var request = new FormUrlEncodedContent(new Dictionary<string, string> { ["q"] = text, ["target"] = "ar", ["format"] = "text" });
+            HttpResponseMessage response = httpClient.PostAsync(translation["Url"] + "?key=" + translation["ApiKey"], request).Result;
+            response.EnsureSuccessStatusCode();
+            return JObject.Parse(response.Content.ReadAsStringAsync().Result)["data"]["translations"][0]["translatedText"].ToString();
         }
 
         public ConfigKeyInfo getConfigValues()

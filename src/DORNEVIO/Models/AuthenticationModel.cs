@@ -21,15 +21,7 @@ namespace DORNEVIO.Models
                     return new Ret { status = false, message = "Invalid login credentials." };
                 }
 
-                var token = JwtHelpers.JwtHelpers.GenTokenkey(new TokenEntity
-                {
-                    Id = user.UserId,
-                    UserName = user.UserName ?? "",
-                    EmailId = user.Email ?? "",
-                    Mobile = user.Mobile ?? "",
-                    RoleId = user.RoleId
-                }, jwtSettings);
-                return new Ret { status = true, message = "Logged in successfully.", data = token };
+                return new Ret { status = true, message = "Logged in successfully.", data = NewToken(user, jwtSettings) };
             }
             catch (Exception ex)
             {
@@ -62,14 +54,72 @@ namespace DORNEVIO.Models
             }
         }
 
+        // e-mail or mobile as callers send them; the mail links to serverName with a token that SetPassword takes
         public Ret GetMailById(string email, string mobile, string serverName)
         {
-            throw new NotImplementedException("The forgotten-password mail comes with the messages-and-billing issue.");
+            try
+            {
+                var user = db.Users.Where(x => (!string.IsNullOrEmpty(email) && x.Email == email) || (!string.IsNullOrEmpty(mobile) && x.Mobile == mobile)).FirstOrDefault();
+                if (user == null)
+                {
+                    return new Ret { status = false, message = "No user found with this e-mail or mobile." };
+                }
+                if (string.IsNullOrEmpty(user.Email))
+                {
+                    return new Ret { status = false, message = "No e-mail address is registered for this user." };
+                }
+
+                var token = NewToken(user, CommonLogic.GetConfiguration().GetSection("JwtSettings").Get<JwtSettings>());
+                string br = "<br />";
+                string body = "Dear " + user.UserName + "," + br + br
+                    + "Please click on the below link to set your password:" + br
+                    + "Link: " + serverName + "?token=" + Uri.EscapeDataString(token.Token) + br + br
+                    + "Auto Generated Email" + br + "Renvovan" + br;
+                new SendMail().SendEmailWithTemplate(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(user.Email)), "", "Set your password", body, "", "");
+                return new Ret { status = true, message = MailSentMessage() };
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Information("Send mail to set password at " + DateTime.Now.ToString() + " message " + ex.Message);
+                return new Ret { status = false, message = "Failed to send mail. Please try again later!!" };
+            }
         }
 
         public Ret SetPassword(PasswordClass entity)
         {
-            throw new NotImplementedException("The forgotten-password mail comes with the messages-and-billing issue.");
+            try
+            {
+                Ret tokenStatus = CheckToken(entity.Token ?? "");
+                if (!tokenStatus.status)
+                {
+                    return tokenStatus;
+                }
+
+                int userId = tokenStatus.data.UserId;
+                var user = db.Users.Where(x => x.UserId == userId).FirstOrDefault();
+                user.Password = CommonLogic.Encrypt(entity.Password);
+                user.IsPasswordChange = true;
+                user.UpdatedDate = DateTime.Now;
+                db.SaveChanges();
+                return new Ret { status = true, message = SaveSuccessMessage(user.UserId, "Password") };
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Information("Set password at " + DateTime.Now.ToString() + " message " + ex.Message);
+                return new Ret { status = false, message = FailedSaveMessage() };
+            }
+        }
+
+        private static TokenEntity NewToken(UserEntity user, JwtSettings jwtSettings)
+        {
+            return JwtHelpers.JwtHelpers.GenTokenkey(new TokenEntity
+            {
+                Id = user.UserId,
+                UserName = user.UserName ?? "",
+                EmailId = user.Email ?? "",
+                Mobile = user.Mobile ?? "",
+                RoleId = user.RoleId
+            }, jwtSettings);
         }
     }
 }

@@ -25,8 +25,8 @@ namespace DORNEVIO.Models
 {
     public class ZohoBooksOAuthClient
     {
-        private readonly string _tokenBaseUrl = "https://accounts.zoho.com/oauth/v2/token";
-        private readonly string _baseUrl = "https://www.zohoapis.com/books/v3/";
+        private readonly string _tokenBaseUrl = DORNEVIO.Helpers.CommonLogic.GetConfiguration()["Zoho:TokenBaseUrl"];
+        private readonly string _baseUrl = DORNEVIO.Helpers.CommonLogic.GetConfiguration()["Zoho:BaseUrl"];
         LocalZohoBookModel objZoho = new LocalZohoBookModel();
         DornevioDbContext db = new DornevioDbContext();
 

@@ -19,7 +19,7 @@ namespace DORNEVIO.Models
         private ZohoBooksOAuthClient client = new ZohoBooksOAuthClient();
         private LocalZohoBookModel objZoho = new LocalZohoBookModel();
         private DornevioDbContext db = new DornevioDbContext();
-        private readonly string _baseUrl = "https://www.zohoapis.com/books/v3/";
+        private readonly string _baseUrl = DORNEVIO.Helpers.CommonLogic.GetConfiguration()["Zoho:BaseUrl"];
 
         public async Task<Ret> SaveInvoice(AppointmentEntity appointment)
         {

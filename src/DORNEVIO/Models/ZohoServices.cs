@@ -167,7 +167,7 @@ namespace DORNEVIO.Models
 
         }
 
-        private readonly string _baseUrl = "https://www.zohoapis.com/books/v3/";
+        private readonly string _baseUrl = DORNEVIO.Helpers.CommonLogic.GetConfiguration()["Zoho:BaseUrl"];
 
 
     }
