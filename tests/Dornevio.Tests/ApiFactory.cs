@@ -6,9 +6,11 @@ using System.Text.Json;
 
 namespace Dornevio.Tests
 {
-    // The real program in the Local environment (SQL Server stand-in) on a SQLite file of its own.
+    // The real program in the Local environment (SQL Server stand-in) on a SQLite file of its own, its mail, WhatsApp,
+    // translation and Zoho calls sent to the ExternalServices stand-in hosted here.
     public class ApiFactory : WebApplicationFactory<Program>
     {
+        public readonly ExternalServices.StandIn StandIn = ExternalServices.StandIn.Start(["--urls", "http://127.0.0.1:0", "--SmtpPort", "0"]);
         public const string AdminEmail = "PqUSD4zq0yiTiNxsxsoizWMp+7Ne9jFBnMTq3ci8Ubs="; // admin@dornevio.example, encrypted as callers send it
         public const string AdminPassword = "Admin@123";
 
@@ -17,6 +19,44 @@ namespace Dornevio.Tests
             Environment.SetEnvironmentVariable("ASPNETCORE_ENVIRONMENT", "Local");
             Environment.SetEnvironmentVariable("ConnectionStrings__IdentityConnection",
                 "Data Source=" + Path.Combine(Path.GetTempPath(), "dornevio-tests-" + Guid.NewGuid().ToString("N") + ".db"));
+            Environment.SetEnvironmentVariable("Zoho__TokenBaseUrl", StandIn.Url + "/oauth/v2/token");
+            Environment.SetEnvironmentVariable("Zoho__BaseUrl", StandIn.Url + "/books/v3/");
+            Environment.SetEnvironmentVariable("Twilio__BaseUrl", StandIn.Url);
+            Environment.SetEnvironmentVariable("Translation__Url", StandIn.Url + "/language/translate/v2");
+            Environment.SetEnvironmentVariable("Mail__Port", StandIn.Smtp.Configuration.Port.ToString());
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            StandIn.Stop().GetAwaiter().GetResult();
+            base.Dispose(disposing);
+        }
+
+        // what the stand-in received: its requests (with its answers) and the mails
+        public async Task<JsonElement> Received()
+        {
+            return JsonDocument.Parse(await new HttpClient().GetStringAsync(StandIn.Url + "/received")).RootElement;
+        }
+
+        // the program calls Zoho without waiting for the answer: reads again until done holds, 10 s at most
+        public static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
+        {
+            T value = await read();
+            for (int i = 0; i < 100 && !done(value); i++)
+            {
+                await Task.Delay(100);
+                value = await read();
+            }
+            return value;
+        }
+
+        public void SetZohoAccessToken(string accessToken, DateTime tokenValidTime)
+        {
+            using var db = Db();
+            var authentication = db.ZohoAuthentication.Single();
+            authentication.AccessToken = accessToken;
+            authentication.TokenValidTime = tokenValidTime;
+            db.SaveChanges();
         }
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)

@@ -48,6 +48,7 @@ namespace Dornevio.Tests
         [Fact]
         public async Task C2_ServicesAndPackagesOfAPortfolio()
         {
+            api.SetZohoAccessToken("expired-token", DateTime.Now.AddHours(-2));
             string token = await api.AdminToken();
             await api.Post("Portfolio/Save", new { PortfolioName = "Home Nursing" }, token);
             int portfolioId = Row(await api.Post("Portfolio/GetAll", new { }, token), "PortfolioName", "Home Nursing").GetProperty("PortfolioId").GetInt32();
@@ -60,6 +61,23 @@ namespace Dornevio.Tests
             Assert.Equal("Package saved successfully.", package.GetProperty("message").GetString());
             var all = Row(await api.Post("Service/GetAll", new { }, token), "ServiceName", "Dressing week");
             Assert.Equal(serviceId, all.GetProperty("PackageServices")[0].GetProperty("ServiceId").GetInt32());
+
+            // each gets its Zoho item, after a refresh of the expired access token; an update goes to that item
+            var services = await ApiFactory.Until(() => api.Post("Service/GetByPortfolioId", new { Id = portfolioId }, token),
+                x => Rows(x).All(row => row.GetProperty("ZohoServiceId").ValueKind == JsonValueKind.String));
+            string itemId = Row(services, "ServiceName", "Wound dressing").GetProperty("ZohoServiceId").GetString();
+            var requests = (await api.Received()).GetProperty("requests").EnumerateArray();
+            var refresh = requests.Last(x => x.GetProperty("path").GetString() == "/oauth/v2/token");
+            Assert.Equal("CHANGE_ME_REFRESH_TOKEN", refresh.GetProperty("body").GetProperty("refresh_token").GetString());
+            using (var db = api.Db())
+                Assert.Equal(refresh.GetProperty("answer").GetProperty("access_token").GetString(), db.ZohoAuthentication.Single().AccessToken);
+
+            await api.Post("Service/Save", new { ServiceId = serviceId, ServiceName = "Wound dressing", PortfolioId = portfolioId, Charge = 175, IsPackage = 0 }, token);
+            var update = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(r => r.GetProperty("method").GetString() == "PUT")))
+                .GetProperty("requests").EnumerateArray().Single(r => r.GetProperty("method").GetString() == "PUT");
+            Assert.StartsWith("/books/v3/items/" + itemId + "?", update.GetProperty("path").GetString());
+            Assert.Equal(200, update.GetProperty("status").GetInt32());
+            Assert.Equal(175, update.GetProperty("body").GetProperty("rate").GetDecimal());
         }
 
         [Fact]

@@ -1,0 +1,78 @@
+using DORNEVIO.Entities;
+using DORNEVIO.Helpers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+
+namespace Dornevio.Tests
+{
+    [Collection("api")]
+    public class MessagesAndBillingTests(ApiFactory api)
+    {
+        private async Task<IEnumerable<JsonElement>> MailsTo(string address)
+        {
+            return (await api.Received()).GetProperty("mails").EnumerateArray().Where(x => x.GetProperty("to")[0].GetString() == address);
+        }
+
+        [Fact]
+        public async Task A3_MailsASetPasswordLinkWhoseTokenSetsThePassword()
+        {
+            string email = CommonLogic.Encrypt("forgetful.nurse@dornevio.example");
+            using (var db = api.Db())
+            {
+                db.Users.Add(new UserEntity { UserName = "Forgetful Nurse", Email = email, Password = CommonLogic.Encrypt("Old@123"), RoleId = 3 });
+                db.SaveChanges();
+            }
+
+            var sent = await api.Post("Authentication/SendForgotPasswordMail", new { ServerName = "https://portal.example/set-password", Email = email });
+            Assert.Equal("Mail sent successfully.", sent.GetProperty("message").GetString());
+            var mail = Assert.Single(await MailsTo("forgetful.nurse@dornevio.example"));
+            string link = Regex.Match(mail.GetProperty("body").GetString(), "https://portal.example/set-password\\?token=([^<]+)").Groups[1].Value;
+
+            var set = await api.Post("Authentication/SetPassword", new { Token = Uri.UnescapeDataString(link), Password = "Fresh@123" });
+            Assert.Equal("Password updated successfully.", set.GetProperty("message").GetString());
+            Assert.True((await api.Login(email, "", "Fresh@123")).GetProperty("status").GetBoolean());
+            Assert.False((await api.Login(email, "", "Old@123")).GetProperty("status").GetBoolean());
+        }
+
+        [Fact]
+        public async Task ForgottenPasswordRefusesAnUnknownAddressAndAForgedToken()
+        {
+            string unknown = CommonLogic.Encrypt("nobody@dornevio.example");
+            var refused = await api.Post("Authentication/SendForgotPasswordMail", new { ServerName = "https://portal.example/set-password", Email = unknown });
+            Assert.False(refused.GetProperty("status").GetBoolean());
+            Assert.Empty(await MailsTo("nobody@dornevio.example"));
+
+            var forged = await api.Post("Authentication/SetPassword", new { Token = "abc.def.ghi", Password = "Taken@123" });
+            Assert.False(forged.GetProperty("status").GetBoolean());
+            Assert.True((await api.Login(ApiFactory.AdminEmail, "", ApiFactory.AdminPassword)).GetProperty("status").GetBoolean());
+        }
+
+        [Fact]
+        public async Task AP19_TranslatesATextToArabic()
+        {
+            var client = api.CreateClient();
+            var translated = await client.PostAsJsonAsync("api/Appointment/TranslationPlainTextToArabic", new { PlainText = "Your nurse arrives at ten" });
+            Assert.Equal("[ar] Your nurse arrives at ten", await translated.Content.ReadAsStringAsync());
+
+            // the translation endpoint refuses an empty text, and the route answers its error
+            var empty = await client.PostAsJsonAsync("api/Appointment/TranslationPlainTextToArabic", new { PlainText = "" });
+            Assert.Contains("400", JsonDocument.Parse(await empty.Content.ReadAsStringAsync()).RootElement.GetProperty("message").GetString());
+        }
+
+        [Fact]
+        public async Task AServiceStaysSavedWithoutItsZohoItemWhenZohoRefusesTheAccessToken()
+        {
+            api.SetZohoAccessToken("revoked-token", DateTime.Now);
+            string token = await api.AdminToken();
+            var saved = await api.Post("Service/Save", new { ServiceName = "Night watch", PortfolioId = 1, Charge = 300, IsPackage = 0 }, token);
+            Assert.Equal("Service saved successfully.", saved.GetProperty("message").GetString());
+
+            var received = await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray()
+                .Any(r => r.GetProperty("status").GetInt32() == 401 && r.GetProperty("body").GetProperty("name").GetString() == "Night watch"));
+            Assert.Contains(received.GetProperty("requests").EnumerateArray(), r => r.GetProperty("status").GetInt32() == 401);
+            using var db = api.Db();
+            Assert.Null(db.Service.Single(x => x.ServiceName == "Night watch").ZohoServiceId);
+        }
+    }
+}
