@@ -52,7 +52,7 @@ namespace ExternalServices
             });
         }
 
-        // the body of a Books call, or null when its access token is not one this stand-in issued
+        // the body of a Books call, refused (401 answered) when its access token is not one this stand-in issued
         private async Task<(JsonObject body, bool refused)> Authorized(HttpContext context)
         {
             string text = await new StreamReader(context.Request.Body).ReadToEndAsync();
@@ -82,8 +82,9 @@ namespace ExternalServices
             var (body, refused) = await Authorized(context);
             if (refused)
                 return;
-            if (!store.TryGetValue(id, out JsonObject stored))
-                { await NotFound(context, body, kind); return; }
+            JsonObject stored = await Find(context, body, store, kind, id);
+            if (stored == null)
+                return;
             foreach (var field in body)
                 stored[field.Key] = field.Value?.DeepClone();
             stored[kind + "_id"] = id;
@@ -95,8 +96,9 @@ namespace ExternalServices
             var (body, refused) = await Authorized(context);
             if (refused)
                 return;
-            if (!store.TryGetValue(id, out JsonObject stored))
-                { await NotFound(context, body, kind); return; }
+            JsonObject stored = await Find(context, body, store, kind, id);
+            if (stored == null)
+                return;
             await standIn.Answer(context, "zoho", body, 200, new JsonObject { ["code"] = 0, ["message"] = "success", [kind] = stored.DeepClone() });
         }
 
@@ -105,8 +107,9 @@ namespace ExternalServices
             var (body, refused) = await Authorized(context);
             if (refused)
                 return;
-            if (!invoices.TryGetValue(id, out JsonObject invoice))
-                { await NotFound(context, body, "invoice"); return; }
+            JsonObject invoice = await Find(context, body, invoices, "invoice", id);
+            if (invoice == null)
+                return;
             invoice["status"] = "draft";
             await standIn.Answer(context, "zoho", body, 200, new JsonObject { ["code"] = 0, ["message"] = "Status of invoice changed to draft." });
         }
@@ -116,17 +119,21 @@ namespace ExternalServices
             var (body, refused) = await Authorized(context);
             if (refused)
                 return;
-            if (!contacts.ContainsKey(context.Request.Query["contact_id"].ToString()))
-                { await NotFound(context, body, "contact"); return; }
+            if (await Find(context, body, contacts, "contact", context.Request.Query["contact_id"]) == null)
+                return;
             var modes = new JsonArray();
             for (int i = 0; i < paymentModes.Length; i++)
                 modes.Add(new JsonObject { ["payment_mode_id"] = (i + 1).ToString(), ["name"] = paymentModes[i], ["is_default"] = i == 0 });
             await standIn.Answer(context, "zoho", body, 200, new JsonObject { ["code"] = 0, ["message"] = "success", ["payment_modes"] = modes });
         }
 
-        private Task NotFound(HttpContext context, JsonObject body, string kind)
+        // the stored object, or null once 404 is answered
+        private async Task<JsonObject> Find(HttpContext context, JsonObject body, ConcurrentDictionary<string, JsonObject> store, string kind, string id)
         {
-            return standIn.Answer(context, "zoho", body, 404, new JsonObject { ["code"] = 1002, ["message"] = kind + " does not exist." });
+            if (store.TryGetValue(id, out JsonObject stored))
+                return stored;
+            await standIn.Answer(context, "zoho", body, 404, new JsonObject { ["code"] = 1002, ["message"] = kind + " does not exist." });
+            return null;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace DORNEVIO.Helpers
 
         private static MailMessage NewMessage(string to, string cc, string subject, string body, string bcc)
         {
-            var message = new MailMessage { From = new MailAddress(CommonLogic.GetConfiguration()["Mail:Sender"]), Subject = subject, Body = body, IsBodyHtml = true };
+            var message = new MailMessage { Subject = subject, Body = body, IsBodyHtml = true };
             message.To.Add(to);
             if (!string.IsNullOrEmpty(cc))
                 message.CC.Add(cc);
@@ -33,6 +33,7 @@ namespace DORNEVIO.Helpers
         private static void Send(MailMessage message)
         {
             IConfigurationSection mail = CommonLogic.GetConfiguration().GetSection("Mail");
+            message.From = new MailAddress(mail["Sender"]);
             using var client = new SmtpClient(mail["Host"], int.Parse(mail["Port"]))
             {
                 EnableSsl = bool.Parse(mail["EnableSsl"]),

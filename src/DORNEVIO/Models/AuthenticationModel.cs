@@ -89,7 +89,7 @@ namespace DORNEVIO.Models
         {
             try
             {
-                Ret tokenStatus = CheckToken(entity.Token ?? "");
+                Ret tokenStatus = CheckToken(entity.Token);
                 if (!tokenStatus.status)
                 {
                     return tokenStatus;
