@@ -634,7 +634,7 @@ namespace DORNEVIO.Models
                     }
 
                     filename = Path.GetFileNameWithoutExtension(profilephoto.Document.FileName.ToString());
-                    var filepath_db = Path.GetFullPath(@"Uploads\Whatsapp\" + filename + extension)
+                    var filepath_db = Path.GetFullPath(@"Uploads/Whatsapp/" + filename + extension)
                    .Replace(@"~\", "");
                     path_db = Path.GetFullPath(@"Uploads/Whatsapp/")
                    .Replace(@"~\", "");

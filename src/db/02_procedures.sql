@@ -42,3 +42,29 @@ JOIN LabPackageTest p ON p.LabTestId = t.LabTestId
 WHERE p.LabPackageId = @LabPackageId
 ORDER BY t.LabTestName
 GO
+-- a patient: the user with his patient details
+CREATE PROCEDURE PKG_GetPatientDetailsInfo @UserId int
+AS
+SELECT u.UserId, u.UserName, u.Email, u.Mobile, u.alternateMobileNumber, u.DOB, u.Gender, u.Status, u.Image,
+    d.PatientId, d.FamilyHeadId, d.NationalId, d.PatientMRN, d.ZohoReferenceId, d.SSN, d.MaritalStatus, d.AddressType,
+    d.Address1, d.Address2, d.City, d.State, d.Zip, d.Country, d.MotherName, d.EmergencyContact, d.EmergencyPhone,
+    d.HomePhone, d.WorkPhone, d.MobilePhone, d.ContactEmail, d.NationalAddress, d.Cluster, d.NeighbourhodDistric, d.PHC,
+    d.UniqueFamilyIdentifier, d.EmployeementStatus, d.Elgibility, d.HealthInsurance, d.LanguageKnown, d.Profession,
+    d.EducationStatus, d.Height, d.Weight, d.LevelOfActivity, d.EmpType, d.HealthInfo, d.InsuranceCompany
+FROM Users u
+JOIN PatientDetails d ON d.PatientId = u.UserId
+WHERE u.UserId = @UserId
+GO
+-- the family members registered under a family head, newest first
+CREATE PROCEDURE PKG_Get_Patient_Family_Members @UserId int
+AS
+SELECT f.Id, f.FamilyHeadId, f.Relation, f.AddedBy, f.CreatedDate, f.UpdatedDate, m.UserId, m.UserName,
+    a.UserName AS AddedByName, h.UserName AS FamilyHeadName, m.Email, m.Gender, m.Mobile, m.DOB, d.NationalId, m.Status
+FROM UserFamilyMembers f
+JOIN Users m ON m.UserId = f.MemberId
+JOIN Users h ON h.UserId = f.FamilyHeadId
+LEFT JOIN Users a ON a.UserId = f.AddedBy
+LEFT JOIN PatientDetails d ON d.PatientId = f.MemberId
+WHERE f.FamilyHeadId = @UserId
+ORDER BY f.Id DESC
+GO

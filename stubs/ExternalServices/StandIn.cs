@@ -55,7 +55,9 @@ namespace ExternalServices
 
         private static object Mail(SmtpMessage message)
         {
-            MimeMessage mime = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(message.Data)));
+            // netDumbster keeps the lines as sent: a leading dot the client doubled (SMTP transparency) is undone here
+            string data = message.Data.Replace("\r\n..", "\r\n.");
+            MimeMessage mime = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(data)));
             return new
             {
                 From = mime.From.ToString(),

@@ -366,7 +366,7 @@ namespace DORNEVIO.Models
         {
             try
             {
-                List<UserEntity> result = db.Users.Where(x => x.RoleId == 6 && x.Status != "InActive").ToList();
+                List<UserEntity> result = db.Users.Where(x => x.RoleId == 5 && x.Status != "InActive").ToList();
                 if (result == null)
                 {
                     Ret res1 = new Ret
@@ -857,7 +857,7 @@ namespace DORNEVIO.Models
                         }
 
 
-                        SaveNotifications("Patient Registration", "Your profile is created successfully", "New profile is created with user name : " + entity.UserName, entity.UserId, "");
+                        SaveNotifications("Patient Registration", "Your profile is created successfully", "New profile is created with user name : " + entity.UserName, userEntity.UserId, "");
 
                         CommonLogic cmL = new CommonLogic();
                         ConfigKeyInfo cfgKeys = cmL.getConfigValues();
