@@ -50,6 +50,22 @@ namespace Dornevio.Tests
             return value;
         }
 
+        // the mails that reached the stand-in for the address; the program sends most on a thread of their own, so this
+        // waits until there are atLeast of them (10 s at most)
+        public async Task<List<JsonElement>> MailsTo(string address, int atLeast = 0)
+        {
+            var received = await Until(Received, x => x.GetProperty("mails").EnumerateArray().Count(m => m.GetProperty("to")[0].GetString() == address) >= atLeast);
+            return received.GetProperty("mails").EnumerateArray().Where(m => m.GetProperty("to")[0].GetString() == address).ToList();
+        }
+
+        // the texts of the WhatsApp messages that reached the Twilio stand-in for a mobile number as stored (no country code)
+        public async Task<List<string>> WhatsappTo(string mobile)
+        {
+            return (await Received()).GetProperty("requests").EnumerateArray()
+                .Where(x => x.GetProperty("service").GetString() == "twilio" && x.GetProperty("body").GetProperty("To").GetString() == "whatsapp:+966" + mobile)
+                .Select(x => x.GetProperty("body").GetProperty("Body").GetString()).ToList();
+        }
+
         public void SetZohoAccessToken(string accessToken, DateTime tokenValidTime)
         {
             using var db = Db();
@@ -73,12 +89,21 @@ namespace Dornevio.Tests
 
         public async Task<JsonElement> Post(string path, object body, string token = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/" + path) { Content = JsonContent.Create(body) };
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/" + path) { Content = body as HttpContent ?? JsonContent.Create(body) };
             if (token != null)
                 request.Headers.TryAddWithoutValidation("Authorization", token);
             var response = await CreateClient().SendAsync(request);
             response.EnsureSuccessStatusCode();
             return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        }
+
+        // a multipart form with the fields and one small file, as the upload routes take it
+        public async Task<JsonElement> Upload(string path, Dictionary<string, string> fields, string fileField, string fileName, string token)
+        {
+            var form = new MultipartFormDataContent { { new ByteArrayContent([1, 2, 3]), fileField, fileName } };
+            foreach (var field in fields)
+                form.Add(new StringContent(field.Value), field.Key);
+            return await Post(path, form, token);
         }
 
         public async Task<JsonElement> Login(string email, string mobile, string password)

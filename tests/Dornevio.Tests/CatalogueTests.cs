@@ -1,6 +1,5 @@
 using DORNEVIO.Entities;
 using Microsoft.EntityFrameworkCore;
-using System.Net.Http.Headers;
 using System.Text.Json;
 
 namespace Dornevio.Tests
@@ -22,14 +21,7 @@ namespace Dornevio.Tests
 
         private async Task<JsonElement> Upload(string path, int id, string token)
         {
-            var form = new MultipartFormDataContent { { new StringContent(id.ToString()), "Id" } };
-            var file = new ByteArrayContent([1, 2, 3]);
-            file.Headers.ContentType = new MediaTypeHeaderValue("image/png");
-            form.Add(file, "Image", "picture.png");
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/" + path) { Content = form };
-            request.Headers.TryAddWithoutValidation("Authorization", token);
-            var response = await api.CreateClient().SendAsync(request);
-            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+            return await api.Upload(path, new() { ["Id"] = id.ToString() }, "Image", "picture.png", token);
         }
 
         [Fact]
@@ -73,8 +65,9 @@ namespace Dornevio.Tests
                 Assert.Equal(refresh.GetProperty("answer").GetProperty("access_token").GetString(), db.ZohoAuthentication.Single().AccessToken);
 
             await api.Post("Service/Save", new { ServiceId = serviceId, ServiceName = "Wound dressing", PortfolioId = portfolioId, Charge = 175, IsPackage = 0 }, token);
-            var update = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(r => r.GetProperty("method").GetString() == "PUT")))
-                .GetProperty("requests").EnumerateArray().Single(r => r.GetProperty("method").GetString() == "PUT");
+            Func<JsonElement, bool> itemUpdate = r => r.GetProperty("method").GetString() == "PUT" && r.GetProperty("path").GetString().StartsWith("/books/v3/items/");
+            var update = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(itemUpdate)))
+                .GetProperty("requests").EnumerateArray().Single(itemUpdate);
             Assert.StartsWith("/books/v3/items/" + itemId + "?", update.GetProperty("path").GetString());
             Assert.Equal(200, update.GetProperty("status").GetInt32());
             Assert.Equal(175, update.GetProperty("body").GetProperty("rate").GetDecimal());

@@ -9,11 +9,6 @@ namespace Dornevio.Tests
     [Collection("api")]
     public class MessagesAndBillingTests(ApiFactory api)
     {
-        private async Task<IEnumerable<JsonElement>> MailsTo(string address)
-        {
-            return (await api.Received()).GetProperty("mails").EnumerateArray().Where(x => x.GetProperty("to")[0].GetString() == address);
-        }
-
         [Fact]
         public async Task A3_MailsASetPasswordLinkWhoseTokenSetsThePassword()
         {
@@ -26,7 +21,7 @@ namespace Dornevio.Tests
 
             var sent = await api.Post("Authentication/SendForgotPasswordMail", new { ServerName = "https://portal.example/set-password", Email = email });
             Assert.Equal("Mail sent successfully.", sent.GetProperty("message").GetString());
-            var mail = Assert.Single(await MailsTo("forgetful.nurse@dornevio.example"));
+            var mail = Assert.Single(await api.MailsTo("forgetful.nurse@dornevio.example"));
             string link = Regex.Match(mail.GetProperty("body").GetString(), "https://portal.example/set-password\\?token=([^<]+)").Groups[1].Value;
 
             var set = await api.Post("Authentication/SetPassword", new { Token = Uri.UnescapeDataString(link), Password = "Fresh@123" });
@@ -41,7 +36,7 @@ namespace Dornevio.Tests
             string unknown = CommonLogic.Encrypt("nobody@dornevio.example");
             var refused = await api.Post("Authentication/SendForgotPasswordMail", new { ServerName = "https://portal.example/set-password", Email = unknown });
             Assert.False(refused.GetProperty("status").GetBoolean());
-            Assert.Empty(await MailsTo("nobody@dornevio.example"));
+            Assert.Empty(await api.MailsTo("nobody@dornevio.example"));
 
             var forged = await api.Post("Authentication/SetPassword", new { Token = "abc.def.ghi", Password = "Taken@123" });
             Assert.False(forged.GetProperty("status").GetBoolean());
