@@ -1,17 +1,13 @@
 using DORNEVIO.Entities;
-using DORNEVIO.Helpers;
 using DORNEVIO.Models;
 using Microsoft.AspNetCore.Mvc;
-using Serilog;
-using System.Runtime.CompilerServices;
 
 namespace DORNEVIO.Controllers
 {
     [Route("api/[controller]")]
     [ApiController]
-    public class PatientController : Controller
+    public class PatientController : CheckedController
     {
-        MasterModel masterModel = new MasterModel();
         PatientModel model = new PatientModel();
 
         [HttpPost]
@@ -69,24 +65,5 @@ namespace DORNEVIO.Controllers
         [HttpPost]
         [Route("GetPatientFamilyMembers")]
         public IActionResult GetPatientFamilyMembers(OnlyId onlyid) => Checked(jwtData => model.GetPatientFamilyMembers(onlyid.Id));
-
-        // the token and access check and the answer every route here shares
-        private IActionResult Checked(Func<JWT.JwtStatus, Ret> job, [CallerMemberName] string route = "")
-        {
-            try
-            {
-                string token = (string)this.Request.Headers["Authorization"];
-                Ret tokenStatus = masterModel.CheckToken(token);
-                Ret accessStatus = masterModel.CheckAceess(true);
-
-                Ret res = tokenStatus.IstokenExpired == true ? tokenStatus : accessStatus.status ? job(tokenStatus.data) : accessStatus;
-                return this.Ok(new { status = res.status, IstokenExpired = tokenStatus.IstokenExpired.GetValueOrDefault(), message = res.message, data = res.data });
-            }
-            catch (Exception ex)
-            {
-                Log.Information(route + " at " + DateTime.Now + " message " + ex.Message);
-                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
-            }
-        }
     }
 }
