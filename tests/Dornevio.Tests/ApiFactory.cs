@@ -66,6 +66,16 @@ namespace Dornevio.Tests
                 .Select(x => x.GetProperty("body").GetProperty("Body").GetString()).ToList();
         }
 
+        // the Zoho contact id the program stores for a patient once Zoho has answered (it does not wait for that)
+        public async Task<string> ZohoContactOf(int patientId)
+        {
+            return await Until(() =>
+            {
+                using var db = Db();
+                return Task.FromResult(db.PatientDetails.Single(x => x.PatientId == patientId).ZohoReferenceId);
+            }, x => x != null);
+        }
+
         public void SetZohoAccessToken(string accessToken, DateTime tokenValidTime)
         {
             using var db = Db();

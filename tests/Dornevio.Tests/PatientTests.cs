@@ -39,7 +39,7 @@ namespace Dornevio.Tests
                 Assert.Contains(db.Notifications, x => x.UserId == id && x.Type == "Patient Registration");
             Assert.True((await api.Login(CommonLogic.Encrypt("amina.p1@example.org"), "", "Test@123")).GetProperty("status").GetBoolean());
 
-            string contactId = await ApiFactory.Until(() => Task.FromResult(api.Db().PatientDetails.Single(x => x.PatientId == id).ZohoReferenceId), x => x != null);
+            string contactId = await api.ZohoContactOf(id);
             Assert.NotNull(contactId);
             var update = await api.Post("Patient/PatientSave", new
             {

@@ -64,7 +64,7 @@ namespace Dornevio.Tests
             int id = login.GetProperty("data").GetProperty("Id").GetInt32();
             Assert.Equal("Patient Portal Access", (await api.MailsTo("yusuf.u2@example.org", 1))[0].GetProperty("subject").GetString());
             Assert.Contains("YUS197507", Assert.Single(await api.WhatsappTo("5553000201")));
-            string contactId = await ApiFactory.Until(() => Task.FromResult(api.Db().PatientDetails.Single(x => x.PatientId == id).ZohoReferenceId), x => x != null);
+            string contactId = await api.ZohoContactOf(id);
             var contact = (await api.Received()).GetProperty("requests").EnumerateArray()
                 .Single(x => x.GetProperty("answer").TryGetProperty("contact", out var c) && c.GetProperty("contact_id").GetString() == contactId);
             Assert.Equal("Yusuf Karim", contact.GetProperty("body").GetProperty("contact_name").GetString());
