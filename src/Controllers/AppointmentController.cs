@@ -1239,6 +1239,90 @@ public class AppointmentController : ControllerBase
 	}
 	
 	[HttpPost]
+	[Route("SaveAppointmentVitals")]
+	public IActionResult SaveAppointmentVitals(AppointmentVitalsEntity entity)
+	{
+		try
+		{
+			string token = Request.Headers["authorization"];
+			var tokenstatus = masterModel.CheckToken(token);
+			Ret ret = tokenstatus.IstokenExpired == true || tokenstatus.status == false ? tokenstatus : model.SaveAppointmentVitals(entity);
+
+			return Ok(new
+			{
+				status = ret.status,
+				IsTokenExpired = tokenstatus.IstokenExpired == true,
+				message = ret.message,
+				data = ret.data
+			});
+		}
+		catch (Exception ex)
+		{
+			return Ok(new
+			{
+				status = "Error",
+				message = "Failed to load data. Error: " + ex.InnerException
+			});
+		}
+	}
+
+	[HttpPost]
+	[Route("SaveAppointmentAllergies")]
+	public IActionResult SaveAppointmentAllergies(AppointmentCollection entity)
+	{
+		try
+		{
+			string token = Request.Headers["authorization"];
+			var tokenstatus = masterModel.CheckToken(token);
+			Ret ret = tokenstatus.IstokenExpired == true || tokenstatus.status == false ? tokenstatus : model.SaveAppointmentAllergies(entity);
+
+			return Ok(new
+			{
+				status = ret.status,
+				IsTokenExpired = tokenstatus.IstokenExpired == true,
+				message = ret.message,
+				data = ret.data
+			});
+		}
+		catch (Exception ex)
+		{
+			return Ok(new
+			{
+				status = "Error",
+				message = "Failed to load data. Error: " + ex.InnerException
+			});
+		}
+	}
+
+	[HttpPost]
+	[Route("SaveAppointmentCarePlan")]
+	public IActionResult SaveAppointmentCarePlan(AppointmentCarePlanEntity entity)
+	{
+		try
+		{
+			string token = Request.Headers["authorization"];
+			var tokenstatus = masterModel.CheckToken(token);
+			Ret ret = tokenstatus.IstokenExpired == true || tokenstatus.status == false ? tokenstatus : model.SaveAppointmentCarePlan(entity, tokenstatus.data);
+
+			return Ok(new
+			{
+				status = ret.status,
+				IsTokenExpired = tokenstatus.IstokenExpired == true,
+				message = ret.message,
+				data = ret.data
+			});
+		}
+		catch (Exception ex)
+		{
+			return Ok(new
+			{
+				status = "Error",
+				message = "Failed to load data. Error: " + ex.InnerException
+			});
+		}
+	}
+
+	[HttpPost]
 	[Route("TranslationPlainTextToArabic")]
 	public IActionResult TranslationPlainToArabic(TranslateEntity translateEntity)
 	{

@@ -3,7 +3,7 @@
 //  - hand EF a command that accepts any provider's DbParameter (e.g. SqlClient's SqlParameter),
 //  - keep "CREATE PROCEDURE name @a int, ... AS body" batches in the table __StandInProcedures of the SQLite file,
 //  - run "exec name @x,@y" by executing the stored body with the arguments bound by position,
-//  - register the few T-SQL built-ins the bodies use (GETDATE) as SQLite functions on every connection opened.
+//  - register the few T-SQL built-ins the bodies use (GETDATE, FORMAT of a date) as SQLite functions on every connection opened.
 // Any other SQL passes through untouched.
 
 using System.Data.Common;
@@ -41,6 +41,7 @@ internal sealed class StandInConnectionInterceptor : DbConnectionInterceptor
     private static void AddBuiltIns(SqliteConnection connection)
     {
         connection.CreateFunction("GETDATE", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture));
+        connection.CreateFunction("FORMAT", (string value, string format) => DateTime.Parse(value, CultureInfo.InvariantCulture).ToString(format, CultureInfo.InvariantCulture));
     }
 }
 

@@ -353,7 +353,7 @@ namespace DORNEVIO.Models
                 Ret clsRes = new Ret
                 {
                     status = true,
-                    message = SaveSuccessMessage(entity.AppointmentCarePlanId, "Appointment CarePlan")
+                    message = SaveSuccessMessage(exist == null ? 0 : exist.AppointmentCarePlanId, "Appointment CarePlan")
                 };
                 return clsRes;
             }
@@ -1621,7 +1621,7 @@ namespace DORNEVIO.Models
                                 .FromSqlRaw("exec hth_CancelAppointments @appointmentId,@CancelationReason", appointmentId, cancelationReason)
                                 .ToList();
 
-                if (res == null)
+                if (res == null || res.Count == 0)
                 {
                     return new Ret
                     {
@@ -1907,29 +1907,255 @@ namespace DORNEVIO.Models
             }
         }
 
+        #region "Mail an appointment's patient or clinician"
+        private void MailTo(UserEntity user, string subject, string body)
+        {
+            if (!string.IsNullOrEmpty(user.Email))
+            {
+                Thread t = new Thread(() => sendemail(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(user.Email)), subject, body));
+                t.Start();
+            }
+        }
+        #endregion
+
         public Ret SaveAppointment(AppointmentEntity entity, JWT.JwtStatus jwData)
         {
-            throw new NotImplementedException("Booking comes with the appointments issue.");
+            try
+            {
+                string strmsg = SaveSuccessMessage(entity.AppointmentId, "Appointment");
+                if (entity.AppointmentId == 0)
+                {
+                    if (entity.PatientId == 0)
+                        entity.PatientId = jwData.UserId;
+                    UserEntity patient = db.Users.Where(x => x.UserId == entity.PatientId).FirstOrDefault();
+                    string patientName = patient.UserName;
+
+                    entity.AddedBy = jwData.UserId;
+                    entity.CreatedDate = DateTime.Now;
+                    db.Appointments.Add(entity);
+                    db.SaveChanges();
+
+                    invoice.SaveInvoice(entity);
+
+                    string portfolioName = db.Portfolio.Where(x => x.PortfolioId == entity.PortfolioId).Select(x => x.PortfolioName).FirstOrDefault();
+                    MailTo(patient, "Appointment Request", MailContentForAppointmentConsent(patientName, entity.AppointmentId, entity.TotalAppointmentCost ?? 0, entity.PaymentType, portfolioName));
+                    SaveNotifications("Appointment", "Your appointment request is created successfully.", "Appointment request is created for " + patientName + ".", entity.PatientId, "");
+                }
+                else
+                {
+                    AppointmentEntity exist = db.Appointments.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+                    exist.ServiceId = entity.ServiceId;
+                    exist.PortfolioId = entity.PortfolioId;
+                    exist.TeleConsultation = entity.TeleConsultation;
+                    exist.PreferredDate = entity.PreferredDate;
+                    exist.PreferredTime = entity.PreferredTime;
+                    exist.PreferredGender = entity.PreferredGender;
+                    exist.Address = entity.Address;
+                    exist.Lat = entity.Lat;
+                    exist.Lng = entity.Lng;
+                    exist.PaymentType = entity.PaymentType;
+                    exist.AppointmentCost = entity.AppointmentCost;
+                    exist.TotalAppointmentCost = entity.TotalAppointmentCost;
+                    exist.UpdatedDate = DateTime.Now;
+                    db.SaveChanges();
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = strmsg,
+                    data = entity.AppointmentId
+                };
+            }
+            catch (Exception ex)
+            {
+                Log.Information("Save appointment at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
         }
 
         public Ret GetById(int Id)
         {
-            throw new NotImplementedException("Reading an appointment comes with the appointments issue.");
+            try
+            {
+                SqlParameter AppointmentId = new SqlParameter("@AppointmentId", Id);
+
+                AllAppointmentInfo res = db.hth_GetAllAppointmentsByRole
+                                .FromSqlRaw("SELECT * FROM AppointmentInfo WHERE AppointmentId = @AppointmentId", AppointmentId)
+                                .AsEnumerable().FirstOrDefault();
+                if (res == null)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = NoDataMessage(),
+                        data = new { }
+                    };
+                }
+
+                var res2 = db.AppointmentResources.Where(x => x.AppointmentId == Id).Join(db.Users, a => a.ClinicianId, b => b.UserId, (a, b) => new
+                {
+                    a.Id,
+                    a.AppointmentId,
+                    a.ClinicianId,
+                    ClinicianName = b.UserName
+                }).OrderBy(x => x.Id).ToList();
+
+                return new Ret
+                {
+                    status = true,
+                    message = FetchMessage(res, "Appointment"),
+                    data = new { res, res2 }
+                };
+            }
+            catch (Exception ex)
+            {
+                return new Ret
+                {
+                    status = false,
+                    message = NoDataMessage()
+                };
+            }
         }
 
         public Ret UpdateTiming(updateTimingEntity entity, JWT.JwtStatus jwData)
         {
-            throw new NotImplementedException("Rescheduling comes with the appointments issue.");
+            try
+            {
+                AppointmentEntity appointment = db.Appointments.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+                appointment.StartTime = entity.startTime;
+                appointment.EndTime = entity.endTime;
+                appointment.UpdatedDate = DateTime.Now;
+                db.SaveChanges();
+
+                DateTime start = Convert.ToDateTime(entity.startTime);
+                string date = start.ToString("yyyy-MM-dd");
+                string time = start.ToString("hh:mm tt");
+                UserEntity patient = db.Users.Where(x => x.UserId == appointment.PatientId).FirstOrDefault();
+                MailTo(patient, "Appointment Rescheduled", MailContentForAppointmentTimeChangeForPatient(patient.UserName, date, time, appointment.TeleConsultation, appointment.AppointmentId));
+                foreach (UserEntity clinician in db.AppointmentResources.Where(x => x.AppointmentId == appointment.AppointmentId).Join(db.Users, a => a.ClinicianId, b => b.UserId, (a, b) => b).ToList())
+                {
+                    MailTo(clinician, "Appointment Rescheduled", MailContentForAppointmentTimeChangeForPhy(clinician.UserName, patient.UserName, date, time, appointment.TeleConsultation, appointment.AppointmentId));
+                }
+                SaveNotifications("Appointment", "Your appointment is rescheduled to " + date + " at " + time + ".", "Appointment of " + patient.UserName + " is rescheduled to " + date + " at " + time + ".", appointment.PatientId, "");
+
+                return new Ret
+                {
+                    status = true,
+                    message = "Appointment rescheduled successfully."
+                };
+            }
+            catch (Exception ex)
+            {
+                Log.Information("Reschedule appointment at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
         }
 
         public Ret AddAppointmentResources(AppointmentResourceInfo entity, JWT.JwtStatus jwData)
         {
-            throw new NotImplementedException("Assigning resources comes with the appointments issue.");
+            try
+            {
+                AppointmentEntity appointment = db.Appointments.Where(x => x.AppointmentId == entity.AppointmentId).FirstOrDefault();
+                appointment.StartTime = entity.StartTime;
+                appointment.EndTime = entity.EndTime;
+                appointment.DriverId = entity.DriverId;
+                appointment.Status = entity.Status;
+                appointment.AdditionalCharges = entity.AdditionalCharges;
+                appointment.AdditionalChargesReason = entity.AdditionalChargesReason;
+                appointment.TotalAppointmentCost = (appointment.AppointmentCost ?? 0) + (entity.AdditionalCharges ?? 0);
+                appointment.UpdatedDate = DateTime.Now;
+
+                List<AppointmentResourcesEntity> assigned = db.AppointmentResources.Where(x => x.AppointmentId == entity.AppointmentId).ToList();
+                List<int> newClinicianIds = entity.Resources.Select(x => x.ClinicianId).Except(assigned.Select(x => x.ClinicianId)).ToList();
+                db.AppointmentResources.RemoveRange(assigned);
+                db.AppointmentResources.AddRange(entity.Resources.Select(x => new AppointmentResourcesEntity { AppointmentId = entity.AppointmentId, ClinicianId = x.ClinicianId }));
+                db.SaveChanges();
+
+                DateTime start = Convert.ToDateTime(entity.StartTime);
+                string date = start.ToString("yyyy-MM-dd");
+                string time = start.ToString("hh:mm tt");
+                UserEntity patient = db.Users.Where(x => x.UserId == appointment.PatientId).FirstOrDefault();
+                List<UserEntity> clinicians = db.Users.Where(x => entity.Resources.Select(r => r.ClinicianId).Contains(x.UserId)).ToList();
+                MailTo(patient, "Appointment Confirmed", MailContentForBooked(patient.UserName, string.Join(", ", clinicians.Select(x => x.UserName)), date, time, "appointment booking", appointment.TeleConsultation, appointment.AppointmentId));
+                foreach (UserEntity clinician in clinicians.Where(x => newClinicianIds.Contains(x.UserId)))
+                {
+                    MailTo(clinician, "New Appointment", MailContentForPhysicianChange(patient.UserName, clinician.UserName, date, time, appointment.TeleConsultation, appointment.AppointmentId));
+                }
+
+                return new Ret
+                {
+                    status = true,
+                    message = "Appointment resources saved successfully."
+                };
+            }
+            catch (Exception ex)
+            {
+                Log.Information("Appointment resources at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
         }
 
+        // PKG_CREATE_APPOINTMENTS_FOR_PACKAGE's work, done here: reading the booking's JSON and adding days to a date can't be written in SQL that both SQL Server and its stand-in run.
+        // jsonString is the booking (an appointment with PackageId, PreferredDate the package's first day); each service of the package becomes an appointment on its VisitDay (day 1 = PreferredDate).
         public Ret SavePackageAppointmentado(PackageAppointment entity, JWT.JwtStatus jwData)
         {
-            throw new NotImplementedException("Package booking comes with the appointments issue.");
+            try
+            {
+                string booking = entity.jsonString.ToString();
+                int packageId = Newtonsoft.Json.JsonConvert.DeserializeObject<AppointmentEntity>(booking).PackageId.Value;
+                List<AppointmentEntity> appointments = db.PackageServices.Where(x => x.PackageId == packageId).OrderBy(x => x.id).ToList().Select(x =>
+                {
+                    AppointmentEntity appointment = Newtonsoft.Json.JsonConvert.DeserializeObject<AppointmentEntity>(booking);
+                    appointment.ServiceId = x.ServiceId;
+                    appointment.TeleConsultation = x.TeleConsultation;
+                    appointment.PreferredDate = Convert.ToDateTime(appointment.PreferredDate).AddDays(Convert.ToInt32(x.VisitDay) - 1).ToString("yyyy-MM-dd");
+                    appointment.PatientId = appointment.PatientId == 0 ? jwData.UserId : appointment.PatientId;
+                    appointment.AddedBy = jwData.UserId;
+                    appointment.CreatedDate = DateTime.Now;
+                    return appointment;
+                }).ToList();
+
+                if (appointments.Count == 0)
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = NoDataMessage()
+                    };
+                }
+
+                db.Appointments.AddRange(appointments);
+                db.SaveChanges();
+
+                return new Ret
+                {
+                    status = true,
+                    message = SaveSuccessMessage(0, "Package Appointments"),
+                    data = appointments.Select(x => x.AppointmentId).ToList()
+                };
+            }
+            catch (Exception ex)
+            {
+                Log.Information("Package appointments at " + DateTime.Now.ToString() + " message " + ex.Message.ToString());
+                return new Ret
+                {
+                    status = false,
+                    message = FailedSaveMessage()
+                };
+            }
         }
     }
 }
