@@ -1,4 +1,5 @@
 using DORNEVIO.Entities;
+using DORNEVIO.Helpers;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using System.Net.Http.Json;
@@ -124,6 +125,42 @@ namespace Dornevio.Tests
         public async Task<string> AdminToken()
         {
             return "Bearer " + (await Login(AdminEmail, "", AdminPassword)).GetProperty("data").GetProperty("Token").GetString();
+        }
+
+        public static object NewPatientEntity(string name, string email, string mobile)
+        {
+            return new
+            {
+                UserId = 0, RoleId = 5, UserName = name, Email = CommonLogic.Encrypt(email), Mobile = CommonLogic.Encrypt(mobile), DOB = "1958-04-12",
+                Gender = "Female", NationalId = "10" + mobile, City = "Riyadh", PatientAddress = new { Address = "12 Olaya St", City = "Riyadh" }
+            };
+        }
+
+        // a patient registered by the administrator, with password Test@123
+        public async Task<int> NewPatient(string token, string name, string email, string mobile)
+        {
+            var saved = await Post("Patient/PatientSave", NewPatientEntity(name, email, mobile), token);
+            Assert.Equal("Patient saved successfully.", saved.GetProperty("message").GetString());
+            return saved.GetProperty("data").GetProperty("UserId").GetInt32();
+        }
+
+        // a staff user (a clinician, role 3) of one portfolio, with password Test@123
+        public async Task<int> NewClinician(string token, string name, string email, string mobile, int portfolioId = 0)
+        {
+            var portfolios = portfolioId == 0 ? new object[0] : [new { PortfolioId = portfolioId }];
+            var saved = await Post("User/Save", new
+            {
+                UserId = 0, UserName = name, Email = CommonLogic.Encrypt(email), Mobile = CommonLogic.Encrypt(mobile), DOB = "1984-02-20", Gender = "Female", RoleId = 3,
+                clinicianPortfolios = portfolios
+            }, token);
+            Assert.Equal("User saved successfully.", saved.GetProperty("message").GetString());
+            using var db = Db();
+            return db.Users.Single(x => x.Email == CommonLogic.Encrypt(email)).UserId;
+        }
+
+        public async Task<string> TokenOf(string email, string password)
+        {
+            return (await Login(CommonLogic.Encrypt(email), "", password)).GetProperty("data").GetProperty("Token").GetString();
         }
     }
 

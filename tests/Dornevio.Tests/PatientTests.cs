@@ -5,29 +5,12 @@ namespace Dornevio.Tests
     [Collection("api")]
     public class PatientTests(ApiFactory api)
     {
-        private static object NewPatientEntity(string name, string email, string mobile)
-        {
-            return new
-            {
-                UserId = 0, RoleId = 5, UserName = name, Email = CommonLogic.Encrypt(email), Mobile = CommonLogic.Encrypt(mobile), DOB = "1958-04-12",
-                Gender = "Female", NationalId = "10" + mobile, City = "Riyadh", PatientAddress = new { Address = "12 Olaya St", City = "Riyadh" }
-            };
-        }
-
-        // a patient registered by the administrator, with password Test@123
-        private async Task<int> NewPatient(string token, string name, string email, string mobile)
-        {
-            var saved = await api.Post("Patient/PatientSave", NewPatientEntity(name, email, mobile), token);
-            Assert.Equal("Patient saved successfully.", saved.GetProperty("message").GetString());
-            return saved.GetProperty("data").GetProperty("UserId").GetInt32();
-        }
-
         [Fact]
         public async Task P1_RegistersAndUpdatesAPatientWithZohoCustomerMailWhatsappAndNotification()
         {
             api.SetZohoAccessToken("expired-token", DateTime.Now.AddHours(-2));
             string token = await api.AdminToken();
-            int id = await NewPatient(token, "Amina Haddad", "amina.p1@example.org", "5552000101");
+            int id = await api.NewPatient(token, "Amina Haddad", "amina.p1@example.org", "5552000101");
 
             var mail = Assert.Single(await api.MailsTo("amina.p1@example.org", 1));
             Assert.Equal("Patient Portal Access:", mail.GetProperty("subject").GetString());
@@ -62,7 +45,7 @@ namespace Dornevio.Tests
         public async Task P2_PatientInformationAndThePatientList()
         {
             string token = await api.AdminToken();
-            int id = await NewPatient(token, "Bilal Nasser", "bilal.p2@example.org", "5552000201");
+            int id = await api.NewPatient(token, "Bilal Nasser", "bilal.p2@example.org", "5552000201");
 
             var info = (await api.Post("Patient/GetAllPatientinfo", new { Id = id }, token)).GetProperty("data");
             var patient = info.GetProperty("PatientInfo")[0];
@@ -83,7 +66,7 @@ namespace Dornevio.Tests
         public async Task P3_ResendsTheRegistrationMail()
         {
             string token = await api.AdminToken();
-            int id = await NewPatient(token, "Hala Saad", "hala.p3@example.org", "5552000301");
+            int id = await api.NewPatient(token, "Hala Saad", "hala.p3@example.org", "5552000301");
             await api.MailsTo("hala.p3@example.org", 1);
 
             var sent = await api.Post("Patient/SendPatientRegistrationMail", new { Id = id }, token);
@@ -98,7 +81,7 @@ namespace Dornevio.Tests
         public async Task P4_VitalsNewestFirst()
         {
             string token = await api.AdminToken();
-            int id = await NewPatient(token, "Omar Fares", "omar.p4@example.org", "5552000401");
+            int id = await api.NewPatient(token, "Omar Fares", "omar.p4@example.org", "5552000401");
             await api.Post("Patient/SavePatientVitals", new { PatientId = id, BP = "140/90", Pulse = "80" }, token);
             var saved = await api.Post("Patient/SavePatientVitals", new { PatientId = id, BP = "130/85", BPValue = 130, BMI = 27.3, Pulse = "72" }, token);
             Assert.Equal("Patient Vitals saved successfully.", saved.GetProperty("message").GetString());
@@ -112,7 +95,7 @@ namespace Dornevio.Tests
         public async Task P5_AddsAndUpdatesAnAddress()
         {
             string token = await api.AdminToken();
-            int id = await NewPatient(token, "Nour Ali", "nour.p5@example.org", "5552000501");
+            int id = await api.NewPatient(token, "Nour Ali", "nour.p5@example.org", "5552000501");
             var added = await api.Post("Patient/SavePatientAddress", new { PatientId = id, AddressType = "Work", City = "Riyadh", Address = "King Fahd Rd 9" }, token);
             Assert.Equal("Patient Address saved successfully.", added.GetProperty("message").GetString());
             int addressId = added.GetProperty("data").GetProperty("PatientAddressId").GetInt32();
@@ -143,7 +126,7 @@ namespace Dornevio.Tests
         public async Task P7_NotesWithTheirAuthor()
         {
             string token = await api.AdminToken();
-            int id = await NewPatient(token, "Reem Taha", "reem.p7@example.org", "5552000701");
+            int id = await api.NewPatient(token, "Reem Taha", "reem.p7@example.org", "5552000701");
             var saved = await api.Post("Patient/SavePatientNote", new { PatientId = id, PatientNote = "Prefers morning visits." }, token);
             Assert.Equal("Patient Note saved successfully.", saved.GetProperty("message").GetString());
             await api.Post("Patient/SavePatientNote", new { PatientId = id, PatientNote = "Daughter present at visits." }, token);
@@ -160,7 +143,7 @@ namespace Dornevio.Tests
         public async Task P8_FamilyMembersOfAFamilyHead()
         {
             string token = await api.AdminToken();
-            int head = await NewPatient(token, "Karim Haddad", "karim.p8@example.org", "5552000801");
+            int head = await api.NewPatient(token, "Karim Haddad", "karim.p8@example.org", "5552000801");
             await api.MailsTo("karim.p8@example.org", 1);
             var member = new
             {
@@ -190,7 +173,7 @@ namespace Dornevio.Tests
         public async Task H2_NotificationsAreListedAndMarkedRead()
         {
             string admin = await api.AdminToken();
-            int id = await NewPatient(admin, "Salma Odeh", "salma.h2@example.org", "5552000901");
+            int id = await api.NewPatient(admin, "Salma Odeh", "salma.h2@example.org", "5552000901");
             string token = (await api.Login(CommonLogic.Encrypt("salma.h2@example.org"), "", "Test@123")).GetProperty("data").GetProperty("Token").GetString();
 
             // a patient sees only his own, the administrator every patient's
@@ -212,11 +195,11 @@ namespace Dornevio.Tests
         public async Task ThePatientModelsRefuseADuplicateEmailOrMobile()
         {
             string token = await api.AdminToken();
-            int head = await NewPatient(token, "Ziad Amin", "ziad.dup@example.org", "5552001001");
+            int head = await api.NewPatient(token, "Ziad Amin", "ziad.dup@example.org", "5552001001");
 
-            var sameEmail = await api.Post("Patient/PatientSave", NewPatientEntity("Ziad Copy", "ziad.dup@example.org", "5552001002"), token);
+            var sameEmail = await api.Post("Patient/PatientSave", ApiFactory.NewPatientEntity("Ziad Copy", "ziad.dup@example.org", "5552001002"), token);
             Assert.Equal("User already exist with this email.", sameEmail.GetProperty("message").GetString());
-            var sameMobile = await api.Post("Patient/PatientSave", NewPatientEntity("Ziad Copy", "ziad.copy@example.org", "5552001001"), token);
+            var sameMobile = await api.Post("Patient/PatientSave", ApiFactory.NewPatientEntity("Ziad Copy", "ziad.copy@example.org", "5552001001"), token);
             Assert.Equal("User already exist with this mobile.", sameMobile.GetProperty("message").GetString());
             var member = await api.Post("Patient/SavePatientFamilyMembers", new { FamilyHeadId = head, Relation = "Son", UserName = "Sami Amin", Mobile = CommonLogic.Encrypt("5552001001"), DOB = "2001-01-01" }, token);
             Assert.Equal("User already exist with this mobile.", member.GetProperty("message").GetString());

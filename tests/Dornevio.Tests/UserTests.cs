@@ -5,30 +5,11 @@ namespace Dornevio.Tests
     [Collection("api")]
     public class UserTests(ApiFactory api)
     {
-        // a staff user (a clinician, role 3) of one portfolio, with password Test@123
-        private async Task<int> NewClinician(string token, string name, string email, string mobile, int portfolioId = 0)
-        {
-            var portfolios = portfolioId == 0 ? new object[0] : [new { PortfolioId = portfolioId }];
-            var saved = await api.Post("User/Save", new
-            {
-                UserId = 0, UserName = name, Email = CommonLogic.Encrypt(email), Mobile = CommonLogic.Encrypt(mobile), DOB = "1984-02-20", Gender = "Female", RoleId = 3,
-                clinicianPortfolios = portfolios
-            }, token);
-            Assert.Equal("User saved successfully.", saved.GetProperty("message").GetString());
-            using var db = api.Db();
-            return db.Users.Single(x => x.Email == CommonLogic.Encrypt(email)).UserId;
-        }
-
-        private async Task<string> TokenOf(string email, string password)
-        {
-            return (await api.Login(CommonLogic.Encrypt(email), "", password)).GetProperty("data").GetProperty("Token").GetString();
-        }
-
         [Fact]
         public async Task U1_SavesAStaffUserWithCredentialsByMailAndWhatsapp()
         {
             string token = await api.AdminToken();
-            int id = await NewClinician(token, "Rana Saleh", "rana.u1@example.org", "5553000101");
+            int id = await api.NewClinician(token, "Rana Saleh", "rana.u1@example.org", "5553000101");
 
             var mail = Assert.Single(await api.MailsTo("rana.u1@example.org", 1));
             Assert.Equal("User Registration", mail.GetProperty("subject").GetString());
@@ -36,7 +17,7 @@ namespace Dornevio.Tests
             var whatsapp = await api.WhatsappTo("5553000101");
             Assert.Equal(2, whatsapp.Count);
             Assert.StartsWith("[ar] Dear Rana Saleh", whatsapp[1]);
-            Assert.NotNull(await TokenOf("rana.u1@example.org", "Test@123"));
+            Assert.NotNull(await api.TokenOf("rana.u1@example.org", "Test@123"));
 
             var updated = await api.Post("User/Save", new
             {
@@ -78,7 +59,7 @@ namespace Dornevio.Tests
             string token = await api.AdminToken();
             await api.Post("Portfolio/Save", new { PortfolioName = "Palliative care" }, token);
             int portfolioId = api.Db().Portfolio.Single(x => x.PortfolioName == "Palliative care").PortfolioId;
-            int id = await NewClinician(token, "Huda Rami", "huda.u3@example.org", "5553000301", portfolioId);
+            int id = await api.NewClinician(token, "Huda Rami", "huda.u3@example.org", "5553000301", portfolioId);
 
             var user = (await api.Post("User/GetById", new { Id = id }, token)).GetProperty("data");
             Assert.Equal(("Huda Rami", 3), (user.GetProperty("UserName").GetString(), user.GetProperty("RoleId").GetInt32()));
@@ -94,7 +75,7 @@ namespace Dornevio.Tests
         public async Task U4_AcceptsTheTerms()
         {
             string token = await api.AdminToken();
-            int id = await NewClinician(token, "Faris Adel", "faris.u4@example.org", "5553000401");
+            int id = await api.NewClinician(token, "Faris Adel", "faris.u4@example.org", "5553000401");
             var accepted = await api.Post("User/UpdateTermsCondStatus", new { UserId = id, TermsCondStatus = "Accepted" }, token);
             Assert.Equal("You accepted terms and conditions", accepted.GetProperty("message").GetString());
             using (var db = api.Db())
@@ -108,7 +89,7 @@ namespace Dornevio.Tests
         public async Task U5_ProfilePhotoAndProfile()
         {
             string token = await api.AdminToken();
-            int id = await NewClinician(token, "Dana Khalil", "dana.u5@example.org", "5553000501");
+            int id = await api.NewClinician(token, "Dana Khalil", "dana.u5@example.org", "5553000501");
             var photo = await api.Upload("User/AddProfilePhoto", new() { ["Id"] = id.ToString() }, "Image", "dana.png", token);
             Assert.Equal("dana_User" + id + ".png", photo.GetProperty("data").GetString());
             string path = (await api.Post("User/GetProfilePhoto", new { Id = id }, token)).GetProperty("data").GetString();
@@ -136,7 +117,7 @@ namespace Dornevio.Tests
         public async Task U7_DeactivatesAndDeletesAUser()
         {
             string token = await api.AdminToken();
-            int id = await NewClinician(token, "Tariq Zein", "tariq.u7@example.org", "5553000701");
+            int id = await api.NewClinician(token, "Tariq Zein", "tariq.u7@example.org", "5553000701");
             var inactive = await api.Post("User/UpdateUserStatus", new { Id = id, Status = "InActive" }, token);
             Assert.Equal("User status updated successfully.", inactive.GetProperty("message").GetString());
             using (var db = api.Db())
@@ -154,9 +135,9 @@ namespace Dornevio.Tests
             string admin = await api.AdminToken();
             await api.Post("Portfolio/Save", new { PortfolioName = "Stroke rehabilitation", OrderBy = 2 }, admin);
             int portfolioId = api.Db().Portfolio.Single(x => x.PortfolioName == "Stroke rehabilitation").PortfolioId;
-            await NewClinician(admin, "Maha Yasin", "maha.u8@example.org", "5553000801", portfolioId);
+            await api.NewClinician(admin, "Maha Yasin", "maha.u8@example.org", "5553000801", portfolioId);
 
-            var portfolios = await api.Post("User/GetClinicianPortfolio", new { }, await TokenOf("maha.u8@example.org", "Test@123"));
+            var portfolios = await api.Post("User/GetClinicianPortfolio", new { }, await api.TokenOf("maha.u8@example.org", "Test@123"));
             Assert.Equal("Stroke rehabilitation", Assert.Single(portfolios.GetProperty("data").EnumerateArray()).GetProperty("PortfolioName").GetString());
             Assert.Empty((await api.Post("User/GetClinicianPortfolio", new { }, admin)).GetProperty("data").EnumerateArray());
         }
@@ -165,7 +146,7 @@ namespace Dornevio.Tests
         public async Task TheUserModelRefusesADuplicateEmailOrMobile()
         {
             string token = await api.AdminToken();
-            await NewClinician(token, "Samir Haj", "samir.dup@example.org", "5553001001");
+            await api.NewClinician(token, "Samir Haj", "samir.dup@example.org", "5553001001");
 
             var sameEmail = await api.Post("User/Save", new { UserId = 0, UserName = "Samir Copy", Email = CommonLogic.Encrypt("samir.dup@example.org"), RoleId = 3, clinicianPortfolios = new object[0] }, token);
             Assert.Equal("User already exists with this email", sameEmail.GetProperty("message").GetString());
