@@ -1907,7 +1907,7 @@ namespace DORNEVIO.Models
             }
         }
 
-        #region "Mail an appointment's patient or clinician"
+        #region "Mail an appointment's patient or clinicians"
         private void MailTo(UserEntity user, string subject, string body)
         {
             if (!string.IsNullOrEmpty(user.Email))
@@ -1915,6 +1915,11 @@ namespace DORNEVIO.Models
                 Thread t = new Thread(() => sendemail(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(user.Email)), subject, body));
                 t.Start();
             }
+        }
+
+        private List<UserEntity> CliniciansOf(int appointmentId)
+        {
+            return db.AppointmentResources.Where(x => x.AppointmentId == appointmentId).Join(db.Users, a => a.ClinicianId, b => b.UserId, (a, b) => b).ToList();
         }
         #endregion
 
@@ -2037,7 +2042,7 @@ namespace DORNEVIO.Models
                 string time = start.ToString("hh:mm tt");
                 UserEntity patient = db.Users.Where(x => x.UserId == appointment.PatientId).FirstOrDefault();
                 MailTo(patient, "Appointment Rescheduled", MailContentForAppointmentTimeChangeForPatient(patient.UserName, date, time, appointment.TeleConsultation, appointment.AppointmentId));
-                foreach (UserEntity clinician in db.AppointmentResources.Where(x => x.AppointmentId == appointment.AppointmentId).Join(db.Users, a => a.ClinicianId, b => b.UserId, (a, b) => b).ToList())
+                foreach (UserEntity clinician in CliniciansOf(appointment.AppointmentId))
                 {
                     MailTo(clinician, "Appointment Rescheduled", MailContentForAppointmentTimeChangeForPhy(clinician.UserName, patient.UserName, date, time, appointment.TeleConsultation, appointment.AppointmentId));
                 }
@@ -2084,7 +2089,7 @@ namespace DORNEVIO.Models
                 string date = start.ToString("yyyy-MM-dd");
                 string time = start.ToString("hh:mm tt");
                 UserEntity patient = db.Users.Where(x => x.UserId == appointment.PatientId).FirstOrDefault();
-                List<UserEntity> clinicians = db.Users.Where(x => entity.Resources.Select(r => r.ClinicianId).Contains(x.UserId)).ToList();
+                List<UserEntity> clinicians = CliniciansOf(appointment.AppointmentId);
                 MailTo(patient, "Appointment Confirmed", MailContentForBooked(patient.UserName, string.Join(", ", clinicians.Select(x => x.UserName)), date, time, "appointment booking", appointment.TeleConsultation, appointment.AppointmentId));
                 foreach (UserEntity clinician in clinicians.Where(x => newClinicianIds.Contains(x.UserId)))
                 {
