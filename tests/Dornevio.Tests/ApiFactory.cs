@@ -67,14 +67,21 @@ namespace Dornevio.Tests
                 .Select(x => x.GetProperty("body").GetProperty("Body").GetString()).ToList();
         }
 
-        // the Zoho contact id the program stores for a patient once Zoho has answered (it does not wait for that)
-        public async Task<string> ZohoContactOf(int patientId)
+        // a value the program stores once an outside server has answered (it does not wait for that): reads it again, on a
+        // DbContext disposed after each read, until done holds
+        public Task<T> Stored<T>(Func<DornevioDbContext, T> read, Func<T, bool> done)
         {
-            return await Until(() =>
+            return Until(() =>
             {
                 using var db = Db();
-                return Task.FromResult(db.PatientDetails.Single(x => x.PatientId == patientId).ZohoReferenceId);
-            }, x => x != null);
+                return Task.FromResult(read(db));
+            }, done);
+        }
+
+        // the Zoho contact id the program stores for a patient
+        public Task<string> ZohoContactOf(int patientId)
+        {
+            return Stored(db => db.PatientDetails.Single(x => x.PatientId == patientId).ZohoReferenceId, x => x != null);
         }
 
         public void SetZohoAccessToken(string accessToken, DateTime tokenValidTime)

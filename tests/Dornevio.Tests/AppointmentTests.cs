@@ -61,6 +61,12 @@ namespace Dornevio.Tests
             return (await api.Post("Appointment/GetByAppointmentId", new { key, appointmentId }, token)).GetProperty("data");
         }
 
+        // the Zoho invoice id the program stores for an appointment
+        private Task<string> ZohoInvoiceOf(int appointmentId)
+        {
+            return api.Stored(db => db.Appointments.Single(x => x.AppointmentId == appointmentId).ZohoInvoiceId, x => x != null);
+        }
+
         private static List<string> Subjects(List<JsonElement> mails) => mails.Select(x => x.GetProperty("subject").GetString()).ToList();
 
         [Fact]
@@ -71,20 +77,12 @@ namespace Dornevio.Tests
             int patientId = await api.NewPatient(token, "Patient ap1.lina", "ap1.lina@example.org", "5554000101");
             string contactId = await api.ZohoContactOf(patientId);
             var (portfolioId, serviceId) = await NewService(token, "ap1.lina visit");
-            string itemId = await ApiFactory.Until(() =>
-            {
-                using var db = api.Db();
-                return Task.FromResult(db.Service.Single(x => x.ServiceId == serviceId).ZohoServiceId);
-            }, x => x != null);
+            string itemId = await api.Stored(db => db.Service.Single(x => x.ServiceId == serviceId).ZohoServiceId, x => x != null);
             var saved = await api.Post("Appointment/SaveAppointment", Appointment(0, patientId, serviceId, portfolioId, "2031-01-01"), token);
             Assert.Equal("Appointment saved successfully.", Message(saved));
             var booking = new Booking(patientId, portfolioId, serviceId, saved.GetProperty("data").GetInt32());
 
-            string invoiceId = await ApiFactory.Until(() =>
-            {
-                using var db = api.Db();
-                return Task.FromResult(db.Appointments.Single(x => x.AppointmentId == booking.AppointmentId).ZohoInvoiceId);
-            }, x => x != null);
+            string invoiceId = await ZohoInvoiceOf(booking.AppointmentId);
             var requests = (await api.Received()).GetProperty("requests").EnumerateArray().ToList();
             var invoice = requests.Single(x => x.GetProperty("path").GetString().StartsWith("/books/v3/invoices?")
                 && x.GetProperty("body").GetProperty("custom_fields")[0].GetProperty("value").GetInt32() == booking.AppointmentId);
@@ -418,24 +416,19 @@ namespace Dornevio.Tests
             string token = await api.AdminToken();
             var booking = await Book(token, "ap16.khalid", "5554001601");
             string contactId = await api.ZohoContactOf(booking.PatientId);
-            string invoiceId = await ApiFactory.Until(() =>
-            {
-                using var db = api.Db();
-                return Task.FromResult(db.Appointments.Single(x => x.AppointmentId == booking.AppointmentId).ZohoInvoiceId);
-            }, x => x != null);
+            string invoiceId = await ZohoInvoiceOf(booking.AppointmentId);
 
             var paid = await api.Post("Appointment/AddAppointmentPayment", new
             {
                 AppointmentId = booking.AppointmentId, UserId = booking.PatientId, Amount = 90, TransactionId = "TX-AP16", Status = "Paid", ServiceId = booking.ServiceId, PaymentMode = "Cash"
             }, token);
             Assert.Equal("Appointment Payment saved successfully.", Message(paid));
-            var payment = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(r => r.GetProperty("path").GetString().StartsWith("/books/v3/customerpayments?")
-                && r.GetProperty("body").GetProperty("reference_number").GetString() == "TX-AP16")))
-                .GetProperty("requests").EnumerateArray().Single(r => r.GetProperty("path").GetString().StartsWith("/books/v3/customerpayments?") && r.GetProperty("body").GetProperty("reference_number").GetString() == "TX-AP16");
+            Func<JsonElement, bool> paymentOfAP16 = r => r.GetProperty("path").GetString().StartsWith("/books/v3/customerpayments?") && r.GetProperty("body").GetProperty("reference_number").GetString() == "TX-AP16";
+            var payment = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(paymentOfAP16))).GetProperty("requests").EnumerateArray().Single(paymentOfAP16);
             Assert.Equal((contactId, invoiceId, 90m), (payment.GetProperty("body").GetProperty("customer_id").GetString(),
                 payment.GetProperty("body").GetProperty("invoices")[0].GetProperty("invoice_id").GetString(), payment.GetProperty("body").GetProperty("amount").GetDecimal()));
             string paymentId = payment.GetProperty("answer").GetProperty("payment").GetProperty("payment_id").GetString();
-            await ApiFactory.Until(() => { using var db = api.Db(); return Task.FromResult(db.AppointmentPayment.Single(x => x.TransactionId == "TX-AP16").ZohoPaymentId); }, x => x == paymentId);
+            await api.Stored(db => db.AppointmentPayment.Single(x => x.TransactionId == "TX-AP16").ZohoPaymentId, x => x == paymentId);
 
             var all = (await api.Post("Appointment/GetAllAppointmentPayment", new { }, token)).GetProperty("data").EnumerateArray().Single(x => x.GetProperty("TransactionId").GetString() == "TX-AP16");
             Assert.Equal(("ap16.khalid visit", paymentId), (all.GetProperty("ServiceName").GetString(), all.GetProperty("ZohoPaymentId").GetString()));
