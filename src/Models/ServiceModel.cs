@@ -109,6 +109,20 @@ namespace DORNEVIO.Models
             {
 
 
+                var packageServices = db.PackageServices
+                .Join(
+                db.Service,
+                aa => aa.ServiceId,
+                bb => bb.ServiceId,
+                (aa, bb) => new
+                {
+                    aa.PackageId,
+                    aa.id,
+                    aa.ServiceId,
+                    aa.TeleConsultation,
+                    aa.VisitDay,
+                    bb.PortfolioId
+                }).Where(x => x.PackageId == id).ToList();
                 var data = db.Service
                 .Join(
                     db.Portfolio,
@@ -131,20 +145,7 @@ namespace DORNEVIO.Models
                         b.ArabicPortfolioName,
                         a.OrderBy,
                         a.IsPackage,
-                        PackageServices = db.PackageServices
-                        .Join(
-                        db.Service,
-                        aa => aa.ServiceId,
-                        bb => bb.ServiceId,
-                        (aa, bb) => new
-                        {
-                            aa.PackageId,
-                            aa.id,
-                            aa.ServiceId,
-                            aa.TeleConsultation,
-                            aa.VisitDay,
-                            bb.PortfolioId
-                        }).Where(x => x.PackageId == id).ToList()
+                        PackageServices = packageServices
                     })
                 .Where(x => x.ServiceId == id)
                 .FirstOrDefault();

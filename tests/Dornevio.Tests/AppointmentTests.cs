@@ -403,6 +403,9 @@ namespace Dornevio.Tests
             Assert.Equal("Lab report", document.GetProperty("Description").GetString());
             string file = Path.GetFullPath("Uploads/ConsultationDocuments/" + document.GetProperty("FileName").GetString());
             Assert.True(File.Exists(file));
+            // Id 0 lists every appointment's documents
+            Assert.Contains((await api.Post("Appointment/GetConsultationDocuments", new { Id = 0 }, token)).GetProperty("data").EnumerateArray(),
+                x => x.GetProperty("Id").GetInt32() == document.GetProperty("Id").GetInt32());
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteConsultationDocuments", new { Id = document.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));

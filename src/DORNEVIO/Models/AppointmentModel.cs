@@ -1837,7 +1837,7 @@ namespace DORNEVIO.Models
                         }
                     ).ToList();
 
-                if (Id == 0 && res == null)
+                if (Id == 0 && (res == null || res.Count == 0))
                 {
                     return new Ret
                     {
