@@ -53,10 +53,11 @@ namespace Dornevio.Tests
             Assert.Equal("Package saved successfully.", package.GetProperty("message").GetString());
             var all = Row(await api.Post("Service/GetAll", new { }, token), "ServiceName", "Dressing week");
             Assert.Equal(serviceId, all.GetProperty("PackageServices")[0].GetProperty("ServiceId").GetInt32());
-            var byId = (await api.Post("Service/GetById", new { Id = all.GetProperty("ServiceId").GetInt32() }, token)).GetProperty("data");
+            int packageId = all.GetProperty("ServiceId").GetInt32();
+            var byId = (await api.Post("Service/GetById", new { Id = packageId }, token)).GetProperty("data");
             Assert.Equal("Home Nursing", byId.GetProperty("PortfolioName").GetString());
             var visit = byId.GetProperty("PackageServices").EnumerateArray().Single();
-            Assert.Equal(all.GetProperty("ServiceId").GetInt32(), visit.GetProperty("PackageId").GetInt32());
+            Assert.Equal(packageId, visit.GetProperty("PackageId").GetInt32());
             Assert.Equal(serviceId, visit.GetProperty("ServiceId").GetInt32());
             Assert.Equal(portfolioId, visit.GetProperty("PortfolioId").GetInt32());
             Assert.Equal("1", visit.GetProperty("VisitDay").GetString());
