@@ -28,7 +28,8 @@ namespace DORNEVIO.Models
                         users.Mobile = driverclass.Mobile;
                         users.Email = "";
                         users.RoleId = 11;
-                        users.Password = CommonLogic.Encrypt("Test@123");
+                        string password = CommonLogic.NewPassword();
+                        users.Password = CommonLogic.Encrypt(password);
                         users.AddedBy = jwData.UserId;
                         users.CreatedDate = DateTime.Now;
                         db.Users.Add(users);
@@ -43,6 +44,9 @@ namespace DORNEVIO.Models
                         driver.AddedBy = jwData.UserId;
                         driver.CreatedDate = DateTime.Now;
                         db.Driver.Add(driver);
+                        db.SaveChanges();
+                        string mobile = CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(driverclass.Mobile));
+                        WhatsappModel.SendToWhatsapp(mobile, "Dear " + driverclass.DriverName + ",\nYour profile is created with following credentials: \nusername: " + mobile + "\npassword: " + password);
                     }
                 }
                 else

@@ -231,7 +231,10 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var userData = db.Users.Where(x => x.Email == entity.Email ).FirstOrDefault();
+                string password = CommonLogic.Encrypt(entity.Password);
+                var userData = db.Users.Where(x => x.Email == entity.Email && x.Password == password).FirstOrDefault();
+                if (userData == null)
+                    return new Ret { status = false, message = "Invalid login credentials." };
 
                 var abc = JsonConvert.SerializeObject(userData);
 

@@ -19,6 +19,7 @@ namespace DORNEVIO.Models
     public class UserModel : MasterModel
     {
         private DornevioDbContext db = new DornevioDbContext();
+        private static readonly string[] ImageExtensions = [".jpg", ".jpeg", ".png", ".gif"];
 
         //save user
         public Ret Save(UserCollection collection, JwtStatus jwtData)
@@ -61,7 +62,8 @@ namespace DORNEVIO.Models
 
                 if (collection.UserId == 0)
                 {
-                    string Password = CommonLogic.Encrypt("Test@123");
+                    string newPassword = CommonLogic.NewPassword();
+                    string Password = CommonLogic.Encrypt(newPassword);
                     UserEntity entity = new UserEntity
                     {
                         Password = Password,
@@ -93,7 +95,7 @@ namespace DORNEVIO.Models
 
                     if (collection.Email != null && collection.Email != "")
                     {
-                        string body = MailContent(collection.UserName, collection.Email);
+                        string body = MailContent(collection.UserName, collection.Email, newPassword);
                         Thread email = new Thread(delegate () { this.sendemail(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(collection.Email)), collection.RoleId == 5 ? "Patient Portal Access" : "User Registration", body); });
                         email.Priority = ThreadPriority.Highest; email.Start();
                     }
@@ -102,7 +104,7 @@ namespace DORNEVIO.Models
 
                     CommonLogic common = new CommonLogic();
                     ConfigKeyInfo configData = common.getConfigValues();
-                    var msg1 = "Dear " + collection.UserName + ",\nYour profile is created with following credentials: \nusername: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((collection.Email == null) ? collection.Mobile : collection.Email)) + "\npassword:Test@123\nPlease click on the below link to login to the portal or login with mobile app.\nLink: " + configData.HOME_URL + " \nFrom Renvovan.";
+                    var msg1 = "Dear " + collection.UserName + ",\nYour profile is created with following credentials: \nusername: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((collection.Email == null) ? collection.Mobile : collection.Email)) + "\npassword:" + newPassword + "\nPlease click on the below link to login to the portal or login with mobile app.\nLink: " + configData.HOME_URL + " \nFrom Renvovan.";
                     if (!string.IsNullOrEmpty(collection.Mobile))
                     {
                         WhatsappModel.SendToWhatsapp((collection.Mobile == null ? "" : CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(collection.Mobile))), msg1);
@@ -343,7 +345,6 @@ namespace DORNEVIO.Models
              {
                  UserId = h__TransparentIdentifier0.a.UserId,
                  Email = h__TransparentIdentifier0.a.Email,
-                 Password = h__TransparentIdentifier0.a.Password,
                  Mobile = h__TransparentIdentifier0.a.Mobile,
                  DOB = h__TransparentIdentifier0.a.DOB,
                  RoleId = h__TransparentIdentifier0.a.RoleId,
@@ -451,7 +452,7 @@ namespace DORNEVIO.Models
             }
         }
 
-        private string MailContent(string UserName, string Email)
+        private string MailContent(string UserName, string Email, string Password)
         {
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
@@ -461,7 +462,7 @@ namespace DORNEVIO.Models
             msg += environment;
             msg += "Your profile is created with following credentials:" + environment;
             msg += "username: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(Email)) + environment;
-            msg += "password: " + "Test@123" + environment;
+            msg += "password: " + Password + environment;
             msg += "Please click on the below link to to login to the portal:" + environment;
             msg += "Link: " + configData.HOME_URL + environment + environment;
             msg += environment;
@@ -540,6 +541,8 @@ namespace DORNEVIO.Models
                 if (profilephoto.Image != null)
                 {
                     extension = Path.GetExtension(profilephoto.Image.FileName.ToString());
+                    if (!ImageExtensions.Contains(extension.ToLower()))
+                        return new Ret { status = false, message = "Only images (" + string.Join(", ", ImageExtensions) + ") can be a profile photo." };
                     if (!Directory.Exists(Path.GetFullPath("Uploads/User/")))
                     {
                         Directory.CreateDirectory(Path.GetFullPath("Uploads/User/"));

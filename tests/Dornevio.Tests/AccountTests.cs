@@ -5,6 +5,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 namespace Dornevio.Tests
 {
@@ -16,13 +17,14 @@ namespace Dornevio.Tests
             return await api.CreateClient().GetStringAsync("api/Home/GetEncryptedValue?cipherText=" + Uri.EscapeDataString(plainText));
         }
 
-        // a driver is a user with password Test@123 who logs in with his mobile
-        private async Task<string> NewDriverMobile(string token, string name)
+        // a driver is a user who logs in with his mobile, with the password sent to him by WhatsApp
+        private async Task<(string Mobile, string Password)> NewDriverMobile(string token, string name)
         {
-            string mobile = await Encrypted("555" + Random.Shared.Next(1000000, 9999999));
+            string plainMobile = "555" + Random.Shared.Next(1000000, 9999999);
+            string mobile = await Encrypted(plainMobile);
             var saved = await api.Post("Driver/Save", new { DriverName = name, Mobile = mobile, DrivingLicenceNumber = "DL-" + name }, token);
             Assert.True(saved.GetProperty("status").GetBoolean());
-            return mobile;
+            return (mobile, Regex.Match(Assert.Single(await api.WhatsappTo(plainMobile)), "password: (\\w+)").Groups[1].Value);
         }
 
         [Fact]
@@ -45,16 +47,17 @@ namespace Dornevio.Tests
         [Fact]
         public async Task A2_ChangesThePasswordOnlyWithTheCurrentOne()
         {
-            string mobile = await NewDriverMobile(await api.AdminToken(), "PasswordDriver");
-            string token = (await api.Login("", mobile, "Test@123")).GetProperty("data").GetProperty("Token").GetString();
+            var (mobile, password) = await NewDriverMobile(await api.AdminToken(), "PasswordDriver");
+            Assert.False((await api.Login("", mobile, "Test@123")).GetProperty("status").GetBoolean());
+            string token = (await api.Login("", mobile, password)).GetProperty("data").GetProperty("Token").GetString();
 
             var refused = await api.Post("Authentication/UpdatePassword", new { CurrentPassword = "Wrong@123", NewPassword = "New@123" }, token);
             Assert.False(refused.GetProperty("status").GetBoolean());
 
-            var changed = await api.Post("Authentication/UpdatePassword", new { CurrentPassword = "Test@123", NewPassword = "New@123" }, token);
+            var changed = await api.Post("Authentication/UpdatePassword", new { CurrentPassword = password, NewPassword = "New@123" }, token);
             Assert.True(changed.GetProperty("status").GetBoolean());
             Assert.True((await api.Login("", mobile, "New@123")).GetProperty("status").GetBoolean());
-            Assert.False((await api.Login("", mobile, "Test@123")).GetProperty("status").GetBoolean());
+            Assert.False((await api.Login("", mobile, password)).GetProperty("status").GetBoolean());
         }
 
         [Fact]
@@ -63,9 +66,12 @@ namespace Dornevio.Tests
             var test = await api.Post("Home/LoginTest", new { Email = ApiFactory.AdminEmail, Password = ApiFactory.AdminPassword });
             Assert.True(test.GetProperty("resCode").GetBoolean());
             Assert.Equal(1, test.GetProperty("data").GetProperty("data").GetProperty("patient").GetProperty("UserId").GetInt32());
+            Assert.False((await api.Post("Home/LoginTest", new { Email = ApiFactory.AdminEmail, Password = "Admin@1234" })).GetProperty("resCode").GetBoolean());
 
-            var decrypt = await api.Post("Home/LoginDecrypt", new { }, ApiFactory.AdminEmail);
+            // the header is an encrypted login token
+            var decrypt = await api.Post("Home/LoginDecrypt", new { }, DORNEVIO.Helpers.CommonLogic.Encrypt((await api.AdminToken()).Replace("Bearer ", "")));
             Assert.True(decrypt.GetProperty("resCode").GetBoolean());
+            Assert.True((await api.Post("Home/LoginDecrypt", new { }, ApiFactory.AdminEmail)).GetProperty("IstokenExpired").GetBoolean());
             var malformed = await api.Post("Home/LoginDecrypt", new { }, "not base64!");
             Assert.Equal("Error", malformed.GetProperty("resCode").GetString());
         }
@@ -74,9 +80,13 @@ namespace Dornevio.Tests
         public async Task A5_EncryptsAsTheStoredValuesAndDecryptsBack()
         {
             Assert.Equal(ApiFactory.AdminEmail, await Encrypted("admin@dornevio.example"));
-            string decrypted = await api.CreateClient().GetStringAsync("api/Home/GetDecryptedValue?cipherText=" + Uri.EscapeDataString(await Encrypted("5550100001")));
+            var refused = await api.CreateClient().GetStringAsync("api/Home/GetDecryptedValue?cipherText=" + Uri.EscapeDataString(ApiFactory.AdminEmail));
+            Assert.Contains("\"IstokenExpired\":true", refused);
+            var client = api.CreateClient();
+            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", await api.AdminToken());
+            string decrypted = await client.GetStringAsync("api/Home/GetDecryptedValue?cipherText=" + Uri.EscapeDataString(await Encrypted("5550100001")));
             Assert.Equal("5550100001", decrypted);
-            string wrongKey = await api.CreateClient().GetStringAsync("api/Home/GetDecryptedValue?cipherText=" + Uri.EscapeDataString("AAAAAAAAAAAAAAAAAAAAAA=="));
+            string wrongKey = await client.GetStringAsync("api/Home/GetDecryptedValue?cipherText=" + Uri.EscapeDataString("AAAAAAAAAAAAAAAAAAAAAA=="));
             Assert.Equal("keyError", wrongKey);
         }
 
@@ -88,7 +98,10 @@ namespace Dornevio.Tests
             int userId = (await api.Post("Driver/GetAll", new { }, token)).GetProperty("data").EnumerateArray()
                 .First(x => x.GetProperty("DriverName").GetString() == "ResetDriver").GetProperty("UserId").GetInt32();
 
-            var reset = await api.Post("Home/UpdateEncryptedData", new { Id = userId });
+            Assert.False((await api.Post("Home/UpdateEncryptedData", new { Id = userId })).GetProperty("resCode").GetBoolean());
+            using (var before = api.Db())
+                Assert.NotEqual(await Encrypted("user@mail.example"), before.Users.Single(x => x.UserId == userId).Email);
+            var reset = await api.Post("Home/UpdateEncryptedData", new { Id = userId }, token);
             Assert.True(reset.GetProperty("resCode").GetBoolean());
             using var db = api.Db();
             var user = db.Users.Single(x => x.UserId == userId);

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 namespace Dornevio.Tests
 {
@@ -143,7 +144,7 @@ namespace Dornevio.Tests
             };
         }
 
-        // a patient registered by the administrator, with password Test@123
+        // a patient registered by the administrator, with the password mailed to him
         public async Task<int> NewPatient(string token, string name, string email, string mobile)
         {
             var saved = await Post("Patient/PatientSave", NewPatientEntity(name, email, mobile), token);
@@ -151,7 +152,7 @@ namespace Dornevio.Tests
             return saved.GetProperty("data").GetProperty("UserId").GetInt32();
         }
 
-        // a staff user (a clinician, role 3) of one portfolio, with password Test@123
+        // a staff user (a clinician, role 3) of one portfolio, with the password mailed to her
         public async Task<int> NewClinician(string token, string name, string email, string mobile, int portfolioId = 0)
         {
             var portfolios = portfolioId == 0 ? new object[0] : [new { PortfolioId = portfolioId }];
@@ -168,6 +169,17 @@ namespace Dornevio.Tests
         public async Task<string> TokenOf(string email, string password)
         {
             return (await Login(CommonLogic.Encrypt(email), "", password)).GetProperty("data").GetProperty("Token").GetString();
+        }
+
+        // the password a new account was given: its first mail says it
+        public async Task<string> PasswordOf(string email)
+        {
+            return Regex.Match((await MailsTo(email, 1))[0].GetProperty("body").GetString(), "password: (\\w+)").Groups[1].Value;
+        }
+
+        public async Task<string> TokenOf(string email)
+        {
+            return await TokenOf(email, await PasswordOf(email));
         }
     }
 

@@ -30,7 +30,7 @@ namespace Dornevio.Tests
             Address = "12 Olaya St", PaymentType = "Pay Later", AppointmentCost = 90, TotalAppointmentCost = 90, Status = status, TeleConsultation = "No"
         };
 
-        // a new patient (<key>@example.org, Test@123) booked by the administrator for a new service "<key> visit"
+        // a new patient (<key>@example.org, with the password mailed to him) booked by the administrator for a new service "<key> visit"
         private async Task<Booking> Book(string token, string key, string mobile, string preferredDate = "2031-01-01")
         {
             int patientId = await api.NewPatient(token, "Patient " + key, key + "@example.org", mobile);
@@ -199,8 +199,8 @@ namespace Dornevio.Tests
             var all = await Listed(token, new { RoleId = 0, UserId = 0 });
             Assert.Contains(mine.AppointmentId, all);
             Assert.Contains(other.AppointmentId, all);
-            Assert.Equal([mine.AppointmentId], await Listed(await api.TokenOf("ap5.dr@example.org", "Test@123"), new { RoleId = 0, UserId = 0 }));
-            Assert.Equal([other.AppointmentId], await Listed(await api.TokenOf("ap5.faisal@example.org", "Test@123"), new { RoleId = 0, UserId = 0 }));
+            Assert.Equal([mine.AppointmentId], await Listed(await api.TokenOf("ap5.dr@example.org"), new { RoleId = 0, UserId = 0 }));
+            Assert.Equal([other.AppointmentId], await Listed(await api.TokenOf("ap5.faisal@example.org"), new { RoleId = 0, UserId = 0 }));
             Assert.Equal([mine.AppointmentId], await Listed(token, new { RoleId = 5, UserId = mine.PatientId }));
 
             var byPatient = (await api.Post("Appointment/GetAllNew", new { Id = other.PatientId }, token)).GetProperty("data");
@@ -435,7 +435,7 @@ namespace Dornevio.Tests
 
             var all = (await api.Post("Appointment/GetAllAppointmentPayment", new { }, token)).GetProperty("data").EnumerateArray().Single(x => x.GetProperty("TransactionId").GetString() == "TX-AP16");
             Assert.Equal(("ap16.khalid visit", paymentId), (all.GetProperty("ServiceName").GetString(), all.GetProperty("ZohoPaymentId").GetString()));
-            var own = (await api.Post("Appointment/GetAppointmentPaymentById", new { }, await api.TokenOf("ap16.khalid@example.org", "Test@123"))).GetProperty("data");
+            var own = (await api.Post("Appointment/GetAppointmentPaymentById", new { }, await api.TokenOf("ap16.khalid@example.org"))).GetProperty("data");
             Assert.Equal(["TX-AP16"], own.EnumerateArray().Select(x => x.GetProperty("TransactionId").GetString()));
             Assert.Empty((await api.Post("Appointment/GetAppointmentPaymentById", new { }, token)).GetProperty("data").EnumerateArray());
 
@@ -455,7 +455,7 @@ namespace Dornevio.Tests
             var counts = (await api.Post("Appointment/Dashboard", new { FromDate = "2032-03-01", ToDate = "2032-03-31", Id = booking.PortfolioId }, token)).GetProperty("data");
             Assert.Equal((2, 1, 1, 0, 1), (counts.GetProperty("TotalAppointments").GetInt32(), counts.GetProperty("TotalPatients").GetInt32(), counts.GetProperty("Confirmed").GetInt32(),
                 counts.GetProperty("WaitList").GetInt32(), counts.GetProperty("Cancelled").GetInt32()));
-            var patientsView = (await api.Post("Appointment/Dashboard", new { FromDate = "2032-03-01", ToDate = "2032-03-31", Id = 0 }, await api.TokenOf("ap17.ola@example.org", "Test@123"))).GetProperty("data");
+            var patientsView = (await api.Post("Appointment/Dashboard", new { FromDate = "2032-03-01", ToDate = "2032-03-31", Id = 0 }, await api.TokenOf("ap17.ola@example.org"))).GetProperty("data");
             Assert.Equal(2, patientsView.GetProperty("TotalAppointments").GetInt32());
 
             string today = DateTime.Now.ToString("yyyy-MM-dd");

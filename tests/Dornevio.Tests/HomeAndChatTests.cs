@@ -49,6 +49,8 @@ namespace Dornevio.Tests
             hub.On<ChatEntity>("ReceiveChat", chat => pushed.TrySetResult(chat));
             await hub.StartAsync();
 
+            var refused = await api.Post("Chat/Save", new { SenderId = 31, ReceiverId = 32, Message = "Sent without a token" });
+            Assert.True(refused.GetProperty("IstokenExpired").GetBoolean());
             await api.Post("Chat/Save", new { SenderId = 31, ReceiverId = 32, Message = "Are you on your way?" }, token);
             await api.Post("Chat/Save", new { SenderId = 32, ReceiverId = 31, Message = "Ten minutes away." }, token);
             var received = await pushed.Task.WaitAsync(TimeSpan.FromSeconds(10));
@@ -58,6 +60,7 @@ namespace Dornevio.Tests
             var conversation = (await api.Post("Chat/GetChat", new { SenderId = 32, ReceiverId = 31 }, token)).GetProperty("data").EnumerateArray()
                 .Select(x => x.GetProperty("Message").GetString());
             Assert.Equal(["Are you on your way?", "Ten minutes away."], conversation);
+            Assert.Equal(System.Text.Json.JsonValueKind.Null, (await api.Post("Chat/GetChat", new { SenderId = 32, ReceiverId = 31 })).GetProperty("data").ValueKind);
             await hub.DisposeAsync();
         }
     }

@@ -24,6 +24,8 @@ namespace Dornevio.Tests
             var mail = Assert.Single(await api.MailsTo("forgetful.nurse@dornevio.example"));
             string link = Regex.Match(mail.GetProperty("body").GetString(), "https://portal.example/set-password\\?token=([^<]+)").Groups[1].Value;
 
+            // the set-password token is no login token
+            Assert.False((await api.Post("Lab/GetAll", new { }, Uri.UnescapeDataString(link))).GetProperty("status").GetBoolean());
             var set = await api.Post("Authentication/SetPassword", new { Token = Uri.UnescapeDataString(link), Password = "Fresh@123" });
             Assert.Equal("Password updated successfully.", set.GetProperty("message").GetString());
             Assert.True((await api.Login(email, "", "Fresh@123")).GetProperty("status").GetBoolean());
@@ -40,6 +42,8 @@ namespace Dornevio.Tests
 
             var forged = await api.Post("Authentication/SetPassword", new { Token = "abc.def.ghi", Password = "Taken@123" });
             Assert.False(forged.GetProperty("status").GetBoolean());
+            var loginToken = await api.Post("Authentication/SetPassword", new { Token = (await api.AdminToken()).Replace("Bearer ", ""), Password = "Taken@123" });
+            Assert.False(loginToken.GetProperty("status").GetBoolean());
             Assert.True((await api.Login(ApiFactory.AdminEmail, "", ApiFactory.AdminPassword)).GetProperty("status").GetBoolean());
         }
 

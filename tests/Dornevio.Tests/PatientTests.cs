@@ -14,13 +14,14 @@ namespace Dornevio.Tests
 
             var mail = Assert.Single(await api.MailsTo("amina.p1@example.org", 1));
             Assert.Equal("Patient Portal Access:", mail.GetProperty("subject").GetString());
-            Assert.Contains("password: Test@123", mail.GetProperty("body").GetString());
+            Assert.Matches("password: \\w{10}<br />", mail.GetProperty("body").GetString());
             var whatsapp = await api.WhatsappTo("5552000101");
             Assert.Equal(2, whatsapp.Count);
             Assert.StartsWith("[ar] Dear Amina Haddad", whatsapp[1]);
             using (var db = api.Db())
                 Assert.Contains(db.Notifications, x => x.UserId == id && x.Type == "Patient Registration");
-            Assert.True((await api.Login(CommonLogic.Encrypt("amina.p1@example.org"), "", "Test@123")).GetProperty("status").GetBoolean());
+            Assert.True((await api.Login(CommonLogic.Encrypt("amina.p1@example.org"), "", await api.PasswordOf("amina.p1@example.org"))).GetProperty("status").GetBoolean());
+            Assert.False((await api.Login(CommonLogic.Encrypt("amina.p1@example.org"), "", "Test@123")).GetProperty("status").GetBoolean());
 
             string contactId = await api.ZohoContactOf(id);
             Assert.NotNull(contactId);
@@ -39,6 +40,10 @@ namespace Dornevio.Tests
                 Assert.Equal("4 Tahlia St", db.PatientAddress.Single(x => x.PatientId == id).Address);
             }
             Assert.Single(await api.MailsTo("amina.p1@example.org"));
+
+            // neither an address nor a mobile number
+            var bare = await api.Post("Patient/PatientSave", new { UserId = 0, RoleId = 5, UserName = "Rima Haddad", Email = CommonLogic.Encrypt("rima.p1@example.org"), DOB = "1961-09-03" }, token);
+            Assert.Equal("Patient saved successfully.", bare.GetProperty("message").GetString());
         }
 
         [Fact]
@@ -71,7 +76,9 @@ namespace Dornevio.Tests
 
             var sent = await api.Post("Patient/SendPatientRegistrationMail", new { Id = id }, token);
             Assert.Equal("Mail sent successfully.", sent.GetProperty("message").GetString());
-            Assert.Equal(2, (await api.MailsTo("hala.p3@example.org", 2)).Count);
+            var mails = await api.MailsTo("hala.p3@example.org", 2);
+            Assert.Equal(2, mails.Count);
+            Assert.Contains("password: " + await api.PasswordOf("hala.p3@example.org") + "<br />", mails[1].GetProperty("body").GetString());
 
             var unknown = await api.Post("Patient/SendPatientRegistrationMail", new { Id = 99999 }, token);
             Assert.False(unknown.GetProperty("status").GetBoolean());
@@ -120,6 +127,10 @@ namespace Dornevio.Tests
 
             await api.Post("Appointment/DeletePatientEducation", new { Id = material.GetProperty("Id").GetInt32() }, token);
             Assert.Empty((await api.Post("Patient/GetPatientEducation", new { Id = 6006 }, token)).GetProperty("data").EnumerateArray());
+
+            await api.Post("Patient/SavePatientEducation", new MultipartFormDataContent { { new StringContent("6007"), "AppointmentId" }, { new StringContent("Walk daily"), "Description" } }, token);
+            var noFile = Assert.Single((await api.Post("Patient/GetPatientEducation", new { Id = 6007 }, token)).GetProperty("data").EnumerateArray());
+            Assert.Equal(System.Text.Json.JsonValueKind.Null, noFile.GetProperty("FileName").ValueKind);
         }
 
         [Fact]
@@ -174,7 +185,7 @@ namespace Dornevio.Tests
         {
             string admin = await api.AdminToken();
             int id = await api.NewPatient(admin, "Salma Odeh", "salma.h2@example.org", "5552000901");
-            string token = (await api.Login(CommonLogic.Encrypt("salma.h2@example.org"), "", "Test@123")).GetProperty("data").GetProperty("Token").GetString();
+            string token = await api.TokenOf("salma.h2@example.org");
 
             // a patient sees only his own, the administrator every patient's
             var own = (await api.Post("Home/GetNotifications", new { }, token)).GetProperty("data").EnumerateArray().ToList();

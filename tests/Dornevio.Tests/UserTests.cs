@@ -13,11 +13,13 @@ namespace Dornevio.Tests
 
             var mail = Assert.Single(await api.MailsTo("rana.u1@example.org", 1));
             Assert.Equal("User Registration", mail.GetProperty("subject").GetString());
-            Assert.Contains("password: Test@123", mail.GetProperty("body").GetString());
+            Assert.Matches("password: \\w{10}<br />", mail.GetProperty("body").GetString());
             var whatsapp = await api.WhatsappTo("5553000101");
             Assert.Equal(2, whatsapp.Count);
             Assert.StartsWith("[ar] Dear Rana Saleh", whatsapp[1]);
-            Assert.NotNull(await api.TokenOf("rana.u1@example.org", "Test@123"));
+            Assert.NotNull(await api.TokenOf("rana.u1@example.org"));
+            Assert.Contains("password:" + await api.PasswordOf("rana.u1@example.org"), whatsapp[0]);
+            Assert.False((await api.Login(CommonLogic.Encrypt("rana.u1@example.org"), "", "Test@123")).GetProperty("status").GetBoolean());
 
             var updated = await api.Post("User/Save", new
             {
@@ -63,6 +65,7 @@ namespace Dornevio.Tests
 
             var user = (await api.Post("User/GetById", new { Id = id }, token)).GetProperty("data");
             Assert.Equal(("Huda Rami", 3), (user.GetProperty("UserName").GetString(), user.GetProperty("RoleId").GetInt32()));
+            Assert.False(user.TryGetProperty("Password", out _));
             var all = (await api.Post("User/GetAll", new { }, token)).GetProperty("data");
             Assert.Contains(all.GetProperty("a").EnumerateArray(), x => x.GetProperty("UserId").GetInt32() == id);
             Assert.Contains(all.GetProperty("b").EnumerateArray(), x => x.GetProperty("UserId").GetInt32() == id && x.GetProperty("PortfolioName").GetString() == "Palliative care");
@@ -95,6 +98,9 @@ namespace Dornevio.Tests
             string path = (await api.Post("User/GetProfilePhoto", new { Id = id }, token)).GetProperty("data").GetString();
             Assert.Equal(Path.GetFullPath("Uploads/User/dana_User" + id + ".png"), path);
             Assert.True(File.Exists(path));
+            var script = await api.Upload("User/AddProfilePhoto", new() { ["Id"] = id.ToString() }, "Image", "dana.php", token);
+            Assert.False(script.GetProperty("status").GetBoolean());
+            Assert.False(File.Exists(Path.GetFullPath("Uploads/User/dana_User" + id + ".php")));
 
             var profile = await api.Post("User/UpdateUserProfile", new { UserId = id, UserName = "Dana K. Khalil", DOB = "1988-05-05", Gender = "Female" }, token);
             Assert.Equal("Profile updated successfully.", profile.GetProperty("message").GetString());
@@ -137,7 +143,7 @@ namespace Dornevio.Tests
             int portfolioId = api.Db().Portfolio.Single(x => x.PortfolioName == "Stroke rehabilitation").PortfolioId;
             await api.NewClinician(admin, "Maha Yasin", "maha.u8@example.org", "5553000801", portfolioId);
 
-            var portfolios = await api.Post("User/GetClinicianPortfolio", new { }, await api.TokenOf("maha.u8@example.org", "Test@123"));
+            var portfolios = await api.Post("User/GetClinicianPortfolio", new { }, await api.TokenOf("maha.u8@example.org"));
             Assert.Equal("Stroke rehabilitation", Assert.Single(portfolios.GetProperty("data").EnumerateArray()).GetProperty("PortfolioName").GetString());
             Assert.Empty((await api.Post("User/GetClinicianPortfolio", new { }, admin)).GetProperty("data").EnumerateArray());
         }

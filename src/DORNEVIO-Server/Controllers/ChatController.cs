@@ -32,11 +32,12 @@ namespace DORNEVIO.Controllers
             Ret tokenStatus = masterModel.CheckToken(token);
             Ret accessStatus = masterModel.CheckAceess(true);
 
-            var res = model.Save(entity);
+            var res = tokenStatus.IstokenExpired == true ? tokenStatus : accessStatus.status ? model.Save(entity) : accessStatus;
 
             chatEntity = res.data;
 
-            await _hubContext.Clients.All.SendAsync("ReceiveChat", chatEntity);
+            if (chatEntity != null)
+                await _hubContext.Clients.All.SendAsync("ReceiveChat", chatEntity);
 
             return this.Ok(new { status = res.status, IstokenExpired = tokenStatus.IstokenExpired.GetValueOrDefault(), message = res.message, data = res.data });
         }
@@ -49,7 +50,7 @@ namespace DORNEVIO.Controllers
             Ret tokenStatus = masterModel.CheckToken(token);
             Ret accessStatus = masterModel.CheckAceess(true);
 
-            var res = model.GetChat(entity.SenderId, entity.ReceiverId);
+            var res = tokenStatus.IstokenExpired == true ? tokenStatus : accessStatus.status ? model.GetChat(entity.SenderId, entity.ReceiverId) : accessStatus;
             return this.Ok(new { status = res.status, IstokenExpired = tokenStatus.IstokenExpired.GetValueOrDefault(), message = res.message, data = res.data });
         }
 

@@ -147,8 +147,10 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                var apiresult = model.UpdateEncryptedData(onlyid.Id);
-                return Ok(new { resCode = apiresult.status, resMessage = apiresult.message, data = apiresult.data });
+                string token = (string)Request.Headers["authorization"];
+                Ret isTokenExp = masterModel.CheckToken(token);
+                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateEncryptedData(onlyid.Id));
+                return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
             {
@@ -177,8 +179,11 @@ namespace DORNEVIO.Controllers
         [HttpGet("GetDecryptedValue")]
         public ActionResult<string> GetDecryptedValue(string cipherText)
         {
-            byte[] key = Encoding.UTF8.GetBytes("CHANGE_ME_KEY_16");
-            byte[] iv = Encoding.UTF8.GetBytes("CHANGE_ME_IV__16");
+            Ret isTokenExp = masterModel.CheckToken((string)Request.Headers["Authorization"]);
+            if (isTokenExp.IstokenExpired == true)
+                return Ok(new { resCode = isTokenExp.status, IstokenExpired = true, resMessage = isTokenExp.message });
+            byte[] key = CommonLogic.Key;
+            byte[] iv = CommonLogic.IV;
             byte[] cp = Convert.FromBase64String(cipherText);
             string plainText = DecryptStringFromBytes(cp, key, iv);
             return $"{plainText}";
@@ -234,8 +239,8 @@ namespace DORNEVIO.Controllers
         [HttpGet("GetEncryptedValue")]
         public ActionResult<string> GetEncryptedValue(string cipherText)
         {
-            byte[] key = Encoding.UTF8.GetBytes("CHANGE_ME_KEY_16");
-            byte[] iv = Encoding.UTF8.GetBytes("CHANGE_ME_IV__16");
+            byte[] key = CommonLogic.Key;
+            byte[] iv = CommonLogic.IV;
             byte[] encrypted = EncryptStringToBytes(cipherText, key, iv);
             byte[] cp = encrypted;
             string encryptedText = Convert.ToBase64String(cp);
@@ -309,9 +314,9 @@ namespace DORNEVIO.Controllers
                 string token = (string)Request.Headers["Authorization"];
                 byte[] dd = Convert.FromBase64String(token);
                 string iv = CommonLogic.DecryptStringFromBytes(dd);
-
-                var apiresult = model.GetAuditLog();
-                return Ok(new { resCode = apiresult.status, resMessage = apiresult.message, data = apiresult.data });
+                Ret isTokenExp = masterModel.CheckToken(iv);
+                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog());
+                return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
             {

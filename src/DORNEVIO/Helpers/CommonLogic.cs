@@ -3,15 +3,16 @@ using DORNEVIO.Entities;
 using DORNEVIO.Models;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace DORNEVIO.Helpers
 {
     public class CommonLogic
     {
-        // the key and IV of HomeController's GetEncryptedValue / GetDecryptedValue
-        private static readonly byte[] Key = Encoding.UTF8.GetBytes("CHANGE_ME_KEY_16");
-        private static readonly byte[] IV = Encoding.UTF8.GetBytes("CHANGE_ME_IV__16");
+        // the key and IV of HomeController's GetEncryptedValue / GetDecryptedValue, from section "Encryption" of the settings
+        internal static readonly byte[] Key = Encoding.UTF8.GetBytes(GetConfiguration()["Encryption:Key"]);
+        internal static readonly byte[] IV = Encoding.UTF8.GetBytes(GetConfiguration()["Encryption:IV"]);
 
         // appsettings.json, then appsettings.{ASPNETCORE_ENVIRONMENT}.json, then environment variables
         public static IConfigurationRoot GetConfiguration()
@@ -37,6 +38,12 @@ namespace DORNEVIO.Helpers
         public static string Encrypt(string plainText)
         {
             return Convert.ToBase64String(EncryptStringToBytes(plainText));
+        }
+
+        // a password of its own for each new account, sent to its holder
+        public static string NewPassword()
+        {
+            return RandomNumberGenerator.GetString("ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnpqrstuvwxyz23456789", 10);
         }
 
         // the Arabic text from the translation endpoint of section "Translation"

@@ -9,7 +9,8 @@ namespace DORNEVIO.Helpers
 {
     public class MasterModel
     {
-        public Ret CheckToken(string token)
+        // purpose: what the audience of a token good for one job alone ends with (AuthenticationModel.SetPassword)
+        public Ret CheckToken(string token, string purpose = "")
         {
             try
             {
@@ -18,7 +19,7 @@ namespace DORNEVIO.Helpers
                 {
                     IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(jwtSettings.IssuerSigningKey)),
                     ValidIssuer = jwtSettings.ValidIssuer,
-                    ValidAudience = jwtSettings.ValidAudience,
+                    ValidAudience = jwtSettings.ValidAudience + purpose,
                     ClockSkew = TimeSpan.Zero
                 };
                 var handler = new JwtSecurityTokenHandler { MapInboundClaims = false };

@@ -7,6 +7,8 @@ namespace DORNEVIO.Models
     public class AuthenticationModel : MasterModel
     {
         DornevioDbContext db = new DornevioDbContext();
+        // the audience of a set-password token ends with this, so that it is no login token and a login token doesn't set a password
+        const string SetPasswordPurpose = "/SetPassword";
 
         // e-mail or mobile as callers send them (encrypted, base64), and the plain password
         public Ret Login(LoginEntity entity, JwtSettings jwtSettings)
@@ -69,7 +71,9 @@ namespace DORNEVIO.Models
                     return new Ret { status = false, message = "No e-mail address is registered for this user." };
                 }
 
-                var token = NewToken(user, CommonLogic.GetConfiguration().GetSection("JwtSettings").Get<JwtSettings>());
+                JwtSettings jwtSettings = CommonLogic.GetConfiguration().GetSection("JwtSettings").Get<JwtSettings>();
+                jwtSettings.ValidAudience += SetPasswordPurpose;
+                var token = NewToken(user, jwtSettings);
                 string br = "<br />";
                 string body = "Dear " + user.UserName + "," + br + br
                     + "Please click on the below link to set your password:" + br
@@ -89,7 +93,7 @@ namespace DORNEVIO.Models
         {
             try
             {
-                Ret tokenStatus = CheckToken(entity.Token);
+                Ret tokenStatus = CheckToken(entity.Token, SetPasswordPurpose);
                 if (!tokenStatus.status)
                 {
                     return tokenStatus;

@@ -67,13 +67,14 @@ namespace DORNEVIO.Models
                 var patientMRN = name.Replace(" ", "").ToUpper() + dob.ToString("yyyyMM") + num.ToString();
 
 
+                string password = CommonLogic.NewPassword();
                 if (entity.UserId == 0)
                 {
                     UserEntity userEntity = new UserEntity();
                     userEntity.UserName = entity.UserName;
                     userEntity.Email = entity.Email;
                     userEntity.Gender = entity.Gender;
-                    userEntity.Password = CommonLogic.Encrypt("Test@123");
+                    userEntity.Password = CommonLogic.Encrypt(password);
                     userEntity.Mobile = entity.Mobile;
                     userEntity.DOB = entity.DOB;
                     userEntity.RoleId = entity.RoleId;
@@ -88,7 +89,8 @@ namespace DORNEVIO.Models
                     if (userdbValue != null)
                     {
                         InsertPatientDetails(entity, userEntity.UserId, jwtData.UserId, patientMRN, FamilyHeadId);
-                        InsertPatientAddress(entity.PatientAddress, userEntity.UserId);
+                        if (entity.PatientAddress != null)
+                            InsertPatientAddress(entity.PatientAddress, userEntity.UserId);
                         db.SaveChanges();
                         entity.UserId = userEntity.UserId;
                         zohoBooks.CreateCustomer(entity);
@@ -160,7 +162,7 @@ namespace DORNEVIO.Models
                 {
                     if (email != null && email != "")
                     {
-                        var body = MailContent(res1.UserName, email);
+                        var body = MailContent(res1.UserName, email, password);
                         string subject = "Patient Portal Access: ";
                         Thread t = new Thread(() => sendemail(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(email)), subject, body));
                         t.Priority = ThreadPriority.Highest;
@@ -171,7 +173,7 @@ namespace DORNEVIO.Models
                     {
                         if (email != null && email != "")
                         {
-                            var body = MailContent(res1.UserName, email);
+                            var body = MailContent(res1.UserName, email, password);
                             string subject = "Patient Portal Access: ";
                             Thread t = new Thread(() => sendemail(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(ParentEmail)), subject, body));
                             t.Priority = ThreadPriority.Highest;
@@ -182,8 +184,8 @@ namespace DORNEVIO.Models
                     CommonLogic cmL = new CommonLogic();
                     ConfigKeyInfo cfgKeys = cmL.getConfigValues();
                     string content = "Dear " + res1.UserName + ","
-                   + "\nYour profile is created with following credentials: \nusername: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(email == null ? mobile : email)) + "\npassword: Test@123\nPlease click on the below link to login to the portal &update your profile details\nLink: " + cfgKeys.HOME_URL + " \nFrom Renvovan.";
-                    SaveNotifications("Patient Registration", content, "New profile is created with patient name : "+res1.UserName + " and mobile no : "+ CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(res1.Mobile)) + ".", uId);
+                   + "\nYour profile is created with following credentials: \nusername: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(email == null ? mobile : email)) + "\npassword: " + password + "\nPlease click on the below link to login to the portal &update your profile details\nLink: " + cfgKeys.HOME_URL + " \nFrom Renvovan.";
+                    SaveNotifications("Patient Registration", content, "New profile is created with patient name : "+res1.UserName + " and mobile no : "+ (res1.Mobile == null ? "" : CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(res1.Mobile))) + ".", uId);
                     if (!string.IsNullOrEmpty(mobile))
                     {
                         WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((mobile == null ? "" : mobile))), content);
@@ -406,13 +408,13 @@ namespace DORNEVIO.Models
 
                 if (userEnt.Email != null && userEnt.Email != "")
                 {
-                    var body = MailContent(userEnt.UserName, userEnt.Email);
+                    var body = MailContent(userEnt.UserName, userEnt.Email, CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(userEnt.Password)));
                     string subject = "Patient Portal Access: ";
                     Thread t = new Thread(() => sendemail(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(userEnt.Email)), subject, body));
                     t.Priority = ThreadPriority.Highest;
                     t.Start();
                 }
-                SaveNotifications("Patient Registration", "Your profile is created successfully & login credentials sent to your registered Email.", "New profile is created for " + userEnt.UserName + " and mobile no : "+ CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(userEnt.Mobile)) + ".", Id);
+                SaveNotifications("Patient Registration", "Your profile is created successfully & login credentials sent to your registered Email.", "New profile is created for " + userEnt.UserName + " and mobile no : "+ (userEnt.Mobile == null ? "" : CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(userEnt.Mobile))) + ".", Id);
 
                 Ret res = new Ret
                 {
@@ -432,7 +434,7 @@ namespace DORNEVIO.Models
             }
         }
 
-        private string MailContent(string UserName, string Email)
+        private string MailContent(string UserName, string Email, string Password)
         {
             CommonLogic cmL = new CommonLogic();
             ConfigKeyInfo cfgKeys = cmL.getConfigValues();
@@ -442,7 +444,7 @@ namespace DORNEVIO.Models
             msgbody += br;
             msgbody += "Your profile is created with following credentials:" + br;
             msgbody += "username: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(Email)) + br;
-            msgbody += "password: Test@123" + br;
+            msgbody += "password: " + Password + br;
             msgbody += "Please click on the below link to login to the portal & update your profile details" + br;
             msgbody += "Link: " + cfgKeys.HOME_URL + br + br;
             msgbody += br;
@@ -570,8 +572,11 @@ namespace DORNEVIO.Models
                     if (!result)
                     {
                         uploadMessage = "Failed to upload image.";
+                        return new Ret { status = false, message = uploadMessage };
                     }
                 }
+                else
+                    fileName = null;
                 patientEducationEntity.Description = entityForm.Description;
                 patientEducationEntity.AppointmentId = entityForm.AppointmentId;
                 patientEducationEntity.FileName = fileName;
@@ -803,7 +808,7 @@ namespace DORNEVIO.Models
                     {
                         UserEntity userEntity = new UserEntity();
                         userEntity.UserName = entity.UserName;
-                        userEntity.Password = CommonLogic.Encrypt("Test@123");
+                        userEntity.Password = CommonLogic.Encrypt(CommonLogic.NewPassword());
                         userEntity.Email = entity.Email;
                         userEntity.Mobile = entity.Mobile;
                         userEntity.DOB = entity.DOB;
