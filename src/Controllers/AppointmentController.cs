@@ -298,10 +298,18 @@ public class AppointmentController : ControllerBase
     {
         try
         {
-            var ret = model.GetById(entity.Id);
+            string token = Request.Headers["Authorization"];
+            var tokenstatus = masterModel.CheckToken(token);
+            var accessStatus = masterModel.CheckAceess(true);
+            var ret = tokenstatus.IstokenExpired != true
+            ? accessStatus.status
+            ? model.GetById(entity.Id)
+            : accessStatus
+            : tokenstatus;
             return Ok(new
             {
                 status = ret.status,
+                IsTokenExpired = tokenstatus.IstokenExpired == true,
                 message = ret.message,
                 data = ret.data
             });
@@ -523,10 +531,18 @@ public class AppointmentController : ControllerBase
     {
         try
         {
-            var ret =  model.UpdatePaymentStatus(entity);
+            string token = Request.Headers["Authorization"];
+            var tokenstatus = masterModel.CheckToken(token);
+            var accessStatus = masterModel.CheckAceess(true);
+            var ret = tokenstatus.IstokenExpired != true
+            ? accessStatus.status
+            ? model.UpdatePaymentStatus(entity)
+            : accessStatus
+            : tokenstatus;
             return Ok(new
             {
                 status = ret.status,
+                IsTokenExpired = tokenstatus.IstokenExpired == true,
                 message = ret.message,
                 data = ret.data
             });
@@ -546,10 +562,18 @@ public class AppointmentController : ControllerBase
     {
         try
         {
-            var ret =  model.UpdateConsentStatus(entity);
+            string token = Request.Headers["Authorization"];
+            var tokenstatus = masterModel.CheckToken(token);
+            var accessStatus = masterModel.CheckAceess(true);
+            var ret = tokenstatus.IstokenExpired != true
+            ? accessStatus.status
+            ? model.UpdateConsentStatus(entity)
+            : accessStatus
+            : tokenstatus;
             return Ok(new
             {
                 status = ret.status,
+                IsTokenExpired = tokenstatus.IstokenExpired == true,
                 message = ret.message,
                 data = ret.data
             });

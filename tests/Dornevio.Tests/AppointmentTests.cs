@@ -154,15 +154,17 @@ namespace Dornevio.Tests
             Assert.Equal("Confirmed", info.GetProperty("res").GetProperty("Status").GetString());
             Assert.Equal("Dr ap3", info.GetProperty("res").GetProperty("ClinicianName").GetString());
             Assert.Equal("Dr ap3", info.GetProperty("res2")[0].GetProperty("ClinicianName").GetString());
-            var byId = await api.Post("Appointment/GetById", new { Id = booking.AppointmentId });
+            var byId = await api.Post("Appointment/GetById", new { Id = booking.AppointmentId }, token);
             Assert.Equal(booking.PatientId, byId.GetProperty("data").GetProperty("res").GetProperty("PatientId").GetInt32());
 
-            var unknown = await api.Post("Appointment/GetById", new { Id = 99999 });
+            var unknown = await api.Post("Appointment/GetById", new { Id = 99999 }, token);
             Assert.Equal((false, "No data found."), (unknown.GetProperty("status").GetBoolean(), Message(unknown)));
             var wrongKey = await api.Post("Appointment/GetByAppointmentId", new { key = "everything", appointmentId = booking.AppointmentId }, token);
             Assert.Equal("Please submit correct data and try again!!!", Message(wrongKey));
             var noToken = await api.Post("Appointment/GetByAppointmentId", new { key = "appointmentInfo", appointmentId = booking.AppointmentId });
             Assert.True(noToken.GetProperty("IsTokenExpired").GetBoolean());
+            var byIdNoToken = await api.Post("Appointment/GetById", new { Id = booking.AppointmentId });
+            Assert.Equal((false, true, JsonValueKind.Null), (byIdNoToken.GetProperty("status").GetBoolean(), byIdNoToken.GetProperty("IsTokenExpired").GetBoolean(), byIdNoToken.GetProperty("data").ValueKind));
         }
 
         [Fact]
@@ -295,6 +297,9 @@ namespace Dornevio.Tests
             Assert.Equal("Payment status updated successfully.", Message(await api.Post("Appointment/UpdatePaymentStatus", new { Id = id, Status = "Partly paid", PaymentType = "Cash", PaidAmount = 40 }, token)));
             await api.Post("Appointment/UpdatePaymentStatus", new { Id = id, Status = "Paid", PaymentType = "Card", PaidAmount = 50 }, token);
             Assert.Equal("Consent status updated successfully.", Message(await api.Post("Appointment/UpdateConsentStatus", new { Id = id, IsConsentSend = true }, token)));
+            // without a token neither the payment nor the consent changes
+            Assert.True((await api.Post("Appointment/UpdatePaymentStatus", new { Id = id, Status = "Refunded", PaymentType = "Cash", PaidAmount = 500 })).GetProperty("IsTokenExpired").GetBoolean());
+            Assert.True((await api.Post("Appointment/UpdateConsentStatus", new { Id = id, IsConsentSend = false })).GetProperty("IsTokenExpired").GetBoolean());
             var info = (await Info(token, id)).GetProperty("res");
             Assert.Equal(("Confirmed", "Paid", "Card", 90m, true), (info.GetProperty("Status").GetString(), info.GetProperty("PaymentStatus").GetString(),
                 info.GetProperty("PaymentType").GetString(), info.GetProperty("PaidAmount").GetDecimal(), info.GetProperty("IsConsentSend").GetBoolean()));
