@@ -378,6 +378,11 @@ namespace Dornevio.Tests
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteClinicalPhotography", new { Id = photo.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
             Assert.Equal("Failed to get data.", Message(await api.Post("Appointment/GetClinicalPhotography", new { Id = booking.AppointmentId }, token)));
+
+            // two photographs saved at once keep a file each
+            await Task.WhenAll(api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", "heel.png", token), api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", "toe.png", token));
+            var files = (await api.Post("Appointment/GetClinicalPhotography", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray().Select(x => x.GetProperty("FileName").GetString()).ToList();
+            Assert.Equal(2, files.Distinct().Count());
         }
 
         [Fact]

@@ -765,7 +765,7 @@ namespace DORNEVIO.Models
             {
                 string strmsg;
                 CommonLogic cm = new CommonLogic();
-                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
                 ClinicalPhotographyEntity entity = new ClinicalPhotographyEntity();
 
@@ -1265,7 +1265,7 @@ namespace DORNEVIO.Models
                 }
 
                 CommonLogic cm = new CommonLogic();
-                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
                 EndorsementFileEntity entity = new EndorsementFileEntity();
 
@@ -1746,7 +1746,7 @@ namespace DORNEVIO.Models
             {
                 string strmsg;
                 CommonLogic cm = new CommonLogic();
-                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
                 ConsultationDocuments entity = new ConsultationDocuments();
 
