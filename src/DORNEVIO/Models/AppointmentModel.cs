@@ -787,6 +787,15 @@ namespace DORNEVIO.Models
                     }
                 }
 
+                if (entityForm.UploadFile == null || strErr != "")
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = FailedSaveMessage()
+                    };
+                }
+
                 entity.Description = entityForm.Description;
                 entity.AppointmentId = entityForm.AppointmentId;
                 entity.FileName = NewFileName;
@@ -1251,19 +1260,6 @@ namespace DORNEVIO.Models
                 string strmsg;
                 EndorsementFileEntity exists = db.EndorsementFile.Where(x => x.AppointmentId == entityForm.AppointmentId).FirstOrDefault();
 
-                if (exists != null)
-                {
-                    string filePath = Path.GetFullPath("Uploads/Endorsement/" + exists.FileName);
-
-                    db.EndorsementFile.Remove(exists);
-                    db.SaveChanges();
-
-                    if (System.IO.File.Exists(filePath))
-                    {
-                        System.IO.File.Delete(filePath);
-                    }
-                }
-
                 CommonLogic cm = new CommonLogic();
                 string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
@@ -1284,6 +1280,28 @@ namespace DORNEVIO.Models
                     if (!uploaded)
                     {
                         strErr = "Failed to upload image.";
+                    }
+                }
+
+                if (entityForm.UploadFile == null || strErr != "")
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = FailedSaveMessage()
+                    };
+                }
+
+                if (exists != null)
+                {
+                    string filePath = Path.GetFullPath("Uploads/Endorsement/" + exists.FileName);
+
+                    db.EndorsementFile.Remove(exists);
+                    db.SaveChanges();
+
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        System.IO.File.Delete(filePath);
                     }
                 }
 
@@ -1766,6 +1784,15 @@ namespace DORNEVIO.Models
                     {
                         strErr = "Failed to upload image.";
                     }
+                }
+
+                if (entityForm.UploadFile == null || strErr != "")
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = FailedSaveMessage()
+                    };
                 }
 
                 entity.Description = entityForm.Description;
