@@ -67,6 +67,17 @@ namespace Dornevio.Tests
             return api.Stored(db => db.Appointments.Single(x => x.AppointmentId == appointmentId).ZohoInvoiceId, x => x != null);
         }
 
+        // a name the upload folder can't take (too long once the program prefixes its own), and a form without its file
+        private static readonly string TooLongName = "scan." + new string('a', 250);
+
+        private static MultipartFormDataContent NoFile(Dictionary<string, string> fields)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var field in fields)
+                form.Add(new StringContent(field.Value), field.Key);
+            return form;
+        }
+
         private static List<string> Subjects(List<JsonElement> mails) => mails.Select(x => x.GetProperty("subject").GetString()).ToList();
 
         [Fact]
@@ -154,15 +165,17 @@ namespace Dornevio.Tests
             Assert.Equal("Confirmed", info.GetProperty("res").GetProperty("Status").GetString());
             Assert.Equal("Dr ap3", info.GetProperty("res").GetProperty("ClinicianName").GetString());
             Assert.Equal("Dr ap3", info.GetProperty("res2")[0].GetProperty("ClinicianName").GetString());
-            var byId = await api.Post("Appointment/GetById", new { Id = booking.AppointmentId });
+            var byId = await api.Post("Appointment/GetById", new { Id = booking.AppointmentId }, token);
             Assert.Equal(booking.PatientId, byId.GetProperty("data").GetProperty("res").GetProperty("PatientId").GetInt32());
 
-            var unknown = await api.Post("Appointment/GetById", new { Id = 99999 });
+            var unknown = await api.Post("Appointment/GetById", new { Id = 99999 }, token);
             Assert.Equal((false, "No data found."), (unknown.GetProperty("status").GetBoolean(), Message(unknown)));
             var wrongKey = await api.Post("Appointment/GetByAppointmentId", new { key = "everything", appointmentId = booking.AppointmentId }, token);
             Assert.Equal("Please submit correct data and try again!!!", Message(wrongKey));
             var noToken = await api.Post("Appointment/GetByAppointmentId", new { key = "appointmentInfo", appointmentId = booking.AppointmentId });
             Assert.True(noToken.GetProperty("IsTokenExpired").GetBoolean());
+            var byIdNoToken = await api.Post("Appointment/GetById", new { Id = booking.AppointmentId });
+            Assert.Equal((false, true, JsonValueKind.Null), (byIdNoToken.GetProperty("status").GetBoolean(), byIdNoToken.GetProperty("IsTokenExpired").GetBoolean(), byIdNoToken.GetProperty("data").ValueKind));
         }
 
         [Fact]
@@ -295,6 +308,9 @@ namespace Dornevio.Tests
             Assert.Equal("Payment status updated successfully.", Message(await api.Post("Appointment/UpdatePaymentStatus", new { Id = id, Status = "Partly paid", PaymentType = "Cash", PaidAmount = 40 }, token)));
             await api.Post("Appointment/UpdatePaymentStatus", new { Id = id, Status = "Paid", PaymentType = "Card", PaidAmount = 50 }, token);
             Assert.Equal("Consent status updated successfully.", Message(await api.Post("Appointment/UpdateConsentStatus", new { Id = id, IsConsentSend = true }, token)));
+            // without a token neither the payment nor the consent changes
+            Assert.True((await api.Post("Appointment/UpdatePaymentStatus", new { Id = id, Status = "Refunded", PaymentType = "Cash", PaidAmount = 500 })).GetProperty("IsTokenExpired").GetBoolean());
+            Assert.True((await api.Post("Appointment/UpdateConsentStatus", new { Id = id, IsConsentSend = false })).GetProperty("IsTokenExpired").GetBoolean());
             var info = (await Info(token, id)).GetProperty("res");
             Assert.Equal(("Confirmed", "Paid", "Card", 90m, true), (info.GetProperty("Status").GetString(), info.GetProperty("PaymentStatus").GetString(),
                 info.GetProperty("PaymentType").GetString(), info.GetProperty("PaidAmount").GetDecimal(), info.GetProperty("IsConsentSend").GetBoolean()));
@@ -372,7 +388,14 @@ namespace Dornevio.Tests
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteClinicalPhotography", new { Id = photo.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", TooLongName, token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveClinicalPhotography", NoFile(fields), token)));
             Assert.Equal("Failed to get data.", Message(await api.Post("Appointment/GetClinicalPhotography", new { Id = booking.AppointmentId }, token)));
+
+            // two photographs saved at once keep a file each
+            await Task.WhenAll(api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", "heel.png", token), api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", "toe.png", token));
+            var files = (await api.Post("Appointment/GetClinicalPhotography", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray().Select(x => x.GetProperty("FileName").GetString()).ToList();
+            Assert.Equal(2, files.Distinct().Count());
         }
 
         [Fact]
@@ -388,6 +411,12 @@ namespace Dornevio.Tests
             var file = (await api.Post("Appointment/GetEndorsementFile", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray().Single();
             Assert.Equal("Signed insurer form", file.GetProperty("Description").GetString());
             Assert.True(File.Exists(Path.GetFullPath("Uploads/Endorsement/" + file.GetProperty("FileName").GetString())));
+            // a replacement that is not stored leaves the file kept
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveEndorsementFile", fields, "UploadFile", TooLongName, token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveEndorsementFile", NoFile(fields), token)));
+            var kept = (await api.Post("Appointment/GetEndorsementFile", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray().Single();
+            Assert.Equal(file.GetProperty("FileName").GetString(), kept.GetProperty("FileName").GetString());
+            Assert.True(File.Exists(Path.GetFullPath("Uploads/Endorsement/" + kept.GetProperty("FileName").GetString())));
             Assert.Equal("Failed to get data.", Message(await api.Post("Appointment/GetEndorsementFile", new { Id = 99999 }, token)));
         }
 
@@ -409,6 +438,8 @@ namespace Dornevio.Tests
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteConsultationDocuments", new { Id = document.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/UploadConsultationDocuments", fields, "UploadFile", TooLongName, token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/UploadConsultationDocuments", NoFile(fields), token)));
             Assert.Empty((await api.Post("Appointment/GetConsultationDocuments", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray());
         }
 

@@ -765,7 +765,7 @@ namespace DORNEVIO.Models
             {
                 string strmsg;
                 CommonLogic cm = new CommonLogic();
-                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
                 ClinicalPhotographyEntity entity = new ClinicalPhotographyEntity();
 
@@ -785,6 +785,15 @@ namespace DORNEVIO.Models
                     {
                         strErr = "Failed to upload image.";
                     }
+                }
+
+                if (entityForm.UploadFile == null || strErr != "")
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = FailedSaveMessage()
+                    };
                 }
 
                 entity.Description = entityForm.Description;
@@ -1251,21 +1260,8 @@ namespace DORNEVIO.Models
                 string strmsg;
                 EndorsementFileEntity exists = db.EndorsementFile.Where(x => x.AppointmentId == entityForm.AppointmentId).FirstOrDefault();
 
-                if (exists != null)
-                {
-                    string filePath = Path.GetFullPath("Uploads/Endorsement/" + exists.FileName);
-
-                    db.EndorsementFile.Remove(exists);
-                    db.SaveChanges();
-
-                    if (System.IO.File.Exists(filePath))
-                    {
-                        System.IO.File.Delete(filePath);
-                    }
-                }
-
                 CommonLogic cm = new CommonLogic();
-                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
                 EndorsementFileEntity entity = new EndorsementFileEntity();
 
@@ -1284,6 +1280,28 @@ namespace DORNEVIO.Models
                     if (!uploaded)
                     {
                         strErr = "Failed to upload image.";
+                    }
+                }
+
+                if (entityForm.UploadFile == null || strErr != "")
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = FailedSaveMessage()
+                    };
+                }
+
+                if (exists != null)
+                {
+                    string filePath = Path.GetFullPath("Uploads/Endorsement/" + exists.FileName);
+
+                    db.EndorsementFile.Remove(exists);
+                    db.SaveChanges();
+
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        System.IO.File.Delete(filePath);
                     }
                 }
 
@@ -1746,7 +1764,7 @@ namespace DORNEVIO.Models
             {
                 string strmsg;
                 CommonLogic cm = new CommonLogic();
-                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string NewFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
                 string strErr = "";
                 ConsultationDocuments entity = new ConsultationDocuments();
 
@@ -1766,6 +1784,15 @@ namespace DORNEVIO.Models
                     {
                         strErr = "Failed to upload image.";
                     }
+                }
+
+                if (entityForm.UploadFile == null || strErr != "")
+                {
+                    return new Ret
+                    {
+                        status = false,
+                        message = FailedSaveMessage()
+                    };
                 }
 
                 entity.Description = entityForm.Description;
