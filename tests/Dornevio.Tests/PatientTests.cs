@@ -131,6 +131,10 @@ namespace Dornevio.Tests
             await api.Post("Patient/SavePatientEducation", new MultipartFormDataContent { { new StringContent("6007"), "AppointmentId" }, { new StringContent("Walk daily"), "Description" } }, token);
             var noFile = Assert.Single((await api.Post("Patient/GetPatientEducation", new { Id = 6007 }, token)).GetProperty("data").EnumerateArray());
             Assert.Equal(System.Text.Json.JsonValueKind.Null, noFile.GetProperty("FileName").ValueKind);
+            // a name too long to store: no record
+            var failed = await api.Upload("Patient/SavePatientEducation", new() { ["AppointmentId"] = "6008", ["Description"] = "Lost leaflet" }, "UploadFile", "leaflet." + new string('x', 250), token);
+            Assert.False(failed.GetProperty("status").GetBoolean());
+            Assert.Empty((await api.Post("Patient/GetPatientEducation", new { Id = 6008 }, token)).GetProperty("data").EnumerateArray());
         }
 
         [Fact]

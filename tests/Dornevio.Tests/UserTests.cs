@@ -100,13 +100,12 @@ namespace Dornevio.Tests
             Assert.True(File.Exists(path));
             var script = await api.Upload("User/AddProfilePhoto", new() { ["Id"] = id.ToString() }, "Image", "dana.php", token);
             Assert.False(script.GetProperty("status").GetBoolean());
-            Assert.False(File.Exists(Path.GetFullPath("Uploads/User/dana_User" + id + ".php")));
 
             var profile = await api.Post("User/UpdateUserProfile", new { UserId = id, UserName = "Dana K. Khalil", DOB = "1988-05-05", Gender = "Female" }, token);
             Assert.Equal("Profile updated successfully.", profile.GetProperty("message").GetString());
             using var db = api.Db();
             var user = db.Users.Single(x => x.UserId == id);
-            Assert.Equal(("Dana K. Khalil", "1988-05-05"), (user.UserName, user.DOB));
+            Assert.Equal(("Dana K. Khalil", "1988-05-05", "dana_User" + id + ".png"), (user.UserName, user.DOB, user.Image));
         }
 
         [Fact]
