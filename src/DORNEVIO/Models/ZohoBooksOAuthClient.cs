@@ -31,7 +31,7 @@ namespace DORNEVIO.Models
         DornevioDbContext db = new DornevioDbContext();
 
 
-        public async Task<Ret> GetAccessTokenAsync()
+        public async Task<Ret> GetAccessTokenAsync(string code)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace DORNEVIO.Models
                     new KeyValuePair<string, string>("grant_type", dt.Rows[0]["GrantType"].ToString()),
                     new KeyValuePair<string, string>("client_id",  dt.Rows[0]["ClientID"].ToString()),
                     new KeyValuePair<string, string>("client_secret", dt.Rows[0]["ClientSecret"].ToString()),
-                    new KeyValuePair<string, string>("code", dt.Rows[0]["ClientSecret"].ToString()),
+                    new KeyValuePair<string, string>("code", code),
                     new KeyValuePair<string, string>("redirect_uri", "https://portal.example"),
                 });
 
@@ -372,7 +372,21 @@ namespace DORNEVIO.Models
 
                 var _httpClient = new HttpClient();
 
-                _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", dt.Rows[0]["AccessToken"].ToString());
+                var tokenExpiresDate = Convert.ToDateTime(dt.Rows[0]["TokenValidTime"].ToString()).AddHours(1);
+                if (tokenExpiresDate < System.DateTime.Now)
+                {
+                    var resultZoho = await ZohoRefreshToken();
+
+                    ret = objZoho.GetZohoAuthentication();
+                    json = JsonConvert.SerializeObject(ret.data);
+                    dt = JsonConvert.DeserializeObject<DataTable>(json);
+                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", resultZoho.data);
+
+                }
+                else
+                {
+                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", dt.Rows[0]["AccessToken"].ToString());
+                }
                 var response = await _httpClient.GetAsync(_baseUrl + "contacts/"+ ZohoReferenceId + "?organization_id=" + dt.Rows[0]["OrganizationId"].ToString());
                
                 ret.data = response;
@@ -380,7 +394,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception ex)
             {
-                return ret;
+                throw new Exception("Error: " + ex.Message);
             }
 
         }

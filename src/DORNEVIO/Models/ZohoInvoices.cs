@@ -140,12 +140,12 @@ namespace DORNEVIO.Models
                 }
                 else
                 {
-                    return Ret;
+                    return new Ret { status = false, message = "Zoho error " + response.StatusCode };
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                var ret = new Ret();
+                var ret = new Ret { status = false, message = "Zoho error " + ex.Message };
                 return ret;
             }
 

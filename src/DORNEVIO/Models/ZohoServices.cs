@@ -93,7 +93,7 @@ namespace DORNEVIO.Models
             }
             else
             {
-
+                return new Ret { status = false, message = "Zoho error " + response.StatusCode };
             }
 
             return ret;
@@ -160,7 +160,7 @@ namespace DORNEVIO.Models
             }
             else
             {
-
+                return new Ret { status = false, message = "Zoho error " + response.StatusCode };
             }
 
             return ret;
