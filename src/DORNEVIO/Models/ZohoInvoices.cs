@@ -38,7 +38,7 @@ namespace DORNEVIO.Models
 
                 var invoice = new
                 {
-                    customer_id = 0,
+                    customer_id = patients.ZohoReferenceId,
                     payment_terms_label = "Due on Receipt",
                     payment_options = new
                     {
