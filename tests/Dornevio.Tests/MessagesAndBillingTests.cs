@@ -68,6 +68,40 @@ namespace Dornevio.Tests
             Assert.Contains(received.GetProperty("requests").EnumerateArray(), r => r.GetProperty("status").GetInt32() == 401);
             using var db = api.Db();
             Assert.Null(db.Service.Single(x => x.ServiceName == "Night watch").ZohoServiceId);
+
+            // a refused item and an invoice for a missing service answer a failure, not the stored authentication
+            Assert.False((bool?)(await new DORNEVIO.Models.ZohoServices().SaveServices(new ServiceEntity { ServiceName = "Night watch" })).status);
+            Assert.False((bool?)(await new DORNEVIO.Models.ZohoServices().UpdateService(new ServiceEntity { ServiceName = "Night watch", ZohoServiceId = "1" })).status);
+            Assert.False((bool?)(await new DORNEVIO.Models.ZohoInvoices().SaveInvoice(new AppointmentEntity { ServiceId = -1 })).status);
+
+            // the contact lookup refreshes an expired token, and throws on bad token data
+            api.SetZohoAccessToken("expired-token", DateTime.Now.AddHours(-2));
+            var details = await new DORNEVIO.Models.ZohoBooksOAuthClient().GetZohoPatientDetails("1");
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, ((HttpResponseMessage)details.data).StatusCode);
+            var zoho = db.ZohoAuthentication.Single();
+            zoho.TokenValidTime = null;
+            db.SaveChanges();
+            await Assert.ThrowsAsync<Exception>(() => new DORNEVIO.Models.ZohoBooksOAuthClient().GetZohoPatientDetails("1"));
+            api.SetZohoAccessToken("expired-token", DateTime.Now.AddHours(-2));
+
+            // the token exchange sends the authorization code handed in
+            zoho.GrantType = "authorization_code";
+            db.SaveChanges();
+            await new DORNEVIO.Models.ZohoBooksOAuthClient().GetAccessTokenAsync("grant-code");
+            zoho.GrantType = "refresh_token";
+            db.SaveChanges();
+            Assert.Contains((await api.Received()).GetProperty("requests").EnumerateArray(), r => r.GetProperty("path").GetString() == "/oauth/v2/token"
+                && r.GetProperty("body").TryGetProperty("code", out var code) && code.GetString() == "grant-code");
+
+            // the invoice of a booking is for the patient's Zoho contact
+            int patientId = await api.NewPatient(token, "Patient zoho.rana", "zoho.rana@example.org", "5554900101");
+            string contactId = await api.ZohoContactOf(patientId);
+            var booked = await api.Post("Appointment/SaveAppointment", new { AppointmentId = 0, PatientId = patientId, ServiceId = db.Service.Single(x => x.ServiceName == "Night watch").ServiceId,
+                PortfolioId = 1, PreferredDate = "2031-02-01", PreferredTime = "09:00", PaymentType = "Pay Later", TotalAppointmentCost = 300, Status = "WaitList" }, token);
+            var invoices = await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(r => r.GetProperty("path").GetString().StartsWith("/books/v3/invoices?")
+                && r.GetProperty("body").GetProperty("custom_fields")[0].GetProperty("value").GetInt32() == booked.GetProperty("data").GetInt32()));
+            Assert.Contains(invoices.GetProperty("requests").EnumerateArray(), r => r.GetProperty("path").GetString().StartsWith("/books/v3/invoices?")
+                && r.GetProperty("body").GetProperty("customer_id").ToString() == contactId);
         }
     }
 }
