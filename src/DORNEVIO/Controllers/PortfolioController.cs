@@ -81,12 +81,15 @@ namespace DORNEVIO.Controllers
 
             try
             {
-                Ret ret = model.AddPortfolioImage(entity);
+                string token = Request.Headers["Authorization"];
+                Ret check = masterModel.CheckToken(token);
+                Ret accesscheck = masterModel.CheckAceess(true);
+                Ret ret = check.IstokenExpired == true ? check : (accesscheck.status == true) ? model.AddPortfolioImage(entity) : accesscheck;
                 if (ret.status)
                 {
-                    return Ok(new { status = ret.status, message = ret.message, data = ret.data });
+                    return Ok(new { status = ret.status, actoken = check.IstokenExpired ?? false, message = ret.message, data = ret.data });
                 }
-                return Ok(new { status = ret.status, message = ret.message, data = ret.data });
+                return Ok(new { status = ret.status, actoken = check.IstokenExpired ?? false, message = ret.message, data = ret.data });
             }
                 catch (Exception ex)
                 {

@@ -99,12 +99,15 @@ namespace DORNEVIO.Controllers
 
             try
             {
-                Ret ret = model.AddServiceImage(entity);
+                string token = Request.Headers["Authorization"];
+                Ret check = masterModel.CheckToken(token);
+                Ret accesscheck = masterModel.CheckAceess(true);
+                Ret ret = check.IstokenExpired == true ? check : (accesscheck.status == true) ? model.AddServiceImage(entity) : accesscheck;
                 if (ret.status)
                 {
-                    return Ok(new { status = ret.status, message = ret.message, data = ret.data });
+                    return Ok(new { status = ret.status, actoken = check.IstokenExpired ?? false, message = ret.message, data = ret.data });
                 }
-                return Ok(new { status = ret.status, message = ret.message, data = ret.data });
+                return Ok(new { status = ret.status, actoken = check.IstokenExpired ?? false, message = ret.message, data = ret.data });
             }
             catch (Exception ex)
             {

@@ -21,7 +21,7 @@ namespace DORNEVIO.Controllers
             Ret tokenCheck = masterModel.CheckToken(header);
             
             Ret rights = masterModel.CheckAceess(true);
-            Ret ret =model.Save(collection, tokenCheck.data);
+            Ret ret = (tokenCheck.IstokenExpired == true) ? tokenCheck : (rights.status ? model.Save(collection, tokenCheck.data) : rights);
 
             return this.Ok(new
             {
@@ -40,7 +40,7 @@ namespace DORNEVIO.Controllers
             
             Ret rights = masterModel.CheckAceess(true);
 
-            Ret ret = model.AddSupplyRequest(collection, tokenCheck.data);
+            Ret ret = (tokenCheck.IstokenExpired == true) ? tokenCheck : (rights.status ? model.AddSupplyRequest(collection, tokenCheck.data) : rights);
 
             return this.Ok(new
             {
@@ -61,7 +61,7 @@ namespace DORNEVIO.Controllers
 
             
             Ret rights = masterModel.CheckAceess(true);
-            Ret ret = model.UpdateSupplyRequest(entity, tokenCheck.data);
+            Ret ret = (tokenCheck.IstokenExpired == true) ? tokenCheck : (rights.status ? model.UpdateSupplyRequest(entity, tokenCheck.data) : rights);
 
             return this.Ok(new
             {
@@ -81,7 +81,7 @@ namespace DORNEVIO.Controllers
 
             
             Ret rights = masterModel.CheckAceess(true);
-            Ret ret = model.GetById(onlyid.Id);
+            Ret ret = (tokenCheck.IstokenExpired == true) ? tokenCheck : (rights.status ? model.GetById(onlyid.Id) : rights);
 
             return this.Ok(new
             {
@@ -101,7 +101,7 @@ namespace DORNEVIO.Controllers
 
             
             Ret rights = masterModel.CheckAceess(true);
-            Ret ret = model.GetAll();
+            Ret ret = (tokenCheck.IstokenExpired == true) ? tokenCheck : (rights.status ? model.GetAll() : rights);
 
             return this.Ok(new
             {
@@ -121,7 +121,7 @@ namespace DORNEVIO.Controllers
 
             
             Ret rights = masterModel.CheckAceess(true);
-            Ret ret = model.UpdateStatus(entity.Id, entity.Status, tokenCheck.data);
+            Ret ret = (tokenCheck.IstokenExpired == true) ? tokenCheck : (rights.status ? model.UpdateStatus(entity.Id, entity.Status, tokenCheck.data) : rights);
 
             return this.Ok(new
             {
