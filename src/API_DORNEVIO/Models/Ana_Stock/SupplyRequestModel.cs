@@ -13,6 +13,7 @@ namespace DORNEVIO.Models
         {
             try
             {
+                using var transaction = db.Database.BeginTransaction();
                 var result = db.SupplyRequest.Where(x => x.Status == "Pending" && x.AddedBy == jwData.UserId).ToList();
 
                 if (result.Any())
@@ -35,6 +36,7 @@ namespace DORNEVIO.Models
                     db.SupplyRequest.Add(supplyRequestEntity);
                 }
                 db.SaveChanges();
+                transaction.Commit();
                 return new Ret { status = true, message = SaveSuccessMessage(0, "Supply Request") };
             }
             catch
@@ -116,13 +118,13 @@ namespace DORNEVIO.Models
 
                 if (supplyRequestEntity != null)
                 {
-                    supplyRequestEntity.Status = "Approved";
-                    supplyRequestEntity.ApprovedDate = DateTime.Now;
-                    supplyRequestEntity.ApprovedBy = jwData.UserId;
+                    supplyRequestEntity.Status = Status;
+                    supplyRequestEntity.ApprovedDate = Status == "Approved" ? DateTime.Now : null;
+                    supplyRequestEntity.ApprovedBy = Status == "Approved" ? jwData.UserId : null;
                     db.SaveChanges();
                 }
 
-                return new Ret { status = true, message = UpdateStatusMessage("Supply Request") };
+                return supplyRequestEntity != null ? new Ret { status = true, message = UpdateStatusMessage("Supply Request") } : new Ret { status = false, message = NoDataMessage() };
             }
             catch
             {
