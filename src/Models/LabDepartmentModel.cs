@@ -19,7 +19,7 @@ namespace DORNEVIO.Models
                     var Checkduplicate = db.LabDepartment.Where(x => x.LabDeptName == entity.LabDeptName);
                     if (Checkduplicate.Count() > 0)
                     {
-                        return new Ret { status = true, message = RecordExist("Lab Department") };
+                        return new Ret { status = false, message = RecordExist("Lab Department") };
                     }
                     db.LabDepartment.Add(entity);
                 }
@@ -28,7 +28,7 @@ namespace DORNEVIO.Models
                     var Checkduplicate = db.LabDepartment.Where(x => x.LabDeptName == entity.LabDeptName && x.LabDeptId != entity.LabDeptId);
                     if (Checkduplicate.Count() > 0)
                     {
-                        return new Ret { status = true, message = RecordExist("Lab Department") };
+                        return new Ret { status = false, message = RecordExist("Lab Department") };
                     }
                     db.LabDepartment.Update(entity);
                 }

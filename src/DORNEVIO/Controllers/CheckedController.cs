@@ -26,7 +26,7 @@ namespace DORNEVIO.Controllers
             catch (Exception ex)
             {
                 Log.Information(route + " at " + DateTime.Now + " message " + ex.Message);
-                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return this.Ok(new { status = "Error", message = "Failed to load data." });
             }
         }
     }

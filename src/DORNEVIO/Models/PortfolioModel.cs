@@ -95,7 +95,7 @@ namespace DORNEVIO.Models
 
                
                 var existing = db.Portfolio.Where(x => x.PortfolioId == profilephoto.Id).FirstOrDefault();
-                existing.Image = fileName + extn.ToString();
+                existing.Image = profilephoto.Image != null ? fileName + extn.ToString() : existing.Image;
                 db.SaveChanges();
 
                 return new Ret { status = true, message = SaveSuccessMessage(1, "Portfolio Image"), data = existing.Image };
