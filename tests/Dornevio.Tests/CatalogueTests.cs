@@ -33,6 +33,8 @@ namespace Dornevio.Tests
 
             var image = await Upload("Portfolio/AddPortfolioImage", id, token);
             Assert.Equal("picture_portfolio" + id + ".png", image.GetProperty("data").GetString());
+            Assert.False((await Upload("Portfolio/AddPortfolioImage", id, null)).GetProperty("status").GetBoolean());
+            await api.Post("Portfolio/AddPortfolioImage", new MultipartFormDataContent { { new StringContent(id.ToString()), "Id" } }, token);
             var byId = await api.Post("Portfolio/GetById", new { Id = id }, token);
             Assert.Equal("picture_portfolio" + id + ".png", byId.GetProperty("data").GetProperty("Image").GetString());
         }
@@ -47,6 +49,7 @@ namespace Dornevio.Tests
             var saved = await api.Post("Service/Save", new { ServiceName = "Wound dressing", PortfolioId = portfolioId, Charge = 150, IsPackage = 0 }, token);
             Assert.Equal("Service saved successfully.", saved.GetProperty("message").GetString());
             int serviceId = Row(await api.Post("Service/GetByPortfolioId", new { Id = portfolioId }, token), "ServiceName", "Wound dressing").GetProperty("ServiceId").GetInt32();
+            Assert.False((await Upload("Service/AddServiceImage", serviceId, null)).GetProperty("status").GetBoolean());
 
             var package = await api.Post("Service/Save", new { ServiceName = "Dressing week", PortfolioId = portfolioId, IsPackage = 1,
                 PackageServices = new[] { new { ServiceId = serviceId, VisitDay = "1", TeleConsultation = "No" } } }, token);
@@ -130,7 +133,7 @@ namespace Dornevio.Tests
             string token = await api.AdminToken();
             await api.Post("LabDepartment/Save", new { LabDeptName = "Biochemistry", Status = "Active" }, token);
             var again = await api.Post("LabDepartment/Save", new { LabDeptName = "Biochemistry", Status = "Active" }, token);
-            Assert.Equal("Lab Department already exists.", again.GetProperty("message").GetString());
+            Assert.Equal((false, "Lab Department already exists."), (again.GetProperty("status").GetBoolean(), again.GetProperty("message").GetString()));
             var row = Row(await api.Post("LabDepartment/GetAll", new { }, token), "LabDeptName", "Biochemistry");
             int id = row.GetProperty("LabDeptId").GetInt32();
             await api.Post("LabDepartment/UpdateStatus", new { Id = id, Status = "InActive" }, token);
@@ -224,7 +227,14 @@ namespace Dornevio.Tests
         {
             string token = await api.AdminToken();
             await api.Post("SupplyRequest/AddSupplyRequest", new { supplyRequestEntities = new[] { new { ItemCode = "GLV-1", Description = "Gloves", Quantity = 10 } } }, token);
+            // a failing save keeps the pending requests; no token, no list
+            Assert.False((await api.Post("SupplyRequest/Save", new { supplyRequestEntities = new object[] { null } }, token)).GetProperty("status").GetBoolean());
+            Assert.Equal("Invalid token. Please login again.", (await api.Post("SupplyRequest/GetAll", new { })).GetProperty("message").GetString());
             int id = Row(await api.Post("SupplyRequest/GetAll", new { }, token), "ItemCode", "GLV-1").GetProperty("SupplyRequestId").GetInt32();
+            await api.Post("SupplyRequest/UpdateStatus", new { Id = id, Status = "Rejected" }, token);
+            var rejected = Rows(await api.Post("SupplyRequest/GetById", new { Id = id }, token)).Single();
+            Assert.Equal(("Rejected", JsonValueKind.Null), (rejected.GetProperty("Status").GetString(), rejected.GetProperty("ApprovedBy").ValueKind));
+            Assert.False((await api.Post("SupplyRequest/UpdateStatus", new { Id = 99999, Status = "Approved" }, token)).GetProperty("status").GetBoolean());
             await api.Post("SupplyRequest/UpdateSupplyRequest", new { SupplyRequestId = id, ItemCode = "GLV-1", Description = "Gloves", Quantity = 12 }, token);
             await api.Post("SupplyRequest/UpdateStatus", new { Id = id, Status = "Approved" }, token);
 
