@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 namespace DORNEVIO.Controllers
 {
     // the base of PatientController and UserController: each route runs its model's job behind the token and access check
-    // of the other controllers (MasterModel.CheckToken, CheckAceess) and answers as DriverController does
+    // of the other controllers (MasterModel.CheckToken, CheckAceess) and answers as DriverController does, an error without the exception's text
     public abstract class CheckedController : Controller
     {
         MasterModel masterModel = new MasterModel();
