@@ -246,7 +246,7 @@ namespace DORNEVIO.Models
                 }
 
                 var c = db.Service.Where(x => x.ServiceId == profilephoto.Id).FirstOrDefault();
-                c.Image = f + ext.ToString();
+                c.Image = profilephoto.Image != null ? f + ext.ToString() : c.Image;
                 db.SaveChanges();
                 return new Ret { status = true, message = SaveSuccessMessage(1, "Service Image"), data = c.Image };
 

@@ -50,6 +50,9 @@ namespace Dornevio.Tests
             Assert.Equal("Service saved successfully.", saved.GetProperty("message").GetString());
             int serviceId = Row(await api.Post("Service/GetByPortfolioId", new { Id = portfolioId }, token), "ServiceName", "Wound dressing").GetProperty("ServiceId").GetInt32();
             Assert.False((await Upload("Service/AddServiceImage", serviceId, null)).GetProperty("status").GetBoolean());
+            await Upload("Service/AddServiceImage", serviceId, token);
+            await api.Post("Service/AddServiceImage", new MultipartFormDataContent { { new StringContent(serviceId.ToString()), "Id" } }, token);
+            Assert.Equal("picture_service" + serviceId + ".png", (await api.Post("Service/GetById", new { Id = serviceId }, token)).GetProperty("data").GetProperty("Image").GetString());
 
             var package = await api.Post("Service/Save", new { ServiceName = "Dressing week", PortfolioId = portfolioId, IsPackage = 1,
                 PackageServices = new[] { new { ServiceId = serviceId, VisitDay = "1", TeleConsultation = "No" } } }, token);
@@ -71,13 +74,14 @@ namespace Dornevio.Tests
                 x => Rows(x).All(row => row.GetProperty("ZohoServiceId").ValueKind == JsonValueKind.String));
             string itemId = Row(services, "ServiceName", "Wound dressing").GetProperty("ZohoServiceId").GetString();
             var requests = (await api.Received()).GetProperty("requests").EnumerateArray();
-            var refresh = requests.Last(x => x.GetProperty("path").GetString() == "/oauth/v2/token");
-            Assert.Equal("CHANGE_ME_REFRESH_TOKEN", refresh.GetProperty("body").GetProperty("refresh_token").GetString());
+            // the two saves refresh at once: the token stored is the one of either refresh
+            var refreshes = requests.Where(x => x.GetProperty("path").GetString() == "/oauth/v2/token"
+                && x.GetProperty("body").TryGetProperty("refresh_token", out var sent) && sent.GetString() == "CHANGE_ME_REFRESH_TOKEN").ToList();
             using (var db = api.Db())
-                Assert.Equal(refresh.GetProperty("answer").GetProperty("access_token").GetString(), db.ZohoAuthentication.Single().AccessToken);
+                Assert.Contains(db.ZohoAuthentication.Single().AccessToken, refreshes.Select(refresh => refresh.GetProperty("answer").GetProperty("access_token").GetString()));
 
             await api.Post("Service/Save", new { ServiceId = serviceId, ServiceName = "Wound dressing", PortfolioId = portfolioId, Charge = 175, IsPackage = 0 }, token);
-            Func<JsonElement, bool> itemUpdate = r => r.GetProperty("method").GetString() == "PUT" && r.GetProperty("path").GetString().StartsWith("/books/v3/items/");
+            Func<JsonElement, bool> itemUpdate = r => r.GetProperty("method").GetString() == "PUT" && r.GetProperty("path").GetString().StartsWith("/books/v3/items/" + itemId + "?");
             var update = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(itemUpdate)))
                 .GetProperty("requests").EnumerateArray().Single(itemUpdate);
             Assert.StartsWith("/books/v3/items/" + itemId + "?", update.GetProperty("path").GetString());
