@@ -119,11 +119,22 @@ namespace Dornevio.Tests
         // a multipart form with the fields and one small file, as the upload routes take it
         public async Task<JsonElement> Upload(string path, Dictionary<string, string> fields, string fileField, string fileName, string token)
         {
-            var form = new MultipartFormDataContent { { new ByteArrayContent([1, 2, 3]), fileField, fileName } };
-            foreach (var field in fields)
-                form.Add(new StringContent(field.Value), field.Key);
+            var form = NoFile(fields);
+            form.Add(new ByteArrayContent([1, 2, 3]), fileField, fileName);
             return await Post(path, form, token);
         }
+
+        // an upload route's form without its file
+        public static MultipartFormDataContent NoFile(Dictionary<string, string> fields)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var field in fields)
+                form.Add(new StringContent(field.Value), field.Key);
+            return form;
+        }
+
+        // a file name the upload folder can't take (too long once the program prefixes its own)
+        public static readonly string TooLongName = "scan." + new string('a', 250);
 
         public async Task<JsonElement> Login(string email, string mobile, string password)
         {

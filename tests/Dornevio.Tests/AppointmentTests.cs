@@ -67,17 +67,6 @@ namespace Dornevio.Tests
             return api.Stored(db => db.Appointments.Single(x => x.AppointmentId == appointmentId).ZohoInvoiceId, x => x != null);
         }
 
-        // a name the upload folder can't take (too long once the program prefixes its own), and a form without its file
-        private static readonly string TooLongName = "scan." + new string('a', 250);
-
-        private static MultipartFormDataContent NoFile(Dictionary<string, string> fields)
-        {
-            var form = new MultipartFormDataContent();
-            foreach (var field in fields)
-                form.Add(new StringContent(field.Value), field.Key);
-            return form;
-        }
-
         private static List<string> Subjects(List<JsonElement> mails) => mails.Select(x => x.GetProperty("subject").GetString()).ToList();
 
         [Fact]
@@ -388,8 +377,8 @@ namespace Dornevio.Tests
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteClinicalPhotography", new { Id = photo.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
-            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", TooLongName, token)));
-            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveClinicalPhotography", NoFile(fields), token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", ApiFactory.TooLongName, token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveClinicalPhotography", ApiFactory.NoFile(fields), token)));
             Assert.Equal("Failed to get data.", Message(await api.Post("Appointment/GetClinicalPhotography", new { Id = booking.AppointmentId }, token)));
 
             // two photographs saved at once keep a file each
@@ -412,8 +401,8 @@ namespace Dornevio.Tests
             Assert.Equal("Signed insurer form", file.GetProperty("Description").GetString());
             Assert.True(File.Exists(Path.GetFullPath("Uploads/Endorsement/" + file.GetProperty("FileName").GetString())));
             // a replacement that is not stored leaves the file kept
-            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveEndorsementFile", fields, "UploadFile", TooLongName, token)));
-            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveEndorsementFile", NoFile(fields), token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveEndorsementFile", fields, "UploadFile", ApiFactory.TooLongName, token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveEndorsementFile", ApiFactory.NoFile(fields), token)));
             var kept = (await api.Post("Appointment/GetEndorsementFile", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray().Single();
             Assert.Equal(file.GetProperty("FileName").GetString(), kept.GetProperty("FileName").GetString());
             Assert.True(File.Exists(Path.GetFullPath("Uploads/Endorsement/" + kept.GetProperty("FileName").GetString())));
@@ -438,8 +427,8 @@ namespace Dornevio.Tests
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteConsultationDocuments", new { Id = document.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
-            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/UploadConsultationDocuments", fields, "UploadFile", TooLongName, token)));
-            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/UploadConsultationDocuments", NoFile(fields), token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/UploadConsultationDocuments", fields, "UploadFile", ApiFactory.TooLongName, token)));
+            Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/UploadConsultationDocuments", ApiFactory.NoFile(fields), token)));
             Assert.Empty((await api.Post("Appointment/GetConsultationDocuments", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray());
         }
 

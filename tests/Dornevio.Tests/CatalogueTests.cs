@@ -34,7 +34,7 @@ namespace Dornevio.Tests
             var image = await Upload("Portfolio/AddPortfolioImage", id, token);
             Assert.Equal("picture_portfolio" + id + ".png", image.GetProperty("data").GetString());
             Assert.False((await Upload("Portfolio/AddPortfolioImage", id, null)).GetProperty("status").GetBoolean());
-            await api.Post("Portfolio/AddPortfolioImage", new MultipartFormDataContent { { new StringContent(id.ToString()), "Id" } }, token);
+            await api.Post("Portfolio/AddPortfolioImage", ApiFactory.NoFile(new() { ["Id"] = id.ToString() }), token);
             var byId = await api.Post("Portfolio/GetById", new { Id = id }, token);
             Assert.Equal("picture_portfolio" + id + ".png", byId.GetProperty("data").GetProperty("Image").GetString());
         }
@@ -51,7 +51,7 @@ namespace Dornevio.Tests
             int serviceId = Row(await api.Post("Service/GetByPortfolioId", new { Id = portfolioId }, token), "ServiceName", "Wound dressing").GetProperty("ServiceId").GetInt32();
             Assert.False((await Upload("Service/AddServiceImage", serviceId, null)).GetProperty("status").GetBoolean());
             await Upload("Service/AddServiceImage", serviceId, token);
-            await api.Post("Service/AddServiceImage", new MultipartFormDataContent { { new StringContent(serviceId.ToString()), "Id" } }, token);
+            await api.Post("Service/AddServiceImage", ApiFactory.NoFile(new() { ["Id"] = serviceId.ToString() }), token);
             Assert.Equal("picture_service" + serviceId + ".png", (await api.Post("Service/GetById", new { Id = serviceId }, token)).GetProperty("data").GetProperty("Image").GetString());
 
             var package = await api.Post("Service/Save", new { ServiceName = "Dressing week", PortfolioId = portfolioId, IsPackage = 1,

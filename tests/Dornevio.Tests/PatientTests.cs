@@ -128,11 +128,11 @@ namespace Dornevio.Tests
             await api.Post("Appointment/DeletePatientEducation", new { Id = material.GetProperty("Id").GetInt32() }, token);
             Assert.Empty((await api.Post("Patient/GetPatientEducation", new { Id = 6006 }, token)).GetProperty("data").EnumerateArray());
 
-            await api.Post("Patient/SavePatientEducation", new MultipartFormDataContent { { new StringContent("6007"), "AppointmentId" }, { new StringContent("Walk daily"), "Description" } }, token);
+            await api.Post("Patient/SavePatientEducation", ApiFactory.NoFile(new() { ["AppointmentId"] = "6007", ["Description"] = "Walk daily" }), token);
             var noFile = Assert.Single((await api.Post("Patient/GetPatientEducation", new { Id = 6007 }, token)).GetProperty("data").EnumerateArray());
             Assert.Equal(System.Text.Json.JsonValueKind.Null, noFile.GetProperty("FileName").ValueKind);
             // a name too long to store: no record
-            var failed = await api.Upload("Patient/SavePatientEducation", new() { ["AppointmentId"] = "6008", ["Description"] = "Lost leaflet" }, "UploadFile", "leaflet." + new string('x', 250), token);
+            var failed = await api.Upload("Patient/SavePatientEducation", new() { ["AppointmentId"] = "6008", ["Description"] = "Lost leaflet" }, "UploadFile", ApiFactory.TooLongName, token);
             Assert.False(failed.GetProperty("status").GetBoolean());
             Assert.Empty((await api.Post("Patient/GetPatientEducation", new { Id = 6008 }, token)).GetProperty("data").EnumerateArray());
         }
