@@ -1,5 +1,4 @@
 using DORNEVIO.Entities;
-using DORNEVIO.Entities.QueryModel;
 using DORNEVIO.Helpers.JWT;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -1,12 +1,9 @@
 using System.IO;
 using Serilog;
-using DORNEVIO.VM;
 using Twilio.Types;
 using Twilio.Rest.Api.V2010.Account;
 using DORNEVIO.Helpers;
 using DORNEVIO.Entities;
-using DorneVioServices.VM;
-using DORNEVIO.Entities.CustomJson;
 using DORNEVIO.Helpers.JWT;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Http;
