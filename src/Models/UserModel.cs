@@ -337,25 +337,25 @@ namespace DORNEVIO.Models
                  lg1
              })
             .SelectMany(
-             h__TransparentIdentifier0 => h__TransparentIdentifier0.lg1.DefaultIfEmpty(),
-             (h__TransparentIdentifier0, x) => new
+             joined => joined.lg1.DefaultIfEmpty(),
+             (joined, x) => new
              {
-                 UserId = h__TransparentIdentifier0.a.UserId,
-                 Email = h__TransparentIdentifier0.a.Email,
-                 Mobile = h__TransparentIdentifier0.a.Mobile,
-                 DOB = h__TransparentIdentifier0.a.DOB,
-                 RoleId = h__TransparentIdentifier0.a.RoleId,
-                 Status = h__TransparentIdentifier0.a.Status,
-                 CreatedDate = h__TransparentIdentifier0.a.CreatedDate,
-                 UpdatedDate = h__TransparentIdentifier0.a.UpdatedDate,
-                 AddedBy = h__TransparentIdentifier0.a.AddedBy,
-                 TermsCondStatus = h__TransparentIdentifier0.a.TermsCondStatus,
-                 CredStatus = h__TransparentIdentifier0.a.CredStatus,
-                 Image = h__TransparentIdentifier0.a.Image,
-                 Gender = h__TransparentIdentifier0.a.Gender,
-                 IsPasswordChange = h__TransparentIdentifier0.a.IsPasswordChange,
-                 UpdatedBy = h__TransparentIdentifier0.a.UpdatedBy,
-                 UserName = h__TransparentIdentifier0.a.UserName,
+                 UserId = joined.a.UserId,
+                 Email = joined.a.Email,
+                 Mobile = joined.a.Mobile,
+                 DOB = joined.a.DOB,
+                 RoleId = joined.a.RoleId,
+                 Status = joined.a.Status,
+                 CreatedDate = joined.a.CreatedDate,
+                 UpdatedDate = joined.a.UpdatedDate,
+                 AddedBy = joined.a.AddedBy,
+                 TermsCondStatus = joined.a.TermsCondStatus,
+                 CredStatus = joined.a.CredStatus,
+                 Image = joined.a.Image,
+                 Gender = joined.a.Gender,
+                 IsPasswordChange = joined.a.IsPasswordChange,
+                 UpdatedBy = joined.a.UpdatedBy,
+                 UserName = joined.a.UserName,
                  PatientMRN = x.PatientMRN,
                  ZohoReferenceId = x.ZohoReferenceId
              })
@@ -393,20 +393,20 @@ namespace DORNEVIO.Models
                  lg1
              })
             .SelectMany(
-             h__TransparentIdentifier0 => h__TransparentIdentifier0.lg1.DefaultIfEmpty(),
-             (h__TransparentIdentifier0, x) => new
+             joined => joined.lg1.DefaultIfEmpty(),
+             (joined, x) => new
              {
-                 UserId = h__TransparentIdentifier0.a.UserId,
-                 UserName = h__TransparentIdentifier0.a.UserName,
-                 DOB = h__TransparentIdentifier0.a.DOB,
-                 Email = h__TransparentIdentifier0.a.Email,
-                 Gender = h__TransparentIdentifier0.a.Gender,
-                 Mobile = h__TransparentIdentifier0.a.Mobile,
-                 Status = h__TransparentIdentifier0.a.Status,
-                 CredStatus = h__TransparentIdentifier0.a.CredStatus,
-                 Image = h__TransparentIdentifier0.a.Image,
-                 RoleId = h__TransparentIdentifier0.a.RoleId,
-                 TermsCondStatus = h__TransparentIdentifier0.a.TermsCondStatus,
+                 UserId = joined.a.UserId,
+                 UserName = joined.a.UserName,
+                 DOB = joined.a.DOB,
+                 Email = joined.a.Email,
+                 Gender = joined.a.Gender,
+                 Mobile = joined.a.Mobile,
+                 Status = joined.a.Status,
+                 CredStatus = joined.a.CredStatus,
+                 Image = joined.a.Image,
+                 RoleId = joined.a.RoleId,
+                 TermsCondStatus = joined.a.TermsCondStatus,
 
                  NationalId = x.NationalId,
                  PatientMRN = x.PatientMRN,
