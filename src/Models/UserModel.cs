@@ -225,9 +225,9 @@ namespace DORNEVIO.Models
                     customer1.Mobile = entity.Mobile;
                     customer1.UserId = entity1.UserId;
                     customer.CreateCustomer(customer1);
-                    var environment = "\n";
-                    string msgbody1 = $"تم تسجيلكم بنجاح  ضمن عائلة شركة الواحة للرعاية الصحية المنزلية  برقم.   No. {PatientMRN} {environment} نتمى لكم دوام الصحة والعافية  {environment} للاطلاع على الخدمات الصحية ارجو الضغط على الرابط الاتي https://homecare.example {environment}{environment}";
-                    string msgbody2 = $"You have been successfully registered within the Renvovan Home Health Care family, with No. {PatientMRN} {environment} We wish you good health and wellness {environment} To view health services, please click on the following link {environment} https://homecare.example";
+                    var next_line = "\n";
+                    string msgbody1 = $"تم تسجيلكم بنجاح  ضمن عائلة شركة الواحة للرعاية الصحية المنزلية  برقم.   No. {PatientMRN} {next_line} نتمى لكم دوام الصحة والعافية  {next_line} للاطلاع على الخدمات الصحية ارجو الضغط على الرابط الاتي https://homecare.example {next_line}{next_line}";
+                    string msgbody2 = $"You have been successfully registered within the Renvovan Home Health Care family, with No. {PatientMRN} {next_line} We wish you good health and wellness {next_line} To view health services, please click on the following link {next_line} https://homecare.example";
                     string Email = entity.Email;
                     string Mobile = entity.Mobile;
                     if (Email != null && Email != "")
@@ -454,17 +454,17 @@ namespace DORNEVIO.Models
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
             var msg = "";
-            var environment = "<br />";
-            msg += "Dear " + UserName + "," + environment;
-            msg += environment;
-            msg += "Your profile is created with following credentials:" + environment;
-            msg += "username: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(Email)) + environment;
-            msg += "password: " + Password + environment;
-            msg += "Please click on the below link to to login to the portal:" + environment;
-            msg += "Link: " + configData.HOME_URL + environment + environment;
-            msg += environment;
-            msg += "Auto Generated Email" + environment;
-            msg += "Renvovan" + environment;
+            var br = "<br />";
+            msg += "Dear " + UserName + "," + br;
+            msg += br;
+            msg += "Your profile is created with following credentials:" + br;
+            msg += "username: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(Email)) + br;
+            msg += "password: " + Password + br;
+            msg += "Please click on the below link to to login to the portal:" + br;
+            msg += "Link: " + configData.HOME_URL + br + br;
+            msg += br;
+            msg += "Auto Generated Email" + br;
+            msg += "Renvovan" + br;
             return msg;
         }
 
@@ -473,15 +473,15 @@ namespace DORNEVIO.Models
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
             var msg = "";
-            var environment = "<br />";
-            msg += "Dear " + UserName + "," + environment;
-            msg += environment;
-            msg += "Your profile is created successfully." + environment;
-            msg += "Please click on the below link to to login to the portal or login with mobile app:" + environment;
-            msg += "Link: " + configData.HOME_URL + environment + environment;
-            msg += environment;
-            msg += "Auto Generated Email" + environment;
-            msg += "Renvovan" + environment;
+            var br = "<br />";
+            msg += "Dear " + UserName + "," + br;
+            msg += br;
+            msg += "Your profile is created successfully." + br;
+            msg += "Please click on the below link to to login to the portal or login with mobile app:" + br;
+            msg += "Link: " + configData.HOME_URL + br + br;
+            msg += br;
+            msg += "Auto Generated Email" + br;
+            msg += "Renvovan" + br;
             return msg;
         }
 
@@ -696,14 +696,14 @@ namespace DORNEVIO.Models
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
             var msg = "";
-            var environment = "<br />";
-            msg += "Dear " + PatientName + "," + environment;
-            msg += environment;
-            msg += "We have received your query" + environment;
-            msg += "Our Team will get back to you soon." + environment;
-            msg += environment;
-            msg += "Auto Generated Email" + environment;
-            msg += "Renvovan" + environment;
+            var br = "<br />";
+            msg += "Dear " + PatientName + "," + br;
+            msg += br;
+            msg += "We have received your query" + br;
+            msg += "Our Team will get back to you soon." + br;
+            msg += br;
+            msg += "Auto Generated Email" + br;
+            msg += "Renvovan" + br;
             return msg;
         }
         public Ret UpdateStatus(int Id, JwtStatus jwData)
