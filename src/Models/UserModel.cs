@@ -196,10 +196,10 @@ namespace DORNEVIO.Models
                 }
 
                 var username = entity.UserName.Length >= 3 ? entity.UserName.Substring(0, 3) : entity.UserName;
-                var dname = DateTime.Parse(entity.DOB);
+                var dob = DateTime.Parse(entity.DOB);
                 Random random = new Random();
                 var randomNumber = random.Next(100, 1000);
-                var PatientMRN = username.Replace(" ", "").ToUpper() + dname.ToString("yyyyMM") + randomNumber.ToString();
+                var PatientMRN = username.Replace(" ", "").ToUpper() + dob.ToString("yyyyMM") + randomNumber.ToString();
 
                 if (entity.UserId == 0)
                 {
@@ -217,14 +217,14 @@ namespace DORNEVIO.Models
                     db.SaveChanges();
 
                     InsertPatientDetails(entity1.UserId, entity.NationalId, PatientMRN);
-                    var customer = new ZohoBooksOAuthClient();
+                    var zohoBooks = new ZohoBooksOAuthClient();
                     var customer1 = new PatientEntity();
                     customer1.UserName = entity.UserName;
                     customer1.NationalId = entity.NationalId;
                     customer1.Email = entity.Email;
                     customer1.Mobile = entity.Mobile;
                     customer1.UserId = entity1.UserId;
-                    customer.CreateCustomer(customer1);
+                    zohoBooks.CreateCustomer(customer1);
                     var next_line = "\n";
                     string msgbody1 = $"تم تسجيلكم بنجاح  ضمن عائلة شركة الواحة للرعاية الصحية المنزلية  برقم.   No. {PatientMRN} {next_line} نتمى لكم دوام الصحة والعافية  {next_line} للاطلاع على الخدمات الصحية ارجو الضغط على الرابط الاتي https://homecare.example {next_line}{next_line}";
                     string msgbody2 = $"You have been successfully registered within the Renvovan Home Health Care family, with No. {PatientMRN} {next_line} We wish you good health and wellness {next_line} To view health services, please click on the following link {next_line} https://homecare.example";
@@ -503,8 +503,8 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var xdata = db.Users.Where(x => (x.UserId == userentity.UserId)).FirstOrDefault();
-                xdata.TermsCondStatus = userentity.TermsCondStatus;
+                var user = db.Users.Where(x => (x.UserId == userentity.UserId)).FirstOrDefault();
+                user.TermsCondStatus = userentity.TermsCondStatus;
                 db.SaveChanges();
 
                 var returns = new Ret
@@ -667,10 +667,10 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var xdata = db.Users.Where(x => (x.UserId == entity.UserId)).FirstOrDefault();
-                xdata.UserName = entity.UserName;
-                xdata.DOB = entity.DOB;
-                xdata.Gender = entity.Gender;
+                var user = db.Users.Where(x => (x.UserId == entity.UserId)).FirstOrDefault();
+                user.UserName = entity.UserName;
+                user.DOB = entity.DOB;
+                user.Gender = entity.Gender;
 
                 db.SaveChanges();
                 var returns = new Ret
