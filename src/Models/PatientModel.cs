@@ -25,7 +25,7 @@ namespace DORNEVIO.Models
         {
             try
             {
-                int c = 0;
+                int flag = 0;
                 int uId;
                 string message = "";
                 object user = null;
@@ -95,7 +95,7 @@ namespace DORNEVIO.Models
                         entity.UserId = userEntity.UserId;
                         zohoBooks.CreateCustomer(entity);
                     }
-                    c = 0;
+                    flag = 0;
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace DORNEVIO.Models
                     InsertPatientDetails(entity, entity.UserId, jwtData.UserId, patientMRN1, FamilyHeadId);
                     if (entity.PatientAddress != null)
                         InsertPatientAddress(entity.PatientAddress, res.UserId);
-                    c = 1;
+                    flag = 1;
 
                     db.SaveChanges();
                     uId = res.UserId;
@@ -145,20 +145,20 @@ namespace DORNEVIO.Models
                 PatientDetails Isfamily = db.PatientDetails.Where(x => x.PatientId == res1.UserId).FirstOrDefault();
                 string parentMobile = "";
                 string ParentEmail = "";
-                string alternateMail = "";
+                string parentAlternateMobile = "";
                 if (Isfamily.FamilyHeadId != null && Isfamily.FamilyHeadId > 0)
                 {
-                    UserEntity ac1 = db.Users.Where(x => x.UserId == Isfamily.FamilyHeadId).FirstOrDefault();
-                    ParentEmail = ac1.Email;
-                    parentMobile = ac1.Mobile;
-                    alternateMail = ac1.alternateMobileNumber;
+                    UserEntity familyHead = db.Users.Where(x => x.UserId == Isfamily.FamilyHeadId).FirstOrDefault();
+                    ParentEmail = familyHead.Email;
+                    parentMobile = familyHead.Mobile;
+                    parentAlternateMobile = familyHead.alternateMobileNumber;
                 }
 
 
                 var email = res1.Email;
                 var mobile = res1.Mobile;
-                var paternmobile = res1.alternateMobileNumber;
-                if (c == 0)
+                var alternateMobile = res1.alternateMobileNumber;
+                if (flag == 0)
                 {
                     if (email != null && email != "")
                     {
@@ -197,22 +197,22 @@ namespace DORNEVIO.Models
                         WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((parentMobile == null ? "" : parentMobile))), content);
                         WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((parentMobile == null ? "" : parentMobile))), CommonLogic.TranslateText(content));
                     }
-                    if (!string.IsNullOrEmpty(paternmobile))
+                    if (!string.IsNullOrEmpty(alternateMobile))
                     {
-                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(paternmobile == null ? "" : paternmobile)), content);
-                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(paternmobile == null ? "" : paternmobile)), CommonLogic.TranslateText(content));
+                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(alternateMobile == null ? "" : alternateMobile)), content);
+                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(alternateMobile == null ? "" : alternateMobile)), CommonLogic.TranslateText(content));
                     }
 
-                    if (!string.IsNullOrEmpty(alternateMail))
+                    if (!string.IsNullOrEmpty(parentAlternateMobile))
                     {
-                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((alternateMail != null && alternateMail != "") ? alternateMail : "")), content);
-                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((alternateMail != null && alternateMail != "") ? alternateMail : "")), CommonLogic.TranslateText(content));
+                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((parentAlternateMobile != null && parentAlternateMobile != "") ? parentAlternateMobile : "")), content);
+                        WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((parentAlternateMobile != null && parentAlternateMobile != "") ? parentAlternateMobile : "")), CommonLogic.TranslateText(content));
                     }
                 }
                 Ret resS = new Ret
                 {
                     status = true,
-                    message = SaveSuccessMessage(c, "Patient"),
+                    message = SaveSuccessMessage(flag, "Patient"),
                     data = res1
                 };
                 return resS;
@@ -831,14 +831,14 @@ namespace DORNEVIO.Models
                         PatientDetails Isfamily = db.PatientDetails.Where(x => x.PatientId == res.Entity.UserId).FirstOrDefault();
                         string parentMobile = "";
                         string ParentEmail = "";
-                        string tp = "";
+                        string parentAlternateMobile = "";
 
                         if (Isfamily.FamilyHeadId != null && Isfamily.FamilyHeadId > 0)
                         {
-                            UserEntity ac1 = db.Users.Where(x => x.UserId == Isfamily.FamilyHeadId).FirstOrDefault();
-                            ParentEmail = ac1.Email;
-                            parentMobile = ac1.Mobile;
-                            tp = ac1.alternateMobileNumber;
+                            UserEntity familyHead = db.Users.Where(x => x.UserId == Isfamily.FamilyHeadId).FirstOrDefault();
+                            ParentEmail = familyHead.Email;
+                            parentMobile = familyHead.Mobile;
+                            parentAlternateMobile = familyHead.alternateMobileNumber;
                         }
 
 
