@@ -229,8 +229,8 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var cl = new CommonLogic();
-                string f = "";
+                var common = new CommonLogic();
+                string fileName = "";
                 string ext = "";
                 if (profilephoto.Image != null)
                 {
@@ -240,15 +240,15 @@ namespace DORNEVIO.Models
                     {
                         Directory.CreateDirectory(Path.GetFullPath("Uploads/Service/"));
                     }
-                    f = Path.GetFileNameWithoutExtension(profilephoto.Image.FileName) + "_service" + profilephoto.Id.ToString();
-                    var fullPath = Path.GetFullPath("Uploads/Service/" + f + ext).Replace("~\\", "");
-                    var pp = cl.upload(profilephoto.Image, fullPath, false);
+                    fileName = Path.GetFileNameWithoutExtension(profilephoto.Image.FileName) + "_service" + profilephoto.Id.ToString();
+                    var fullPath = Path.GetFullPath("Uploads/Service/" + fileName + ext).Replace("~\\", "");
+                    var uploaded = common.upload(profilephoto.Image, fullPath, false);
                 }
 
-                var c = db.Service.Where(x => x.ServiceId == profilephoto.Id).FirstOrDefault();
-                c.Image = profilephoto.Image != null ? f + ext.ToString() : c.Image;
+                var service = db.Service.Where(x => x.ServiceId == profilephoto.Id).FirstOrDefault();
+                service.Image = profilephoto.Image != null ? fileName + ext.ToString() : service.Image;
                 db.SaveChanges();
-                return new Ret { status = true, message = SaveSuccessMessage(1, "Service Image"), data = c.Image };
+                return new Ret { status = true, message = SaveSuccessMessage(1, "Service Image"), data = service.Image };
 
             }
             catch (Exception e)
