@@ -236,12 +236,12 @@ namespace DORNEVIO.Models
                 if (userData == null)
                     return new Ret { status = false, message = "Invalid login credentials." };
 
-                var abc = JsonConvert.SerializeObject(userData);
+                var userJson = JsonConvert.SerializeObject(userData);
 
       
-                UserEntity deserialized = JsonConvert.DeserializeObject<UserEntity>(abc);
-                var encyrptedData = CommonLogic.EncryptStringToBytes(abc);
-                var abc1 = CommonLogic.DecryptStringFromBytes(encyrptedData);
+                UserEntity deserialized = JsonConvert.DeserializeObject<UserEntity>(userJson);
+                var encyrptedData = CommonLogic.EncryptStringToBytes(userJson);
+                var decryptedJson = CommonLogic.DecryptStringFromBytes(encyrptedData);
            
 
                 return new Ret {
