@@ -25,8 +25,8 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var Ret = objZoho.GetZohoAuthentication();
-                var json = JsonConvert.SerializeObject(Ret.data);
+                var ret = objZoho.GetZohoAuthentication();
+                var json = JsonConvert.SerializeObject(ret.data);
                 var dt = JsonConvert.DeserializeObject<DataTable>(json);
 
 
@@ -105,8 +105,8 @@ namespace DORNEVIO.Models
                 {
 
                     var resultZoho = await client.ZohoRefreshToken();
-                    Ret = objZoho.GetZohoAuthentication();
-                    json = JsonConvert.SerializeObject(Ret.data);
+                    ret = objZoho.GetZohoAuthentication();
+                    json = JsonConvert.SerializeObject(ret.data);
                     dt = JsonConvert.DeserializeObject<DataTable>(json);
                     _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", resultZoho.data);
 
@@ -135,8 +135,7 @@ namespace DORNEVIO.Models
                         db.SaveChanges();
                     }
 
-                    var ret = new Ret();
-                    return ret;
+                    return new Ret();
                 }
                 else
                 {
@@ -145,8 +144,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception ex)
             {
-                var ret = new Ret { status = false, message = "Zoho error " + ex.Message };
-                return ret;
+                return new Ret { status = false, message = "Zoho error " + ex.Message };
             }
 
         }
