@@ -554,7 +554,7 @@ namespace DORNEVIO.Models
             string strGap = "<br />";
             body += "Dear " + PatientName + "," + strGap;
             body += strGap;
-            body += "We have received your payment of Amount :" + Convert.ToDecimal(Amount).ToString("0.00") + strGap;
+            body += "We have received your payment of Amount :" + Amount.ToString("0.00") + strGap;
             body += strGap;
 
             body += "Auto Generated Email" + strGap;

@@ -159,13 +159,13 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var toget = db.FavouriteMedicine.Where(x => x.MedicineId == Convert.ToInt32(Id)).ToList();
+                var toget = db.FavouriteMedicine.Where(x => x.MedicineId == Id).ToList();
 
 
                 if (toget.Count == 0)
                 {
                     var items = new FavouriteMedicineEntity();
-                    items.MedicineId = Convert.ToInt32(Id);
+                    items.MedicineId = Id;
                     items.AddedBy = jwdata.UserId;
                     items.CreatedDate = DateTime.Now;
                     db.FavouriteMedicine.Add(items);

@@ -73,7 +73,7 @@ namespace DORNEVIO.Models
                     _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", dt.Rows[0]["AccessToken"].ToString());
                 }
 
-                var response = await _httpClient.PostAsync(_baseUrl + "customerpayments?organization_id=" + dt.Rows[0]["OrganizationId"].ToString() + "", (HttpContent)requestContent);
+                var response = await _httpClient.PostAsync(_baseUrl + "customerpayments?organization_id=" + dt.Rows[0]["OrganizationId"].ToString() + "", requestContent);
                 if (response.IsSuccessStatusCode)
                 {
                     string responseContent = await response.Content.ReadAsStringAsync();
