@@ -23,7 +23,7 @@ namespace DORNEVIO.Models
             return ret;
         }
 
-        public Ret UpdateZohoToken(string RefreshToken, string AccessToken)
+        public Ret UpdateZohoToken(string refreshed, string AccessToken)
         {
             Ret ret = new Ret();
             try
@@ -31,7 +31,7 @@ namespace DORNEVIO.Models
                 ZohoBooksEntity dataForUpdate = db.ZohoAuthentication.Where(x => x.AuthId == 1).FirstOrDefault();
 
                 dataForUpdate.AccessToken = AccessToken;
-                dataForUpdate.TokenValidTime = RefreshToken == "Yes" ? DateTime.Now : dataForUpdate.TokenValidTime;
+                dataForUpdate.TokenValidTime = refreshed == "Yes" ? DateTime.Now : dataForUpdate.TokenValidTime;
 
                 db.SaveChanges();
 
