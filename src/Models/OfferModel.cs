@@ -25,8 +25,7 @@ namespace DORNEVIO.Models
                 }
                 else
                 {
-                    OfferEntity element = entity;
-                    var r = db.Offer.Update(element);
+                    var r = db.Offer.Update(entity);
                 }
                 var message = SaveSuccessMessage(entity.OfferId, "Offer");
                 db.SaveChanges();
