@@ -35,12 +35,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => x.Email == entity.Email && x.Status != "Deleted" && x.UserId != entity.UserId).FirstOrDefault();
                     if (user != null)
                     {
-                        Ret resE = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this email."
                         };
-                        return resE;
                     }
                 }
                 if (!string.IsNullOrEmpty(entity.Mobile))
@@ -48,12 +47,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => x.Mobile == entity.Mobile && x.Status != "Deleted" && x.UserId != entity.UserId).FirstOrDefault();
                     if (user != null)
                     {
-                        Ret resE = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this mobile."
                         };
-                        return resE;
                     }
                 }
 
@@ -209,22 +207,20 @@ namespace DORNEVIO.Models
                         WhatsappModel.SendToWhatsapp(CommonLogic.DecryptStringFromBytes(Convert.FromBase64String((parentAlternateMobile != null && parentAlternateMobile != "") ? parentAlternateMobile : "")), CommonLogic.TranslateText(content));
                     }
                 }
-                Ret resS = new Ret
+                return new Ret
                 {
                     status = true,
                     message = SaveSuccessMessage(flag, "Patient"),
                     data = res1
                 };
-                return resS;
             }
             catch (Exception ex)
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return res;
             }
 
         }
@@ -332,16 +328,15 @@ namespace DORNEVIO.Models
 
                 if (PatientInfo.Count == 0 || PatientInfo == null)
                 {
-                    Ret resP = new Ret
+                    return new Ret
                     {
                         status = true,
                         message = NoDataMessage(),
                         data = PatientInfo
                     };
-                    return resP;
                 }
 
-                Ret res = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(PatientInfo, "Patient Info"),
@@ -351,16 +346,14 @@ namespace DORNEVIO.Models
                         patientAddress = patientAddress
                     }
                 };
-                return res;
             }
             catch
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return res;
             }
         }
 
@@ -371,32 +364,29 @@ namespace DORNEVIO.Models
                 List<UserEntity> result = db.Users.Where(x => x.RoleId == 5 && x.Status != "InActive").ToList();
                 if (result == null)
                 {
-                    Ret res1 = new Ret
+                    return new Ret
                     {
                         status = false,
                         data = result,
                         message = "Failed to get data."
                     };
-                    return res1;
                 }
 
-                Ret res2 = new Ret
+                return new Ret
                 {
                     status = true,
                     data = result,
                     message = "Data loded successfully."
                 };
-                return res2;
             }
             catch (Exception ex)
             {
                 Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message);
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return res;
             }
         }
 
@@ -416,21 +406,19 @@ namespace DORNEVIO.Models
                 }
                 SaveNotifications("Patient Registration", "Your profile is created successfully & login credentials sent to your registered Email.", "New profile is created for " + userEnt.UserName + " and mobile no : "+ (userEnt.Mobile == null ? "" : CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(userEnt.Mobile))) + ".", Id);
 
-                Ret res = new Ret
+                return new Ret
                 {
                     status = true,
                     message = MailSentMessage()
                 };
-                return res;
             }
             catch (Exception ex)
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return res;
             }
         }
 
@@ -475,21 +463,19 @@ namespace DORNEVIO.Models
                 db.PatientVitals.Add(entity);
                 db.SaveChanges();
 
-                Ret res = new Ret
+                return new Ret
                 {
                     status = true,
                     message = SaveSuccessMessage(0, "Patient Vitals")
                 };
-                return res;
             }
             catch
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return res;
             }
         }
 
@@ -499,22 +485,20 @@ namespace DORNEVIO.Models
             {
                 List<PatientVitalsEntity> result = db.PatientVitals.Where(x => x.PatientId == Id).OrderByDescending(x => x.Id).ToList();
 
-                Ret res = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(result, "Patient Vitals"),
                     data = result
                 };
-                return res;
             }
             catch
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return res;
             }
         }
 
@@ -528,22 +512,20 @@ namespace DORNEVIO.Models
 
                 PatientAddressEntity inserted = db.PatientAddress.Where(x => x.PatientAddressId == entity.PatientAddressId).FirstOrDefault();
 
-                Ret Ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = message,
                     data = inserted
                 };
-                return Ret;
             }
             catch
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return res;
             }
         }
 
@@ -587,25 +569,21 @@ namespace DORNEVIO.Models
                 message = SaveSuccessMessage(entityForm.Id, "Patient Education");
                 db.SaveChanges();
 
-                Ret resO = new Ret
+                return new Ret
                 {
                     status = true,
                     message = message
                 };
-
-                return resO;
             }
 
             catch (Exception ex)
             {
                 Log.Information("Save Facility at " + DateTime.Now.ToString() + " message " + ex.Message);
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-
-                return res;
             }
         }
 
@@ -616,32 +594,29 @@ namespace DORNEVIO.Models
                 List<PatientEducationEntity> result = db.PatientEducation.Where(x => x.AppointmentId == Id).ToList();
                 if (result == null)
                 {
-                    Ret res1 = new Ret
+                    return new Ret
                     {
                         status = false,
                         data = result,
                         message = "Failed to get data."
                     };
-                    return res1;
                 }
 
-                Ret res2 = new Ret
+                return new Ret
                 {
                     status = true,
                     data = result,
                     message = "Data loded successfully."
                 };
-                return res2;
             }
             catch (Exception ex)
             {
                 Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message);
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return res;
             }
         }
 
@@ -655,31 +630,28 @@ namespace DORNEVIO.Models
                 db.SaveChanges();
                 if (res == null)
                 {
-                    Ret res1 = new Ret
+                    return new Ret
                     {
                         status = false,
                         data = res,
                         message = "Failed to get data."
                     };
-                    return res1;
                 }
 
-                Ret res2 = new Ret
+                return new Ret
                 {
                     status = true,
                     message = message
                 };
-                return res2;
             }
             catch (Exception ex)
             {
                 Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message);
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return res;
             }
         }
 
@@ -691,33 +663,30 @@ namespace DORNEVIO.Models
                 var result = (db.PatientNote.Join(db.Users, a => a.AddedBy, b => b.UserId, ((a, b) => new { a.PatientNoteId, a.PatientId, a.PatientNote, a.AddedBy, a.CreatedDate, a.UpdatedDate, AddedByName = b.UserName })).Where(x=>x.PatientId == Id)).FirstOrDefault();
                 if (result == null)
                 {
-                    Ret res1 = new Ret
+                    return new Ret
                     {
                         status = false,
                         data = result,
                         message = "Failed to get data."
                     };
-                    return res1;
                 }
 
-                Ret res2 = new Ret
+                return new Ret
                 {
                     status = true,
                     data = result,
                     message = FetchMessage(result,"Patient Note")
                 };
-                return res2;
             }
 
             catch (Exception ex)
             {
                 Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message);
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return res;
             }
         }
         public Ret GetAllPatientNote(int Id)
@@ -729,33 +698,30 @@ namespace DORNEVIO.Models
                 var result = (db.PatientNote.Join(db.Users, a => a.AddedBy, b => b.UserId, ((a, b) => new { a.PatientNoteId, a.PatientId, a.PatientNote, a.AddedBy, a.CreatedDate, a.UpdatedDate, AddedByName = b.UserName })).Where(x=>x.PatientId == Id)).ToList();
                 if (result == null)
                 {
-                    Ret res1 = new Ret
+                    return new Ret
                     {
                         status = false,
                         data = result,
                         message = "Failed to get data."
                     };
-                    return res1;
                 }
 
-                Ret res2 = new Ret
+                return new Ret
                 {
                     status = true,
                     data = result,
                     message = FetchMessage(result, "Patient Note")
                 };
-                return res2;
             }
 
             catch (Exception ex)
             {
                 Log.Information("getall Patient at " + DateTime.Now.ToString() + " message " + ex.Message);
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return res;
             }
         }
 
@@ -771,12 +737,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => x.Email == entity.Email && x.Status != "Deleted" && x.UserId != entity.UserId).FirstOrDefault();
                     if (user != null)
                     {
-                        Ret resE = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this email."
                         };
-                        return resE;
                     }
                 }
                 if (!string.IsNullOrEmpty(entity.Mobile))
@@ -784,12 +749,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => x.Mobile == entity.Mobile && x.Status != "Deleted" && x.UserId != entity.UserId).FirstOrDefault();
                     if (user != null)
                     {
-                        Ret resE = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this mobile."
                         };
-                        return resE;
                     }
                 }
 
@@ -903,13 +867,12 @@ namespace DORNEVIO.Models
 
                             List<UserFamilyMembersEntity> result = db.UserFamilyMembers.Where(x => x.FamilyHeadId == entity.FamilyHeadId).OrderByDescending(x => x.Id).ToList();
 
-                            Ret res1 = new Ret
+                            return new Ret
                             {
                                 status = true,
                                 message = resE,
                                 data = result
                             };
-                            return res1;
                         }
 
                     }
@@ -934,31 +897,28 @@ namespace DORNEVIO.Models
 
                     db.SaveChanges();
 
-                    Ret resE1 = new Ret
+                    return new Ret
                     {
                         status = true,
                         message = "Family Member details updated Successfully"
                     };
-                    return resE1;
                 }
 
-                Ret resR = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "User Registered Successfully"
                 };
-                return resR;
 
 
             }
             catch
             {
-                Ret resE = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return resE;
             }
 
         }
@@ -998,31 +958,28 @@ namespace DORNEVIO.Models
                 var res = db.PKG_Get_Patient_Family_Members.FromSqlRaw("exec PKG_Get_Patient_Family_Members @UserId", userId).ToList();
                 if (res == null)
                 {
-                    Ret res1 = new Ret
+                    return new Ret
                     {
                         status = false,
                         data = res,
                         message = "Failed to get data."
                     };
-                    return res1;
                 }
 
-                Ret res2 = new Ret
+                return new Ret
                 {
                     status = true,
                     data = res,
                     message = FetchMessage(res, "Family Details")
                 };
-                return res2;
             }
             catch
             {
-                Ret res = new Ret
+                return new Ret
                 {
                     status = false,   
                     message = NoDataMessage()
                 };
-                return res;
             }
         }
     }
