@@ -31,12 +31,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Email == collection.Email && x.Status != "InActive" && x.UserId != collection.UserId)).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exists with this email"
                         };
-                        return ret1;
                     }
 
                 }
@@ -46,12 +45,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Mobile == collection.Mobile && x.Status != "InActive" && x.UserId != collection.UserId)).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exists with this mobile"
                         };
-                        return ret1;
                     }
 
                 }
@@ -139,22 +137,20 @@ namespace DORNEVIO.Models
                     }
                     db.SaveChanges();
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = msg
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return ret;
             }
         }
 
@@ -170,12 +166,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Email == entity.Email && x.Status != "InActive")).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this email."
                         };
-                        return ret1;
                     }
 
                 }
@@ -185,12 +180,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Mobile == entity.Mobile && x.Status != "InActive")).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this mobile."
                         };
-                        return ret1;
                     }
 
                 }
@@ -248,23 +242,21 @@ namespace DORNEVIO.Models
                     }
 
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "User Registered Successfully"
                 };
-                return ret;
 
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return ret;
             }
         }
         private void InsertPatientDetails(int userId, string nationalId, string PatientMRN)
@@ -360,22 +352,20 @@ namespace DORNEVIO.Models
                  ZohoReferenceId = x.ZohoReferenceId
              })
             .FirstOrDefault(x => x.UserId == id);
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(data, "User"),
                     data = (data == null) ? new { } : (object)data,
                 };
-                return ret;
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
         //get all users
@@ -429,23 +419,21 @@ namespace DORNEVIO.Models
                      })
                     .ToList();
 
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(data, "User"),
                     data = new { a = data, b = portfolio }
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
 
@@ -507,23 +495,21 @@ namespace DORNEVIO.Models
                 user.TermsCondStatus = userentity.TermsCondStatus;
                 db.SaveChanges();
 
-                var returns = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "You " + userentity.TermsCondStatus.ToLower() + " terms and conditions"
                 };
-                return returns;
 
             }
             catch (Exception e)
             {
                 Log.Information(" Error " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return returns;
             }
         }
 
@@ -554,24 +540,22 @@ namespace DORNEVIO.Models
                 var data = db.Users.Where(x => x.UserId == profilephoto.Id).FirstOrDefault();
                 data.Image = filename + extension.ToString();
                 db.SaveChanges();
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "Profile photo uploaded successfully",
                     data = data.Image
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
                 Log.Information(" Error " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return returns;
             }
         }
 
@@ -584,34 +568,31 @@ namespace DORNEVIO.Models
                 {
                     var path_db = Path.GetFullPath("Uploads/User/" + data.Image).Replace(@"~\", "");
 
-                    var ret = new Ret
+                    return new Ret
                     {
                         status = true,
                         data = path_db,
                         message = "data found.",
                     };
-                    return ret;
                 }
                 else
                 {
-                    var returns = new Ret
+                    return new Ret
                     {
                         status = false,
                         message = "No data found."
                     };
-                    return returns;
                 }
 
             }
             catch (Exception e)
             {
                 Log.Information("GetTermsConditions ConfigModel at " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return returns;
 
             }
         }
@@ -673,22 +654,20 @@ namespace DORNEVIO.Models
                 user.Gender = entity.Gender;
 
                 db.SaveChanges();
-                var returns = new Ret
+                return new Ret
                 {
                     status = true,
                     message = SaveSuccessMessage(entity.UserId, "Profile")
                 };
-                return returns;
             }
             catch (Exception e)
             {
                 Log.Information(" Error " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return returns;
             }
         }
         private string MailContentForEnquiry(string PatientName)
@@ -720,22 +699,20 @@ namespace DORNEVIO.Models
                     db.SaveChanges();
 
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "User Deleted Successfully.",
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
 
@@ -753,22 +730,20 @@ namespace DORNEVIO.Models
                     db.SaveChanges();
 
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = UpdateStatusMessage("User"),
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
 
@@ -793,23 +768,21 @@ namespace DORNEVIO.Models
                     .ThenBy(s => s.OrderBy)
                     .ToList();
 
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(data, "Clinician Portfolion"),
                     data = data
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
     }
