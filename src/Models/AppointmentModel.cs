@@ -350,21 +350,19 @@ namespace DORNEVIO.Models
                 }
 
                 db.SaveChanges();
-                Ret clsRes = new Ret
+                return new Ret
                 {
                     status = true,
                     message = SaveSuccessMessage(exist == null ? 0 : exist.AppointmentCarePlanId, "Appointment CarePlan")
                 };
-                return clsRes;
             }
             catch (Exception ex)
             {
-                Ret clsRes = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return clsRes;
             }
         }
 
