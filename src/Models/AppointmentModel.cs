@@ -350,21 +350,19 @@ namespace DORNEVIO.Models
                 }
 
                 db.SaveChanges();
-                Ret clsRes = new Ret
+                return new Ret
                 {
                     status = true,
                     message = SaveSuccessMessage(exist == null ? 0 : exist.AppointmentCarePlanId, "Appointment CarePlan")
                 };
-                return clsRes;
             }
             catch (Exception ex)
             {
-                Ret clsRes = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return clsRes;
             }
         }
 
@@ -554,7 +552,7 @@ namespace DORNEVIO.Models
             string strGap = "<br />";
             body += "Dear " + PatientName + "," + strGap;
             body += strGap;
-            body += "We have received your payment of Amount :" + Convert.ToDecimal(Amount).ToString("0.00") + strGap;
+            body += "We have received your payment of Amount :" + Amount.ToString("0.00") + strGap;
             body += strGap;
 
             body += "Auto Generated Email" + strGap;

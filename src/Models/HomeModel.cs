@@ -159,13 +159,13 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var toget = db.FavouriteMedicine.Where(x => x.MedicineId == Convert.ToInt32(Id)).ToList();
+                var toget = db.FavouriteMedicine.Where(x => x.MedicineId == Id).ToList();
 
 
                 if (toget.Count == 0)
                 {
                     var items = new FavouriteMedicineEntity();
-                    items.MedicineId = Convert.ToInt32(Id);
+                    items.MedicineId = Id;
                     items.AddedBy = jwdata.UserId;
                     items.CreatedDate = DateTime.Now;
                     db.FavouriteMedicine.Add(items);
@@ -236,12 +236,12 @@ namespace DORNEVIO.Models
                 if (userData == null)
                     return new Ret { status = false, message = "Invalid login credentials." };
 
-                var abc = JsonConvert.SerializeObject(userData);
+                var userJson = JsonConvert.SerializeObject(userData);
 
       
-                UserEntity deserialized = JsonConvert.DeserializeObject<UserEntity>(abc);
-                var encyrptedData = CommonLogic.EncryptStringToBytes(abc);
-                var abc1 = CommonLogic.DecryptStringFromBytes(encyrptedData);
+                UserEntity deserialized = JsonConvert.DeserializeObject<UserEntity>(userJson);
+                var encyrptedData = CommonLogic.EncryptStringToBytes(userJson);
+                var decryptedJson = CommonLogic.DecryptStringFromBytes(encyrptedData);
            
 
                 return new Ret {

@@ -1,12 +1,9 @@
 using System.IO;
 using Serilog;
-using DORNEVIO.VM;
 using Twilio.Types;
 using Twilio.Rest.Api.V2010.Account;
 using DORNEVIO.Helpers;
 using DORNEVIO.Entities;
-using DorneVioServices.VM;
-using DORNEVIO.Entities.CustomJson;
 using DORNEVIO.Helpers.JWT;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Http;
@@ -34,12 +31,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Email == collection.Email && x.Status != "InActive" && x.UserId != collection.UserId)).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exists with this email"
                         };
-                        return ret1;
                     }
 
                 }
@@ -49,12 +45,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Mobile == collection.Mobile && x.Status != "InActive" && x.UserId != collection.UserId)).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exists with this mobile"
                         };
-                        return ret1;
                     }
 
                 }
@@ -142,22 +137,20 @@ namespace DORNEVIO.Models
                     }
                     db.SaveChanges();
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = msg
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return ret;
             }
         }
 
@@ -173,12 +166,11 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Email == entity.Email && x.Status != "InActive")).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this email."
                         };
-                        return ret1;
                     }
 
                 }
@@ -188,21 +180,20 @@ namespace DORNEVIO.Models
                     user = db.Users.Where(x => (x.Mobile == entity.Mobile && x.Status != "InActive")).FirstOrDefault();
                     if (user != null)
                     {
-                        var ret1 = new Ret
+                        return new Ret
                         {
                             status = false,
                             message = "User already exist with this mobile."
                         };
-                        return ret1;
                     }
 
                 }
 
                 var username = entity.UserName.Length >= 3 ? entity.UserName.Substring(0, 3) : entity.UserName;
-                var dname = DateTime.Parse(entity.DOB);
+                var dob = DateTime.Parse(entity.DOB);
                 Random random = new Random();
                 var randomNumber = random.Next(100, 1000);
-                var PatientMRN = username.Replace(" ", "").ToUpper() + dname.ToString("yyyyMM") + randomNumber.ToString();
+                var PatientMRN = username.Replace(" ", "").ToUpper() + dob.ToString("yyyyMM") + randomNumber.ToString();
 
                 if (entity.UserId == 0)
                 {
@@ -220,17 +211,17 @@ namespace DORNEVIO.Models
                     db.SaveChanges();
 
                     InsertPatientDetails(entity1.UserId, entity.NationalId, PatientMRN);
-                    var customer = new ZohoBooksOAuthClient();
+                    var zohoBooks = new ZohoBooksOAuthClient();
                     var customer1 = new PatientEntity();
                     customer1.UserName = entity.UserName;
                     customer1.NationalId = entity.NationalId;
                     customer1.Email = entity.Email;
                     customer1.Mobile = entity.Mobile;
                     customer1.UserId = entity1.UserId;
-                    customer.CreateCustomer(customer1);
-                    var environment = "\n";
-                    string msgbody1 = $"تم تسجيلكم بنجاح  ضمن عائلة شركة الواحة للرعاية الصحية المنزلية  برقم.   No. {PatientMRN} {environment} نتمى لكم دوام الصحة والعافية  {environment} للاطلاع على الخدمات الصحية ارجو الضغط على الرابط الاتي https://homecare.example {environment}{environment}";
-                    string msgbody2 = $"You have been successfully registered within the Renvovan Home Health Care family, with No. {PatientMRN} {environment} We wish you good health and wellness {environment} To view health services, please click on the following link {environment} https://homecare.example";
+                    zohoBooks.CreateCustomer(customer1);
+                    var next_line = "\n";
+                    string msgbody1 = $"تم تسجيلكم بنجاح  ضمن عائلة شركة الواحة للرعاية الصحية المنزلية  برقم.   No. {PatientMRN} {next_line} نتمى لكم دوام الصحة والعافية  {next_line} للاطلاع على الخدمات الصحية ارجو الضغط على الرابط الاتي https://homecare.example {next_line}{next_line}";
+                    string msgbody2 = $"You have been successfully registered within the Renvovan Home Health Care family, with No. {PatientMRN} {next_line} We wish you good health and wellness {next_line} To view health services, please click on the following link {next_line} https://homecare.example";
                     string Email = entity.Email;
                     string Mobile = entity.Mobile;
                     if (Email != null && Email != "")
@@ -251,23 +242,21 @@ namespace DORNEVIO.Models
                     }
 
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "User Registered Successfully"
                 };
-                return ret;
 
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return ret;
             }
         }
         private void InsertPatientDetails(int userId, string nationalId, string PatientMRN)
@@ -340,45 +329,43 @@ namespace DORNEVIO.Models
                  lg1
              })
             .SelectMany(
-             h__TransparentIdentifier0 => h__TransparentIdentifier0.lg1.DefaultIfEmpty(),
-             (h__TransparentIdentifier0, x) => new
+             joined => joined.lg1.DefaultIfEmpty(),
+             (joined, x) => new
              {
-                 UserId = h__TransparentIdentifier0.a.UserId,
-                 Email = h__TransparentIdentifier0.a.Email,
-                 Mobile = h__TransparentIdentifier0.a.Mobile,
-                 DOB = h__TransparentIdentifier0.a.DOB,
-                 RoleId = h__TransparentIdentifier0.a.RoleId,
-                 Status = h__TransparentIdentifier0.a.Status,
-                 CreatedDate = h__TransparentIdentifier0.a.CreatedDate,
-                 UpdatedDate = h__TransparentIdentifier0.a.UpdatedDate,
-                 AddedBy = h__TransparentIdentifier0.a.AddedBy,
-                 TermsCondStatus = h__TransparentIdentifier0.a.TermsCondStatus,
-                 CredStatus = h__TransparentIdentifier0.a.CredStatus,
-                 Image = h__TransparentIdentifier0.a.Image,
-                 Gender = h__TransparentIdentifier0.a.Gender,
-                 IsPasswordChange = h__TransparentIdentifier0.a.IsPasswordChange,
-                 UpdatedBy = h__TransparentIdentifier0.a.UpdatedBy,
-                 UserName = h__TransparentIdentifier0.a.UserName,
+                 UserId = joined.a.UserId,
+                 Email = joined.a.Email,
+                 Mobile = joined.a.Mobile,
+                 DOB = joined.a.DOB,
+                 RoleId = joined.a.RoleId,
+                 Status = joined.a.Status,
+                 CreatedDate = joined.a.CreatedDate,
+                 UpdatedDate = joined.a.UpdatedDate,
+                 AddedBy = joined.a.AddedBy,
+                 TermsCondStatus = joined.a.TermsCondStatus,
+                 CredStatus = joined.a.CredStatus,
+                 Image = joined.a.Image,
+                 Gender = joined.a.Gender,
+                 IsPasswordChange = joined.a.IsPasswordChange,
+                 UpdatedBy = joined.a.UpdatedBy,
+                 UserName = joined.a.UserName,
                  PatientMRN = x.PatientMRN,
                  ZohoReferenceId = x.ZohoReferenceId
              })
             .FirstOrDefault(x => x.UserId == id);
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(data, "User"),
                     data = (data == null) ? new { } : (object)data,
                 };
-                return ret;
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
         //get all users
@@ -396,20 +383,20 @@ namespace DORNEVIO.Models
                  lg1
              })
             .SelectMany(
-             h__TransparentIdentifier0 => h__TransparentIdentifier0.lg1.DefaultIfEmpty(),
-             (h__TransparentIdentifier0, x) => new
+             joined => joined.lg1.DefaultIfEmpty(),
+             (joined, x) => new
              {
-                 UserId = h__TransparentIdentifier0.a.UserId,
-                 UserName = h__TransparentIdentifier0.a.UserName,
-                 DOB = h__TransparentIdentifier0.a.DOB,
-                 Email = h__TransparentIdentifier0.a.Email,
-                 Gender = h__TransparentIdentifier0.a.Gender,
-                 Mobile = h__TransparentIdentifier0.a.Mobile,
-                 Status = h__TransparentIdentifier0.a.Status,
-                 CredStatus = h__TransparentIdentifier0.a.CredStatus,
-                 Image = h__TransparentIdentifier0.a.Image,
-                 RoleId = h__TransparentIdentifier0.a.RoleId,
-                 TermsCondStatus = h__TransparentIdentifier0.a.TermsCondStatus,
+                 UserId = joined.a.UserId,
+                 UserName = joined.a.UserName,
+                 DOB = joined.a.DOB,
+                 Email = joined.a.Email,
+                 Gender = joined.a.Gender,
+                 Mobile = joined.a.Mobile,
+                 Status = joined.a.Status,
+                 CredStatus = joined.a.CredStatus,
+                 Image = joined.a.Image,
+                 RoleId = joined.a.RoleId,
+                 TermsCondStatus = joined.a.TermsCondStatus,
 
                  NationalId = x.NationalId,
                  PatientMRN = x.PatientMRN,
@@ -432,23 +419,21 @@ namespace DORNEVIO.Models
                      })
                     .ToList();
 
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(data, "User"),
                     data = new { a = data, b = portfolio }
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
 
@@ -457,17 +442,17 @@ namespace DORNEVIO.Models
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
             var msg = "";
-            var environment = "<br />";
-            msg += "Dear " + UserName + "," + environment;
-            msg += environment;
-            msg += "Your profile is created with following credentials:" + environment;
-            msg += "username: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(Email)) + environment;
-            msg += "password: " + Password + environment;
-            msg += "Please click on the below link to to login to the portal:" + environment;
-            msg += "Link: " + configData.HOME_URL + environment + environment;
-            msg += environment;
-            msg += "Auto Generated Email" + environment;
-            msg += "Renvovan" + environment;
+            var br = "<br />";
+            msg += "Dear " + UserName + "," + br;
+            msg += br;
+            msg += "Your profile is created with following credentials:" + br;
+            msg += "username: " + CommonLogic.DecryptStringFromBytes(Convert.FromBase64String(Email)) + br;
+            msg += "password: " + Password + br;
+            msg += "Please click on the below link to to login to the portal:" + br;
+            msg += "Link: " + configData.HOME_URL + br + br;
+            msg += br;
+            msg += "Auto Generated Email" + br;
+            msg += "Renvovan" + br;
             return msg;
         }
 
@@ -476,15 +461,15 @@ namespace DORNEVIO.Models
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
             var msg = "";
-            var environment = "<br />";
-            msg += "Dear " + UserName + "," + environment;
-            msg += environment;
-            msg += "Your profile is created successfully." + environment;
-            msg += "Please click on the below link to to login to the portal or login with mobile app:" + environment;
-            msg += "Link: " + configData.HOME_URL + environment + environment;
-            msg += environment;
-            msg += "Auto Generated Email" + environment;
-            msg += "Renvovan" + environment;
+            var br = "<br />";
+            msg += "Dear " + UserName + "," + br;
+            msg += br;
+            msg += "Your profile is created successfully." + br;
+            msg += "Please click on the below link to to login to the portal or login with mobile app:" + br;
+            msg += "Link: " + configData.HOME_URL + br + br;
+            msg += br;
+            msg += "Auto Generated Email" + br;
+            msg += "Renvovan" + br;
             return msg;
         }
 
@@ -506,27 +491,25 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var xdata = db.Users.Where(x => (x.UserId == userentity.UserId)).FirstOrDefault();
-                xdata.TermsCondStatus = userentity.TermsCondStatus;
+                var user = db.Users.Where(x => (x.UserId == userentity.UserId)).FirstOrDefault();
+                user.TermsCondStatus = userentity.TermsCondStatus;
                 db.SaveChanges();
 
-                var returns = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "You " + userentity.TermsCondStatus.ToLower() + " terms and conditions"
                 };
-                return returns;
 
             }
             catch (Exception e)
             {
                 Log.Information(" Error " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return returns;
             }
         }
 
@@ -557,24 +540,22 @@ namespace DORNEVIO.Models
                 var data = db.Users.Where(x => x.UserId == profilephoto.Id).FirstOrDefault();
                 data.Image = filename + extension.ToString();
                 db.SaveChanges();
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "Profile photo uploaded successfully",
                     data = data.Image
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
                 Log.Information(" Error " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return returns;
             }
         }
 
@@ -587,34 +568,31 @@ namespace DORNEVIO.Models
                 {
                     var path_db = Path.GetFullPath("Uploads/User/" + data.Image).Replace(@"~\", "");
 
-                    var ret = new Ret
+                    return new Ret
                     {
                         status = true,
                         data = path_db,
                         message = "data found.",
                     };
-                    return ret;
                 }
                 else
                 {
-                    var returns = new Ret
+                    return new Ret
                     {
                         status = false,
                         message = "No data found."
                     };
-                    return returns;
                 }
 
             }
             catch (Exception e)
             {
                 Log.Information("GetTermsConditions ConfigModel at " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = "Something went wrong. Please try again later!!"
                 };
-                return returns;
 
             }
         }
@@ -670,28 +648,26 @@ namespace DORNEVIO.Models
         {
             try
             {
-                var xdata = db.Users.Where(x => (x.UserId == entity.UserId)).FirstOrDefault();
-                xdata.UserName = entity.UserName;
-                xdata.DOB = entity.DOB;
-                xdata.Gender = entity.Gender;
+                var user = db.Users.Where(x => (x.UserId == entity.UserId)).FirstOrDefault();
+                user.UserName = entity.UserName;
+                user.DOB = entity.DOB;
+                user.Gender = entity.Gender;
 
                 db.SaveChanges();
-                var returns = new Ret
+                return new Ret
                 {
                     status = true,
                     message = SaveSuccessMessage(entity.UserId, "Profile")
                 };
-                return returns;
             }
             catch (Exception e)
             {
                 Log.Information(" Error " + DateTime.Now.ToString() + " message " + e.Message);
-                var returns = new Ret
+                return new Ret
                 {
                     status = false,
                     message = FailedSaveMessage()
                 };
-                return returns;
             }
         }
         private string MailContentForEnquiry(string PatientName)
@@ -699,14 +675,14 @@ namespace DORNEVIO.Models
             CommonLogic common = new CommonLogic();
             ConfigKeyInfo configData = common.getConfigValues();
             var msg = "";
-            var environment = "<br />";
-            msg += "Dear " + PatientName + "," + environment;
-            msg += environment;
-            msg += "We have received your query" + environment;
-            msg += "Our Team will get back to you soon." + environment;
-            msg += environment;
-            msg += "Auto Generated Email" + environment;
-            msg += "Renvovan" + environment;
+            var br = "<br />";
+            msg += "Dear " + PatientName + "," + br;
+            msg += br;
+            msg += "We have received your query" + br;
+            msg += "Our Team will get back to you soon." + br;
+            msg += br;
+            msg += "Auto Generated Email" + br;
+            msg += "Renvovan" + br;
             return msg;
         }
         public Ret UpdateStatus(int Id, JwtStatus jwData)
@@ -723,22 +699,20 @@ namespace DORNEVIO.Models
                     db.SaveChanges();
 
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = "User Deleted Successfully.",
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
 
@@ -756,22 +730,20 @@ namespace DORNEVIO.Models
                     db.SaveChanges();
 
                 }
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = UpdateStatusMessage("User"),
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
 
@@ -796,23 +768,21 @@ namespace DORNEVIO.Models
                     .ThenBy(s => s.OrderBy)
                     .ToList();
 
-                var ret = new Ret
+                return new Ret
                 {
                     status = true,
                     message = FetchMessage(data, "Clinician Portfolion"),
                     data = data
                 };
-                return ret;
 
             }
             catch (Exception e)
             {
-                var ret = new Ret
+                return new Ret
                 {
                     status = false,
                     message = NoDataMessage()
                 };
-                return ret;
             }
         }
     }
