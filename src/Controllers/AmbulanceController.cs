@@ -17,7 +17,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret dbtoken = masterModel.CheckToken(token);
                 Ret permission = masterModel.CheckAceess(true);
                 Ret ret = (dbtoken.IstokenExpired == true) ? dbtoken : (permission.status ? model.Save(entity, dbtoken.data) : permission);
@@ -31,7 +31,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret dbtoken = masterModel.CheckToken(token);
                 Ret permission = masterModel.CheckAceess(true);
                 Ret ret = (dbtoken.IstokenExpired == true) ? dbtoken : (permission.status ? model.GetById(onlyid.Id) : permission);
@@ -45,7 +45,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret dbtoken = masterModel.CheckToken(token);
                 Ret permission = masterModel.CheckAceess(true);
                 Ret ret = (dbtoken.IstokenExpired == true) ? dbtoken : (permission.status ? model.GetAll() : permission);

@@ -44,7 +44,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret tokenStatus = masterModel.CheckToken(token);
 
                 Ret res = tokenStatus.IstokenExpired == true ? tokenStatus : model.UpdatePassword(entity, tokenStatus.data);

@@ -28,7 +28,7 @@ namespace DORNEVIO.Controllers
         [Route("Save")]
         public async Task<IActionResult> Save(ChatEntity entity)
         {
-            string token = (string)this.Request.Headers["Authorization"];
+            string token = this.Request.Headers["Authorization"];
             Ret tokenStatus = masterModel.CheckToken(token);
             Ret accessStatus = masterModel.CheckAceess(true);
 
@@ -46,7 +46,7 @@ namespace DORNEVIO.Controllers
         [Route("GetChat")]
         public IActionResult GetChat(GetChat entity)
         {
-            string token = (string)this.Request.Headers["Authorization"];
+            string token = this.Request.Headers["Authorization"];
             Ret tokenStatus = masterModel.CheckToken(token);
             Ret accessStatus = masterModel.CheckAceess(true);
 

@@ -21,7 +21,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)this.Request.Headers["Authorization"];
+                string token = this.Request.Headers["Authorization"];
                 Ret tokenStatus = masterModel.CheckToken(token);
                 Ret accessStatus = masterModel.CheckAceess(true);
 
@@ -41,7 +41,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)this.Request.Headers["Authorization"];
+                string token = this.Request.Headers["Authorization"];
                 Ret tokenStatus = masterModel.CheckToken(token);
                 Ret accessStatus = masterModel.CheckAceess(true);
 
@@ -61,7 +61,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)this.Request.Headers["Authorization"];
+                string token = this.Request.Headers["Authorization"];
                 Ret tokenStatus = masterModel.CheckToken(token);
                 Ret accessStatus = masterModel.CheckAceess(true);
 

@@ -29,7 +29,7 @@ namespace DORNEVIO.Controllers
         [HttpPost("GetCountryList")]
         public IActionResult GetCountryList()
         {
-            string token = (string)Request.Headers["Authorization"];
+            string token = Request.Headers["Authorization"];
             Ret isTokenExp = masterModel.CheckToken(token);
             Ret checkaccess = masterModel.CheckAceess(true);
             var apiresult = model.GetCountryList();
@@ -39,7 +39,7 @@ namespace DORNEVIO.Controllers
         [HttpPost("GetLanguageList")]
         public IActionResult GetLanguageList()
         {
-            string token = (string)Request.Headers["Authorization"];
+            string token = Request.Headers["Authorization"];
             Ret isTokenExp = masterModel.CheckToken(token);
             Ret checkaccess = masterModel.CheckAceess(true);
             var apiresult = model.GetLanguageList();
@@ -53,7 +53,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetNotifications(isTokenExp.data));
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -75,7 +75,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateRedNotifications(onlyid.Id, isTokenExp.data));
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -94,7 +94,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.SaveFavouriteMedicine(entity, isTokenExp.data));
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -111,7 +111,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetFavouriteMedicine());
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -128,7 +128,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.AddRemoveFavouriteMedicine(onlyid.Id, isTokenExp.data));
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -147,7 +147,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateEncryptedData(onlyid.Id));
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -163,7 +163,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
                 var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog());
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
@@ -179,7 +179,7 @@ namespace DORNEVIO.Controllers
         [HttpGet("GetDecryptedValue")]
         public ActionResult<string> GetDecryptedValue(string cipherText)
         {
-            Ret isTokenExp = masterModel.CheckToken((string)Request.Headers["Authorization"]);
+            Ret isTokenExp = masterModel.CheckToken(Request.Headers["Authorization"]);
             if (isTokenExp.IstokenExpired == true)
                 return Ok(new { resCode = isTokenExp.status, IstokenExpired = true, resMessage = isTokenExp.message });
             byte[] key = CommonLogic.Key;
@@ -311,7 +311,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 byte[] dd = Convert.FromBase64String(token);
                 string iv = CommonLogic.DecryptStringFromBytes(dd);
                 Ret isTokenExp = masterModel.CheckToken(iv);

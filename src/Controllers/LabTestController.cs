@@ -21,7 +21,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
@@ -40,7 +40,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
@@ -89,7 +89,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 

@@ -21,7 +21,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 if (token == null) { return Ok(new ErrorResponse<bool, string>(false, "Unauthorized access!")); }
 
                 Ret checkToken = masterModel.CheckToken(token);
@@ -42,7 +42,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 if (token == null) { return Ok(new ErrorResponse<bool, string>(false, "Unauthorized access!")); }
 
                 Ret checkToken = masterModel.CheckToken(token);
@@ -63,7 +63,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
@@ -82,7 +82,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 if (token == null) { return Ok(new ErrorResponse<bool, string>(false, "Unauthorized access!")); }
 
                 Ret checkToken = masterModel.CheckToken(token);

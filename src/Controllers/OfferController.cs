@@ -21,7 +21,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
 
                 Ret validate = masterModel.CheckToken(token);
                 Ret data = masterModel.CheckAceess(true);
@@ -42,7 +42,7 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
 
                 Ret validate = masterModel.CheckToken(token);
                 Ret data = masterModel.CheckAceess(true);
