@@ -26,7 +26,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.Save(entity, checkToken.data) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -45,7 +45,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.GetById(obj.Id) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -94,7 +94,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.UpdateStatus(entity) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
 
             }
             catch (Exception e)

@@ -28,7 +28,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.Save(entity, checkToken.data) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -49,7 +49,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.GetById(obj.Id) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -68,7 +68,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.GetAll(onlyId.Id) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -89,7 +89,7 @@ namespace DORNEVIO.Controllers
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.UpdateStatus(entity) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
