@@ -19,10 +19,10 @@ namespace DORNEVIO.Controllers
             {
                 string? Authorization = Request.Headers["Authorization"];
                 if (Authorization == null) { return Ok(new { status = false, message = "Unauthorized access!" }); }
-                var j = masterModel.CheckToken(Authorization);
-                var k = masterModel.CheckAceess(true);
-                var data = (j.IstokenExpired != true) ? (k.status ? model.Save(entity, j.data) : k) : j;
-                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+                var tokenStatus = masterModel.CheckToken(Authorization);
+                var accessStatus = masterModel.CheckAceess(true);
+                var data = (tokenStatus.IstokenExpired != true) ? (accessStatus.status ? model.Save(entity, tokenStatus.data) : accessStatus) : tokenStatus;
+                return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
             { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
@@ -37,10 +37,10 @@ namespace DORNEVIO.Controllers
             {
                 string? Authorization = Request.Headers["Authorization"];
                 if (Authorization == null) { return Ok(new { status = false, message = "Unauthorized access!" }); }
-                var j = masterModel.CheckToken(Authorization);
-                var k = masterModel.CheckAceess(true);
-                var data = (j.IstokenExpired != true) ? (k.status ?model.GetById(obj.Id) : k) : j;
-                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+                var tokenStatus = masterModel.CheckToken(Authorization);
+                var accessStatus = masterModel.CheckAceess(true);
+                var data = (tokenStatus.IstokenExpired != true) ? (accessStatus.status ?model.GetById(obj.Id) : accessStatus) : tokenStatus;
+                return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
             { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
@@ -53,10 +53,10 @@ namespace DORNEVIO.Controllers
             try
             {
                 var Authorization = Request.Headers["Authorization"];
-                var j = masterModel.CheckToken(Authorization);
-                var k = masterModel.CheckAceess(true);
-                var data = (j.IstokenExpired != true) ? (k.status ? model.GetAll() : k) : j;
-                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+                var tokenStatus = masterModel.CheckToken(Authorization);
+                var accessStatus = masterModel.CheckAceess(true);
+                var data = (tokenStatus.IstokenExpired != true) ? (accessStatus.status ? model.GetAll() : accessStatus) : tokenStatus;
+                return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
             { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
@@ -71,10 +71,10 @@ namespace DORNEVIO.Controllers
             {
                 string? Authorization = Request.Headers["Authorization"];
                 if (Authorization == null) { return Ok(new { status = false, message = "Unauthorized access!" }); }
-                var j = masterModel.CheckToken(Authorization);
-                var k = masterModel.CheckAceess(true);
-                var data = (j.IstokenExpired != true) ? (k.status ? model.UpdateStatus(entity) : k) : j;
-                return Ok(new { data.status, tokenExpired = (j.IstokenExpired ?? false), data.message, data = data.data });
+                var tokenStatus = masterModel.CheckToken(Authorization);
+                var accessStatus = masterModel.CheckAceess(true);
+                var data = (tokenStatus.IstokenExpired != true) ? (accessStatus.status ? model.UpdateStatus(entity) : accessStatus) : tokenStatus;
+                return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
             { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
