@@ -22,9 +22,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string EmpCode = Request.Headers["Authorization"];
-                if (EmpCode == null) return Ok(new { status = false, message = "Unauthorized access!" });
-                var TokenChk = masterModel.CheckToken(EmpCode);
+                string token = Request.Headers["Authorization"];
+                if (token == null) return Ok(new { status = false, message = "Unauthorized access!" });
+                var TokenChk = masterModel.CheckToken(token);
                 var AccessChk = masterModel.CheckAceess(true);
 
                 Ret result = TokenChk.IstokenExpired==true ? TokenChk : AccessChk.status ? model.Save(entity, TokenChk.data) : AccessChk;
@@ -43,9 +43,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string EmpCode = Request.Headers["Authorization"];
-                if (EmpCode == null) return Ok(new { status = false, message = "Unauthorized access!" });
-                var TokenChk = masterModel.CheckToken(EmpCode);
+                string token = Request.Headers["Authorization"];
+                if (token == null) return Ok(new { status = false, message = "Unauthorized access!" });
+                var TokenChk = masterModel.CheckToken(token);
                 var AccessChk = masterModel.CheckAceess(true);
                 var result = TokenChk.IstokenExpired==true? TokenChk:AccessChk.status ? model.GetById(obj.Id) : AccessChk;
 
@@ -63,8 +63,8 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string EmpCode = Request.Headers["Authorization"];
-                var TokenChk = masterModel.CheckToken(EmpCode);
+                string token = Request.Headers["Authorization"];
+                var TokenChk = masterModel.CheckToken(token);
                 var AccessChk = masterModel.CheckAceess(true);
                 var result = TokenChk.IstokenExpired == true ? TokenChk : AccessChk.status ? model.GetAll(onlyId.Id) : AccessChk;
                 return Ok(new { status = result.status, Istokenexpired = TokenChk.IstokenExpired ?? false, message = result.message, data = result.data });
@@ -81,10 +81,10 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string EmpCode = Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 
-                if (EmpCode == null) return Ok(new { status = false, message = "Unauthorized access!" });
-                var TokenChk = masterModel.CheckToken(EmpCode);
+                if (token == null) return Ok(new { status = false, message = "Unauthorized access!" });
+                var TokenChk = masterModel.CheckToken(token);
                 var AccessChk = masterModel.CheckAceess(true);
                 var result = TokenChk.IstokenExpired == true ? TokenChk : AccessChk.status ? model.UpdateStatus(entity) : AccessChk;
                 return Ok(new { status = result.status, Istokenexpired = TokenChk.IstokenExpired ?? false, message = result.message, data = result.data });
