@@ -23,11 +23,11 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["Authorization"];
 
-                Ret validate = masterModel.CheckToken(token);
-                Ret data = masterModel.CheckAceess(true);
-                Ret job = validate.IstokenExpired == true ? validate : data.status ? model.Save(entity, validate.data) : data;
+                Ret tokenStatus = masterModel.CheckToken(token);
+                Ret accessStatus = masterModel.CheckAceess(true);
+                Ret result = tokenStatus.IstokenExpired == true ? tokenStatus : accessStatus.status ? model.Save(entity, tokenStatus.data) : accessStatus;
 
-                return Ok(new { status = job.status, TokenExpired = validate.IstokenExpired ?? false, message = job.message, data = job.data });
+                return Ok(new { status = result.status, TokenExpired = tokenStatus.IstokenExpired ?? false, message = result.message, data = result.data });
 
             }
             catch (Exception ex)
@@ -44,10 +44,10 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["Authorization"];
 
-                Ret validate = masterModel.CheckToken(token);
-                Ret data = masterModel.CheckAceess(true);
-                Ret job = validate.IstokenExpired == true ? validate : data.status ? model.GetById(obj.Id) : data;
-                return Ok(new { status = job.status, TokenExpired = validate.IstokenExpired ?? false, message = job.message, data = job.data });
+                Ret tokenStatus = masterModel.CheckToken(token);
+                Ret accessStatus = masterModel.CheckAceess(true);
+                Ret result = tokenStatus.IstokenExpired == true ? tokenStatus : accessStatus.status ? model.GetById(obj.Id) : accessStatus;
+                return Ok(new { status = result.status, TokenExpired = tokenStatus.IstokenExpired ?? false, message = result.message, data = result.data });
 
             }
             catch (Exception ex)
@@ -62,8 +62,8 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                Ret job = model.GetAll();
-                return Ok(new { status = job.status, message = job.message, data = job.data });
+                Ret result = model.GetAll();
+                return Ok(new { status = result.status, message = result.message, data = result.data });
             }
             catch (Exception ex)
             {
