@@ -55,7 +55,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetNotifications(isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetNotifications(isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -77,7 +77,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateRedNotifications(onlyid.Id, isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateRedNotifications(onlyid.Id, isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -96,7 +96,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.SaveFavouriteMedicine(entity, isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.SaveFavouriteMedicine(entity, isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -113,7 +113,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetFavouriteMedicine());
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetFavouriteMedicine();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -130,7 +130,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.AddRemoveFavouriteMedicine(onlyid.Id, isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.AddRemoveFavouriteMedicine(onlyid.Id, isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -149,7 +149,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateEncryptedData(onlyid.Id));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateEncryptedData(onlyid.Id);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
@@ -165,7 +165,7 @@ namespace DORNEVIO.Controllers
             {
                 string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog());
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
@@ -315,7 +315,7 @@ namespace DORNEVIO.Controllers
                 byte[] dd = Convert.FromBase64String(token);
                 string iv = CommonLogic.DecryptStringFromBytes(dd);
                 Ret isTokenExp = masterModel.CheckToken(iv);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog());
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
