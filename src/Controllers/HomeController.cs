@@ -312,9 +312,9 @@ namespace DORNEVIO.Controllers
             try
             {
                 string token = Request.Headers["Authorization"];
-                byte[] dd = Convert.FromBase64String(token);
-                string iv = CommonLogic.DecryptStringFromBytes(dd);
-                Ret isTokenExp = masterModel.CheckToken(iv);
+                byte[] tokenBytes = Convert.FromBase64String(token);
+                string decryptedToken = CommonLogic.DecryptStringFromBytes(tokenBytes);
+                Ret isTokenExp = masterModel.CheckToken(decryptedToken);
                 var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
