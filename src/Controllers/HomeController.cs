@@ -184,9 +184,8 @@ namespace DORNEVIO.Controllers
                 return Ok(new { resCode = isTokenExp.status, IstokenExpired = true, resMessage = isTokenExp.message });
             byte[] key = CommonLogic.Key;
             byte[] iv = CommonLogic.IV;
-            byte[] cp = Convert.FromBase64String(cipherText);
-            string plainText = DecryptStringFromBytes(cp, key, iv);
-            return $"{plainText}";
+            byte[] cipherBytes = Convert.FromBase64String(cipherText);
+            return DecryptStringFromBytes(cipherBytes, key, iv);
         }
 
         internal static string DecryptStringFromBytes(byte[] cipherText, byte[] key, byte[] iv)
@@ -242,9 +241,7 @@ namespace DORNEVIO.Controllers
             byte[] key = CommonLogic.Key;
             byte[] iv = CommonLogic.IV;
             byte[] encrypted = EncryptStringToBytes(cipherText, key, iv);
-            byte[] cp = encrypted;
-            string encryptedText = Convert.ToBase64String(cp);
-            return encryptedText;
+            return Convert.ToBase64String(encrypted);
         }
 
         internal static byte[] EncryptStringToBytes(string plainText, byte[] key, byte[] iv)
