@@ -29,7 +29,7 @@ namespace DORNEVIO.Controllers
         [HttpPost("GetCountryList")]
         public IActionResult GetCountryList()
         {
-            string token = (string)Request.Headers["Authorization"];
+            string token = Request.Headers["Authorization"];
             Ret isTokenExp = masterModel.CheckToken(token);
             Ret checkaccess = masterModel.CheckAceess(true);
             var apiresult = model.GetCountryList();
@@ -39,7 +39,7 @@ namespace DORNEVIO.Controllers
         [HttpPost("GetLanguageList")]
         public IActionResult GetLanguageList()
         {
-            string token = (string)Request.Headers["Authorization"];
+            string token = Request.Headers["Authorization"];
             Ret isTokenExp = masterModel.CheckToken(token);
             Ret checkaccess = masterModel.CheckAceess(true);
             var apiresult = model.GetLanguageList();
@@ -53,9 +53,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetNotifications(isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetNotifications(isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -75,9 +75,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateRedNotifications(onlyid.Id, isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateRedNotifications(onlyid.Id, isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -94,9 +94,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.SaveFavouriteMedicine(entity, isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.SaveFavouriteMedicine(entity, isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -111,9 +111,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetFavouriteMedicine());
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetFavouriteMedicine();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -128,9 +128,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.AddRemoveFavouriteMedicine(onlyid.Id, isTokenExp.data));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.AddRemoveFavouriteMedicine(onlyid.Id, isTokenExp.data);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
 
             }
@@ -147,9 +147,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateEncryptedData(onlyid.Id));
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.UpdateEncryptedData(onlyid.Id);
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
@@ -163,9 +163,9 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["authorization"];
+                string token = Request.Headers["authorization"];
                 Ret isTokenExp = masterModel.CheckToken(token);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog());
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)
@@ -179,14 +179,13 @@ namespace DORNEVIO.Controllers
         [HttpGet("GetDecryptedValue")]
         public ActionResult<string> GetDecryptedValue(string cipherText)
         {
-            Ret isTokenExp = masterModel.CheckToken((string)Request.Headers["Authorization"]);
+            Ret isTokenExp = masterModel.CheckToken(Request.Headers["Authorization"]);
             if (isTokenExp.IstokenExpired == true)
                 return Ok(new { resCode = isTokenExp.status, IstokenExpired = true, resMessage = isTokenExp.message });
             byte[] key = CommonLogic.Key;
             byte[] iv = CommonLogic.IV;
-            byte[] cp = Convert.FromBase64String(cipherText);
-            string plainText = DecryptStringFromBytes(cp, key, iv);
-            return $"{plainText}";
+            byte[] cipherBytes = Convert.FromBase64String(cipherText);
+            return DecryptStringFromBytes(cipherBytes, key, iv);
         }
 
         internal static string DecryptStringFromBytes(byte[] cipherText, byte[] key, byte[] iv)
@@ -242,9 +241,7 @@ namespace DORNEVIO.Controllers
             byte[] key = CommonLogic.Key;
             byte[] iv = CommonLogic.IV;
             byte[] encrypted = EncryptStringToBytes(cipherText, key, iv);
-            byte[] cp = encrypted;
-            string encryptedText = Convert.ToBase64String(cp);
-            return encryptedText;
+            return Convert.ToBase64String(encrypted);
         }
 
         internal static byte[] EncryptStringToBytes(string plainText, byte[] key, byte[] iv)
@@ -311,11 +308,11 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
-                byte[] dd = Convert.FromBase64String(token);
-                string iv = CommonLogic.DecryptStringFromBytes(dd);
-                Ret isTokenExp = masterModel.CheckToken(iv);
-                var apiresult = (dynamic)((isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog());
+                string token = Request.Headers["Authorization"];
+                byte[] tokenBytes = Convert.FromBase64String(token);
+                string decryptedToken = CommonLogic.DecryptStringFromBytes(tokenBytes);
+                Ret isTokenExp = masterModel.CheckToken(decryptedToken);
+                var apiresult = (isTokenExp.IstokenExpired == true || isTokenExp.status == false) ? isTokenExp : model.GetAuditLog();
                 return Ok(new { resCode = apiresult.status, IstokenExpired = isTokenExp.IstokenExpired ?? false, resMessage = apiresult.message, data = apiresult.data });
             }
             catch (Exception ex)

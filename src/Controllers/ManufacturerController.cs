@@ -21,14 +21,14 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 if (token == null) { return Ok(new ErrorResponse<bool, string>(false, "Unauthorized access!")); }
 
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.Save(entity, checkToken.data) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -42,14 +42,14 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 if (token == null) { return Ok(new ErrorResponse<bool, string>(false, "Unauthorized access!")); }
 
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.GetById(obj.Id) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -63,12 +63,12 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.GetAll(onlyId.Id) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
@@ -82,14 +82,14 @@ namespace DORNEVIO.Controllers
         {
             try
             {
-                string token = (string)Request.Headers["Authorization"];
+                string token = Request.Headers["Authorization"];
                 if (token == null) { return Ok(new ErrorResponse<bool, string>(false, "Unauthorized access!")); }
 
                 Ret checkToken = masterModel.CheckToken(token);
                 Ret checkadmin = masterModel.CheckAceess(true);
 
                 dynamic data = checkToken.IstokenExpired == true ? checkToken : checkadmin.status ? model.UpdateStatus(entity) : checkadmin;
-                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true ? true : false, data.message, data.data));
+                return Ok(new DataResponse<dynamic, bool, string, dynamic>(data.status, checkToken.IstokenExpired == true, data.message, data.data));
             }
             catch (Exception e)
             {
