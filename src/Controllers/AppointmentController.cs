@@ -1033,7 +1033,7 @@ public class AppointmentController : ControllerBase
 	}
 	[HttpPost]
 	[Route("GetZohoPaymentModes")]
-	public async Task<IActionResult> AddZohoPayment(PatientDetails entity)
+	public async Task<IActionResult> GetZohoPaymentModes(PatientDetails entity)
 	{
 		try
 		{
