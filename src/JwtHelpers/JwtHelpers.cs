@@ -40,7 +40,7 @@ namespace DORNEVIO.JwtHelpers
                 var key = System.Text.Encoding.ASCII.GetBytes(jwtSettings.IssuerSigningKey);
                 Guid UserId = Guid.Empty;
                 var expireTime = DateTime.UtcNow.AddMonths(2).AddMinutes(330);
-                tokenEntity.Validaty = expireTime.TimeOfDay;
+                tokenEntity.Validaty = expireTime - DateTime.UtcNow;
                 JwtSecurityToken jwToken = new JwtSecurityToken(
                     issuer: jwtSettings.ValidIssuer,
                     audience: jwtSettings.ValidAudience,

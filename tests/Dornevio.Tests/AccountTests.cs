@@ -35,6 +35,8 @@ namespace Dornevio.Tests
             var claims = new JwtSecurityTokenHandler().ReadJwtToken(byEmail.GetProperty("data").GetProperty("Token").GetString()).Claims;
             Assert.Equal("1", claims.First(x => x.Type == "id").Value);
             Assert.Equal("1", claims.First(x => x.Type == "roleId").Value);
+            // the token's lifetime: two months and 330 minutes
+            Assert.True(TimeSpan.Parse(byEmail.GetProperty("data").GetProperty("Validaty").GetString()) > TimeSpan.FromDays(59));
 
             var byMobile = await api.Login("", await Encrypted("5550100001"), ApiFactory.AdminPassword);
             Assert.True(byMobile.GetProperty("status").GetBoolean());
