@@ -1181,7 +1181,7 @@ namespace DORNEVIO.Models
             {
                 string resmsg = "";
                 PatientEducationEntity entity = db.PatientEducation.Where(x => x.Id == Id).FirstOrDefault();
-                string filePath = Path.GetFullPath("Uploads/PatientEducation/" + entity.FileName);
+                string filePath = Path.GetFullPath("Uploads/PatientEducation/" + entity?.FileName);
 
                 if (entity != null)
                 {
@@ -1219,7 +1219,7 @@ namespace DORNEVIO.Models
             {
                 string resmsg = "";
                 ClinicalPhotographyEntity entity = db.ClinicalPhotography.Where(x => x.Id == Id).FirstOrDefault();
-                string filePath = Path.GetFullPath("Uploads/ClinicalPhotography/" + entity.FileName);
+                string filePath = Path.GetFullPath("Uploads/ClinicalPhotography/" + entity?.FileName);
 
                 if (entity != null)
                 {
@@ -1900,7 +1900,7 @@ namespace DORNEVIO.Models
             {
                 string resmsg = "";
                 ConsultationDocuments entity = db.ConsultationDocuments.Where(x => x.Id == Id).FirstOrDefault();
-                string filePath = Path.GetFullPath("Uploads/ConsultationDocuments/" + entity.FileName);
+                string filePath = Path.GetFullPath("Uploads/ConsultationDocuments/" + entity?.FileName);
 
                 if (entity != null)
                 {

@@ -377,6 +377,7 @@ namespace Dornevio.Tests
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteClinicalPhotography", new { Id = photo.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
+            Assert.True((await api.Post("Appointment/DeleteClinicalPhotography", new { Id = 99999 }, token)).GetProperty("status").GetBoolean());
             Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/SaveClinicalPhotography", fields, "UploadFile", ApiFactory.TooLongName, token)));
             Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/SaveClinicalPhotography", ApiFactory.NoFile(fields), token)));
             Assert.Equal("Failed to get data.", Message(await api.Post("Appointment/GetClinicalPhotography", new { Id = booking.AppointmentId }, token)));
@@ -427,6 +428,7 @@ namespace Dornevio.Tests
 
             Assert.Equal("Record deleted successfully.", Message(await api.Post("Appointment/DeleteConsultationDocuments", new { Id = document.GetProperty("Id").GetInt32() }, token)));
             Assert.False(File.Exists(file));
+            Assert.True((await api.Post("Appointment/DeleteConsultationDocuments", new { Id = 99999 }, token)).GetProperty("status").GetBoolean());
             Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Upload("Appointment/UploadConsultationDocuments", fields, "UploadFile", ApiFactory.TooLongName, token)));
             Assert.Equal("Failed to save data. Please try again later!!", Message(await api.Post("Appointment/UploadConsultationDocuments", ApiFactory.NoFile(fields), token)));
             Assert.Empty((await api.Post("Appointment/GetConsultationDocuments", new { Id = booking.AppointmentId }, token)).GetProperty("data").EnumerateArray());
