@@ -21,6 +21,7 @@ namespace DORNEVIO.Models
                 else
                 {
                     db.Ambulance.Update(entity);
+                    db.Entry(entity).Property(x => x.AddedBy).IsModified = false;
                 }
                 var message = SaveSuccessMessage(entity.AmbulanceId, "Ambulance");
                 db.SaveChanges();

@@ -31,6 +31,7 @@ namespace DORNEVIO.Models
                         return new Ret { status = false, message = RecordExist("Lab Name") };
                     }
                     db.Loborations.Update(entity);
+                    db.Entry(entity).Property(x => x.AddedBy).IsModified = false;
                 }
                 var message = SaveSuccessMessage(entity.LabId, "Lab");
                 db.SaveChanges();

@@ -27,6 +27,7 @@ namespace DORNEVIO.Models
                 else
                 {
                     db.LabTest.Update(entity);
+                    db.Entry(entity).Property(x => x.AddedBy).IsModified = false;
                 }
                 var msgs = SaveSuccessMessage(entity.LabTestId, "Lab Test");
                 db.SaveChanges();

@@ -26,6 +26,7 @@ namespace DORNEVIO.Models
                 else
                 {
                     db.Manufacturer.Update(entity);
+                    db.Entry(entity).Property(x => x.AddedBy).IsModified = false;
                 }
                 var msgs = SaveSuccessMessage(entity.ManufacturerId, "Manufacturer");
                 db.SaveChanges();

@@ -23,6 +23,7 @@ namespace DORNEVIO.Models
                 else
                 {
                     var r = db.MedicineCategory.Update(entity);
+                    r.Property(x => x.AddedBy).IsModified = false;
                 }
                 var message = SaveSuccessMessage(entity.MedicineCategoryId, "Medicine Category");
                 db.SaveChanges();

@@ -24,6 +24,7 @@ namespace DORNEVIO.Models
                 else
                 {
                     var r = db.Medicine.Update(entity);
+                    r.Property(x => x.AddedBy).IsModified = false;
                 }
                 var message = SaveSuccessMessage(entity.MedicineId, "Medicine");
                 db.SaveChanges();

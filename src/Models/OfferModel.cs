@@ -26,6 +26,7 @@ namespace DORNEVIO.Models
                 else
                 {
                     var r = db.Offer.Update(entity);
+                    r.Property(x => x.AddedBy).IsModified = false;
                 }
                 var message = SaveSuccessMessage(entity.OfferId, "Offer");
                 db.SaveChanges();
@@ -96,9 +97,10 @@ namespace DORNEVIO.Models
                     string imgepath = Path.GetFullPath(@"Uploads/Offer/" + exactpath + extention);
                     imgepath = imgepath.Replace("~\\", "");
                     bool result = cm.upload(profilephoto.Image, imgepath, false);
+                    if (!result) return new Ret { status = false, message = FailedSaveMessage() };
                 }
                 var data = db.Offer.Where(x => x.OfferId == profilephoto.Id).FirstOrDefault();
-                data.Image = exactpath + extention.ToString();
+                data.Image = profilephoto.Image != null ? exactpath + extention.ToString() : data.Image;
 
 
                 db.SaveChanges();

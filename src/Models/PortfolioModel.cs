@@ -90,6 +90,7 @@ namespace DORNEVIO.Models
                     fileName = Path.GetFileNameWithoutExtension(profilephoto.Image.FileName.ToString()) + "_portfolio" + profilephoto.Id.ToString();
                     string path = Path.GetFullPath("Uploads/Portfolio/" + fileName + extn).Replace(@"~\", "");
                     var status = common.upload(profilephoto.Image, path, false);
+                    if (!status) return new Ret { status = false, message = FailedSaveMessage() };
 
                 }
 

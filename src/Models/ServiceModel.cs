@@ -243,6 +243,7 @@ namespace DORNEVIO.Models
                     fileName = Path.GetFileNameWithoutExtension(profilephoto.Image.FileName) + "_service" + profilephoto.Id.ToString();
                     var fullPath = Path.GetFullPath("Uploads/Service/" + fileName + ext).Replace("~\\", "");
                     var uploaded = common.upload(profilephoto.Image, fullPath, false);
+                    if (!uploaded) return new Ret { status = false, message = FailedSaveMessage() };
                 }
 
                 var service = db.Service.Where(x => x.ServiceId == profilephoto.Id).FirstOrDefault();

@@ -2,6 +2,7 @@ using DORNEVIO.Entities;
 using DORNEVIO.Helpers;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -104,6 +105,16 @@ namespace Dornevio.Tests
         {
             _ = Server;
             return new DornevioDbContext();
+        }
+
+        // a row of table as if another user (UserId 42) had added it; the AddedBy it holds once save has run
+        public async Task<int?> AddedByAfter(string table, string key, int id, Func<Task> save)
+        {
+            using (var db = Db())
+                db.Database.ExecuteSqlRaw("UPDATE " + table + " SET AddedBy = 42 WHERE " + key + " = " + id);
+            await save();
+            using (var db = Db())
+                return db.Database.SqlQueryRaw<int?>("SELECT AddedBy AS Value FROM " + table + " WHERE " + key + " = " + id).AsEnumerable().Single();
         }
 
         public async Task<JsonElement> Post(string path, object body, string token = null)

@@ -35,6 +35,7 @@ namespace Dornevio.Tests
             Assert.Equal("picture_portfolio" + id + ".png", image.GetProperty("data").GetString());
             Assert.False((await Upload("Portfolio/AddPortfolioImage", id, null)).GetProperty("status").GetBoolean());
             await api.Post("Portfolio/AddPortfolioImage", ApiFactory.NoFile(new() { ["Id"] = id.ToString() }), token);
+            Assert.False((await api.Upload("Portfolio/AddPortfolioImage", new() { ["Id"] = id.ToString() }, "Image", ApiFactory.TooLongName, token)).GetProperty("status").GetBoolean());
             var byId = await api.Post("Portfolio/GetById", new { Id = id }, token);
             Assert.Equal("picture_portfolio" + id + ".png", byId.GetProperty("data").GetProperty("Image").GetString());
         }
@@ -52,6 +53,7 @@ namespace Dornevio.Tests
             Assert.False((await Upload("Service/AddServiceImage", serviceId, null)).GetProperty("status").GetBoolean());
             await Upload("Service/AddServiceImage", serviceId, token);
             await api.Post("Service/AddServiceImage", ApiFactory.NoFile(new() { ["Id"] = serviceId.ToString() }), token);
+            Assert.False((await api.Upload("Service/AddServiceImage", new() { ["Id"] = serviceId.ToString() }, "Image", ApiFactory.TooLongName, token)).GetProperty("status").GetBoolean());
             Assert.Equal("picture_service" + serviceId + ".png", (await api.Post("Service/GetById", new { Id = serviceId }, token)).GetProperty("data").GetProperty("Image").GetString());
 
             var package = await api.Post("Service/Save", new { ServiceName = "Dressing week", PortfolioId = portfolioId, IsPackage = 1,
@@ -97,6 +99,11 @@ namespace Dornevio.Tests
             int id = Rows(await api.Post("Offer/GetAll", new { }, token)).Max(x => x.GetProperty("OfferId").GetInt32());
             await Upload("Offer/AddOfferImage", id, token);
             Assert.StartsWith("picture", (await api.Post("Offer/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("Image").GetString());
+            // a failed upload and a form without its file keep the stored image; an update keeps who added the offer
+            Assert.False((await api.Upload("Offer/AddOfferImage", new() { ["Id"] = id.ToString() }, "Image", ApiFactory.TooLongName, token)).GetProperty("status").GetBoolean());
+            await api.Post("Offer/AddOfferImage", ApiFactory.NoFile(new() { ["Id"] = id.ToString() }), token);
+            Assert.Equal("picture_Offer" + id + ".png", (await api.Post("Offer/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("Image").GetString());
+            Assert.Equal(42, await api.AddedByAfter("Offer", "OfferId", id, () => api.Post("Offer/Save", new { OfferId = id, Image = "picture_Offer" + id + ".png" }, token)));
         }
 
         [Fact]
@@ -125,6 +132,8 @@ namespace Dornevio.Tests
             Assert.Equal("Microbiology", row.GetProperty("LabDeptName").GetString());
             await api.Post("Lab/UpdateStatus", new { Id = row.GetProperty("LabId").GetInt32(), Status = "InActive" }, token);
             Assert.Equal("InActive", (await api.Post("Lab/GetById", new { Id = row.GetProperty("LabId").GetInt32() }, token)).GetProperty("data").GetProperty("Status").GetString());
+            int labId = row.GetProperty("LabId").GetInt32();
+            Assert.Equal(42, await api.AddedByAfter("Loborations", "LabId", labId, () => api.Post("Lab/Save", new { LabId = labId, lab.LabName, lab.LabDeptId, Status = "Active" }, token)));
 
             var missing = await api.Post("Lab/GetById", new { Id = 99999 }, token);
             Assert.Equal("No data found.", missing.GetProperty("message").GetString());
@@ -142,6 +151,7 @@ namespace Dornevio.Tests
             int id = row.GetProperty("LabDeptId").GetInt32();
             await api.Post("LabDepartment/UpdateStatus", new { Id = id, Status = "InActive" }, token);
             Assert.Equal("InActive", (await api.Post("LabDepartment/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("Status").GetString());
+            Assert.Equal(42, await api.AddedByAfter("LabDepartment", "LabDeptId", id, () => api.Post("LabDepartment/Save", new { LabDeptId = id, LabDeptName = "Biochemistry", Status = "Active" }, token)));
         }
 
         [Fact]
@@ -166,6 +176,7 @@ namespace Dornevio.Tests
             await api.Post("LabTest/UpdateStatus", new { Id = hba1c, Status = "InActive" }, token);
             Assert.Equal("InActive", (await api.Post("LabTest/GetById", new { Id = hba1c }, token)).GetProperty("data").GetProperty("Status").GetString());
             Assert.DoesNotContain(Rows(await api.Post("LabTest/GetAllFilteredLabTests", new { Id = 41 }, token)), x => x.GetProperty("LabTestId").GetInt32() == hba1c);
+            Assert.Equal(42, await api.AddedByAfter("LabTest", "LabTestId", hba1c, () => api.Post("LabTest/Save", new { LabTestId = hba1c, LabTestName = "HbA1c", Cost = 60, Status = "Active" }, token)));
         }
 
         [Fact]
@@ -176,6 +187,7 @@ namespace Dornevio.Tests
             int id = Row(await api.Post("Manufacturer/GetAll", new { Id = 0 }, token), "ManufacturerName", "Gulf Pharma").GetProperty("ManufacturerId").GetInt32();
             await api.Post("Manufacturer/UpdateStatus", new { Id = id, Status = "InActive" }, token);
             Assert.Equal("InActive", (await api.Post("Manufacturer/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("Status").GetString());
+            Assert.Equal(42, await api.AddedByAfter("Manufacturer", "ManufacturerId", id, () => api.Post("Manufacturer/Save", new { ManufacturerId = id, ManufacturerName = "Gulf Pharma", Status = "Active" }, token)));
         }
 
         [Fact]
@@ -186,6 +198,7 @@ namespace Dornevio.Tests
             int id = Row(await api.Post("MedicineCategory/GetAll", new { Id = 0 }, token), "CategoryName", "Antibiotic").GetProperty("MedicineCategoryId").GetInt32();
             await api.Post("MedicineCategory/UpdateStatus", new { Id = id, Status = "InActive" }, token);
             Assert.Equal("InActive", (await api.Post("MedicineCategory/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("Status").GetString());
+            Assert.Equal(42, await api.AddedByAfter("MedicineCategory", "MedicineCategoryId", id, () => api.Post("MedicineCategory/Save", new { MedicineCategoryId = id, CategoryName = "Antibiotic", Status = "Active" }, token)));
         }
 
         [Fact]
@@ -208,6 +221,7 @@ namespace Dornevio.Tests
             await api.Post("Medicine/UpdateStatus", new { Id = id, Status = "InActive" }, token);
             Assert.Equal("InActive", (await api.Post("Medicine/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("Status").GetString());
             Assert.DoesNotContain(Rows(await api.Post("Medicine/GetAllAvailableMedicine", new { }, token)), x => x.GetProperty("MedicineName").GetString() == "Ibuprofen");
+            Assert.Equal(42, await api.AddedByAfter("Medicine", "MedicineId", id, () => api.Post("Medicine/Save", new { MedicineId = id, MedicineName = "Ibuprofen", MedicineCategoryId = categoryId, ManufacturerId = manufacturerId, Quantity = 40, Status = "InActive" }, token)));
         }
 
         [Fact]
@@ -270,6 +284,7 @@ namespace Dornevio.Tests
             var updated = await api.Post("Ambulance/Save", new { AmbulanceId = id, AmbulanceNumber = "AMB-9", AmbulanceType = "BLS", Status = "Active" }, token);
             Assert.Equal("Ambulance updated successfully.", updated.GetProperty("message").GetString());
             Assert.Equal("BLS", (await api.Post("Ambulance/GetById", new { Id = id }, token)).GetProperty("data").GetProperty("AmbulanceType").GetString());
+            Assert.Equal(42, await api.AddedByAfter("Ambulance", "AmbulanceId", id, () => api.Post("Ambulance/Save", new { AmbulanceId = id, AmbulanceNumber = "AMB-9", AmbulanceType = "BLS", Status = "Active" }, token)));
         }
     }
 }
