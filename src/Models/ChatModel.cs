@@ -31,8 +31,9 @@ namespace DORNEVIO.Models
                     .OrderBy(x => x.ChatId).ToList();
                 return new Ret { status = true, message = FetchMessage(data, "Chat"), data = data };
             }
-            catch
+            catch (Exception ex)
             {
+                Serilog.Log.Information("Get chat at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret { status = false, message = NoDataMessage() };
             }
         }

@@ -216,6 +216,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception ex)
             {
+                Log.Information("Save Patient at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
@@ -347,8 +348,9 @@ namespace DORNEVIO.Models
                     }
                 };
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Information("Get Patient info at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
@@ -414,6 +416,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception ex)
             {
+                Log.Information("Send Patient Registration Mail at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
@@ -469,8 +472,9 @@ namespace DORNEVIO.Models
                     message = SaveSuccessMessage(0, "Patient Vitals")
                 };
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Information("Save Patient Vitals at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
@@ -492,8 +496,9 @@ namespace DORNEVIO.Models
                     data = result
                 };
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Information("Get Patient Vitals at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
@@ -519,8 +524,9 @@ namespace DORNEVIO.Models
                     data = inserted
                 };
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Information("Save Patient Address at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
@@ -626,6 +632,7 @@ namespace DORNEVIO.Models
             {
                 entity.AddedBy = jwData.UserId;
                 var res = entity.PatientNoteId == 0 ? db.PatientNote.Add(entity) : db.PatientNote.Update(entity);
+                if (entity.PatientNoteId != 0) res.Property(x => x.AddedBy).IsModified = false;
                 var message = SaveSuccessMessage(entity.PatientNoteId, "Patient Note");
                 db.SaveChanges();
                 if (res == null)
@@ -912,12 +919,13 @@ namespace DORNEVIO.Models
 
 
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Information("Save Patient Family Members at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,
-                    message = NoDataMessage()
+                    message = FailedSaveMessage()
                 };
             }
 
@@ -973,8 +981,9 @@ namespace DORNEVIO.Models
                     message = FetchMessage(res, "Family Details")
                 };
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Information("Get Patient Family Members at " + DateTime.Now.ToString() + " message " + ex.Message);
                 return new Ret
                 {
                     status = false,   

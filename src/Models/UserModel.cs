@@ -146,6 +146,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception e)
             {
+                Log.Information("Save User at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,
@@ -252,6 +253,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception e)
             {
+                Log.Information("Register Patient at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,
@@ -361,6 +363,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception e)
             {
+                Log.Information("GetById User at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,
@@ -429,6 +432,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception e)
             {
+                Log.Information("getall User at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,
@@ -536,9 +540,10 @@ namespace DORNEVIO.Models
                     var filepath = Path.GetFullPath("Uploads/User/" + filename + extension)
                    .Replace(@"~\", "");
                     resut = common.upload(profilephoto.Image, filepath, false);
+                    if (!resut) return new Ret { status = false, message = FailedSaveMessage() };
                 }
                 var data = db.Users.Where(x => x.UserId == profilephoto.Id).FirstOrDefault();
-                data.Image = filename + extension.ToString();
+                data.Image = profilephoto.Image != null ? filename + extension.ToString() : data.Image;
                 db.SaveChanges();
                 return new Ret
                 {
@@ -620,6 +625,7 @@ namespace DORNEVIO.Models
                     path_db = Path.GetFullPath(@"Uploads/Whatsapp/")
                    .Replace(@"~\", "");
                     resut = common.upload(profilephoto.Document, filepath_db, false);
+                    if (!resut) return new Ret { status = false, message = FailedSaveMessage() };
                 }
                 return new Ret
                 {
@@ -701,13 +707,14 @@ namespace DORNEVIO.Models
                 }
                 return new Ret
                 {
-                    status = true,
-                    message = "User Deleted Successfully.",
+                    status = data != null,
+                    message = data != null ? "User Deleted Successfully." : NoDataMessage(),
                 };
 
             }
             catch (Exception e)
             {
+                Log.Information("Delete User at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,
@@ -739,6 +746,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception e)
             {
+                Log.Information("Update User Status at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,
@@ -778,6 +786,7 @@ namespace DORNEVIO.Models
             }
             catch (Exception e)
             {
+                Log.Information("Get Clinician Portfolio at " + DateTime.Now.ToString() + " message " + e.Message);
                 return new Ret
                 {
                     status = false,

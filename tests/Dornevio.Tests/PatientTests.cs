@@ -127,6 +127,7 @@ namespace Dornevio.Tests
 
             await api.Post("Appointment/DeletePatientEducation", new { Id = material.GetProperty("Id").GetInt32() }, token);
             Assert.Empty((await api.Post("Patient/GetPatientEducation", new { Id = 6006 }, token)).GetProperty("data").EnumerateArray());
+            Assert.True((await api.Post("Appointment/DeletePatientEducation", new { Id = 99999 }, token)).GetProperty("status").GetBoolean());
 
             await api.Post("Patient/SavePatientEducation", ApiFactory.NoFile(new() { ["AppointmentId"] = "6007", ["Description"] = "Walk daily" }), token);
             var noFile = Assert.Single((await api.Post("Patient/GetPatientEducation", new { Id = 6007 }, token)).GetProperty("data").EnumerateArray());
@@ -152,6 +153,8 @@ namespace Dornevio.Tests
 
             var none = await api.Post("Patient/GetPatientNoteById", new { Id = 99999 }, token);
             Assert.Equal("Failed to get data.", none.GetProperty("message").GetString());
+            int noteId = note.GetProperty("PatientNoteId").GetInt32();
+            Assert.Equal(42, await api.AddedByAfter("PatientNote", "PatientNoteId", noteId, () => api.Post("Patient/SavePatientNote", new { PatientNoteId = noteId, PatientId = id, PatientNote = "Prefers evening visits." }, token)));
         }
 
         [Fact]

@@ -100,6 +100,9 @@ namespace Dornevio.Tests
             Assert.True(File.Exists(path));
             var script = await api.Upload("User/AddProfilePhoto", new() { ["Id"] = id.ToString() }, "Image", "dana.php", token);
             Assert.False(script.GetProperty("status").GetBoolean());
+            // a failed upload and a form without its file keep the photo
+            Assert.False((await api.Upload("User/AddProfilePhoto", new() { ["Id"] = id.ToString() }, "Image", ApiFactory.TooLongName + ".png", token)).GetProperty("status").GetBoolean());
+            await api.Post("User/AddProfilePhoto", ApiFactory.NoFile(new() { ["Id"] = id.ToString() }), token);
 
             var profile = await api.Post("User/UpdateUserProfile", new { UserId = id, UserName = "Dana K. Khalil", DOB = "1988-05-05", Gender = "Female" }, token);
             Assert.Equal("Profile updated successfully.", profile.GetProperty("message").GetString());
@@ -116,6 +119,7 @@ namespace Dornevio.Tests
             var data = uploaded.GetProperty("data");
             Assert.Equal(name, data.GetProperty("name").GetString());
             Assert.True(File.Exists(Path.Combine(data.GetProperty("path").GetString(), name)));
+            Assert.False((await api.Upload("User/UploadWhatsappDocs", new(), "Document", "a" + ApiFactory.TooLongName, await api.AdminToken())).GetProperty("status").GetBoolean());
         }
 
         [Fact]
@@ -130,6 +134,7 @@ namespace Dornevio.Tests
 
             var deleted = await api.Post("User/UpdateStatus", new { Id = id }, token);
             Assert.Equal("User Deleted Successfully.", deleted.GetProperty("message").GetString());
+            Assert.False((await api.Post("User/UpdateStatus", new { Id = 99999 }, token)).GetProperty("status").GetBoolean());
             var all = (await api.Post("User/GetAll", new { }, token)).GetProperty("data").GetProperty("a");
             Assert.DoesNotContain(all.EnumerateArray(), x => x.GetProperty("UserId").GetInt32() == id);
         }
