@@ -11,7 +11,7 @@ namespace DORNEVIO.Models
         public static void SendToWhatsapp(string mobile, string message)
         {
             IConfigurationSection twilio = CommonLogic.GetConfiguration().GetSection("Twilio");
-            var httpClient = new HttpClient(new TwilioBaseUrlHandler(twilio["BaseUrl"]));
+            using var httpClient = new HttpClient(new TwilioBaseUrlHandler(twilio["BaseUrl"]));
             var client = new TwilioRestClient(twilio["AccountSid"], twilio["AuthToken"], httpClient: new Twilio.Http.SystemNetHttpClient(httpClient));
             MessageResource.Create(
                 to: new PhoneNumber("whatsapp:" + twilio["CountryCode"] + mobile),

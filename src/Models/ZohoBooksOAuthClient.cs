@@ -48,7 +48,7 @@ namespace DORNEVIO.Models
                     new KeyValuePair<string, string>("redirect_uri", "https://portal.example"),
                 });
 
-                var _httpClient = new HttpClient();
+                using var _httpClient = new HttpClient();
                 // Send the token request
                 var response = await _httpClient.PostAsync(_tokenBaseUrl, requestContent);
 
@@ -93,7 +93,7 @@ namespace DORNEVIO.Models
                     new KeyValuePair<string, string>("refresh_token", dt.Rows[0]["RefreshToken"].ToString())
                 });
 
-                var _httpClient = new HttpClient();
+                using var _httpClient = new HttpClient();
                 // Send the token refresh request
                 var response = await _httpClient.PostAsync(_tokenBaseUrl, requestContent);
 
@@ -191,7 +191,7 @@ namespace DORNEVIO.Models
 
                 var requestBodyJson = JsonConvert.SerializeObject(requestBody);
 
-               var _httpClient = new HttpClient();
+               using var _httpClient = new HttpClient();
                
                var requestContent = new StringContent(requestBodyJson, System.Text.Encoding.UTF8, "application/json");
 
@@ -320,7 +320,7 @@ namespace DORNEVIO.Models
 
                 var requestBodyJson = JsonConvert.SerializeObject(requestBody);
 
-                var _httpClient = new HttpClient();
+                using var _httpClient = new HttpClient();
                 var requestContent = new StringContent(requestBodyJson, System.Text.Encoding.UTF8, "application/json");
                
                 var tokenExpiresDate = Convert.ToDateTime(dt.Rows[0]["TokenValidTime"].ToString()).AddHours(1);
@@ -370,7 +370,7 @@ namespace DORNEVIO.Models
                 string json = JsonConvert.SerializeObject(ret.data);
                 DataTable dt = JsonConvert.DeserializeObject<DataTable>(json);
 
-                var _httpClient = new HttpClient();
+                using var _httpClient = new HttpClient();
 
                 var tokenExpiresDate = Convert.ToDateTime(dt.Rows[0]["TokenValidTime"].ToString()).AddHours(1);
                 if (tokenExpiresDate < System.DateTime.Now)

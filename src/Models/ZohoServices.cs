@@ -51,7 +51,7 @@ namespace DORNEVIO.Models
 
             var requestBodyJson = JsonConvert.SerializeObject(requestBody);
 
-            var _httpClient = new HttpClient();
+            using var _httpClient = new HttpClient();
 
             var requestContent = new StringContent(requestBodyJson, Encoding.UTF8, "application/json");
 
@@ -130,7 +130,7 @@ namespace DORNEVIO.Models
 
             var requestBodyJson = JsonConvert.SerializeObject(requestBody);
 
-            var _httpClient = new HttpClient();
+            using var _httpClient = new HttpClient();
 
             var requestContent = new StringContent(requestBodyJson, Encoding.UTF8, "application/json");
 
