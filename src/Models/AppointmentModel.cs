@@ -1606,7 +1606,7 @@ namespace DORNEVIO.Models
                 {
                     return new Ret
                     {
-                        status = true,
+                        status = res.status,
                         data = res.data,
                         message = res.message
                     };

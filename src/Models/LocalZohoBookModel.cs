@@ -19,6 +19,8 @@ namespace DORNEVIO.Models
             }
             catch (Exception ex)
             {
+                Serilog.Log.Information("Zoho authentication at " + DateTime.Now.ToString() + " message " + ex.Message);
+                ret = new Ret { status = false, message = "Zoho error " + ex.Message };
             }
             return ret;
         }
@@ -39,6 +41,8 @@ namespace DORNEVIO.Models
             }
             catch (Exception ex)
             {
+                Serilog.Log.Information("Update Zoho token at " + DateTime.Now.ToString() + " message " + ex.Message);
+                ret = new Ret { status = false, message = "Zoho error " + ex.Message };
             }
 
             return ret;

@@ -98,7 +98,7 @@ namespace DORNEVIO.Models
                 #endregion
 
                 var requestBody = JsonConvert.SerializeObject(invoice);
-                var _httpClient = new HttpClient();
+                using var _httpClient = new HttpClient();
                 var requestContent = new StringContent(requestBody, Encoding.UTF8, "application/json");
                 var tokenExpiresDate = Convert.ToDateTime(dt.Rows[0]["TokenValidTime"].ToString()).AddHours(1);
                 if (tokenExpiresDate < DateTime.Now)
@@ -127,12 +127,17 @@ namespace DORNEVIO.Models
 
                     var res = db.Appointments.Where(x => x.AppointmentId == appointment.AppointmentId).SingleOrDefault();
 
-                    var draftresult = _httpClient.PostAsync($"{_baseUrl}invoices/{invoice_id}/status/draft?organization_id={dt.Rows[0]["OrganizationId"].ToString()}", requestContent);
+                    var draftresult = await _httpClient.PostAsync($"{_baseUrl}invoices/{invoice_id}/status/draft?organization_id={dt.Rows[0]["OrganizationId"].ToString()}", null);
 
                     if (res.AppointmentId == appointment.AppointmentId)
                     {
                         res.ZohoInvoiceId = invoice_id.ToString();
                         db.SaveChanges();
+                    }
+                    if (!draftresult.IsSuccessStatusCode)
+                    {
+                        Serilog.Log.Information("Zoho Books invoice " + invoice_id + " not set to draft: " + draftresult.StatusCode);
+                        return new Ret { status = false, message = "Zoho error " + draftresult.StatusCode };
                     }
 
                     return new Ret();

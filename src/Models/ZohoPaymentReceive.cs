@@ -52,7 +52,7 @@ namespace DORNEVIO.Models
                 };
                 string requestBodyJson = JsonConvert.SerializeObject(requestBody);
 
-                HttpClient _httpClient = new HttpClient();
+                using HttpClient _httpClient = new HttpClient();
                 var requestContent = new StringContent(requestBodyJson, Encoding.UTF8, "application/json");
                 DateTime tokenExpiresDate = Convert.ToDateTime(dt.Rows[0]["TokenValidTime"].ToString()).AddHours(1);
                 if (tokenExpiresDate < DateTime.Now)
@@ -90,8 +90,8 @@ namespace DORNEVIO.Models
                     return new Ret();
                 }
                 else {
-                
-                return new Ret();
+                Log.Information("Zoho Books payment " + entity.TransactionId + " refused: " + response.StatusCode);
+                return new Ret { status = false, message = "Zoho error " + response.StatusCode };
                 }
             }
             catch (Exception e)
@@ -114,7 +114,7 @@ namespace DORNEVIO.Models
                 string json = JsonConvert.SerializeObject(ret.data);
                 DataTable dt = JsonConvert.DeserializeObject<DataTable>(json);
 
-                HttpClient _httpClient = new HttpClient();
+                using HttpClient _httpClient = new HttpClient();
 
                 DateTime tokenExpiresDate = Convert.ToDateTime(dt.Rows[0]["TokenValidTime"].ToString()).AddHours(1);
                 if (tokenExpiresDate < DateTime.Now)
@@ -143,14 +143,15 @@ namespace DORNEVIO.Models
                     return new Ret { status = true, data = dynamicJson };
                 }
                 else { 
-                    return new Ret();
+                    Log.Information("Zoho Books payment modes refused: " + response.StatusCode);
+                    return new Ret { status = false, message = "Zoho error " + response.StatusCode };
                 }
             }
 
             catch (Exception ex)
             {
-
-                return new Ret();
+                Log.Information("Zoho Books " + ex.Message);
+                return new Ret { status = false, message = "Zoho error " + ex.Message };
             }
         }
     }

@@ -93,7 +93,9 @@ namespace Dornevio.Tests
                 Assert.Equal(contactId, invoice.GetProperty("body").GetProperty("zcrm_potential_id").GetString());
                 Assert.Single(db.Notifications.Where(x => x.UserId == booking.PatientId && x.Type == "Appointment"));
             }
-            await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(r => r.GetProperty("path").GetString().StartsWith("/books/v3/invoices/" + invoiceId + "/status/draft")));
+            Func<JsonElement, bool> draftOfTheInvoice = r => r.GetProperty("path").GetString().StartsWith("/books/v3/invoices/" + invoiceId + "/status/draft");
+            var draft = (await ApiFactory.Until(api.Received, x => x.GetProperty("requests").EnumerateArray().Any(draftOfTheInvoice))).GetProperty("requests").EnumerateArray().Single(draftOfTheInvoice);
+            Assert.Empty(draft.GetProperty("body").EnumerateObject());
 
             var mail = (await api.MailsTo("ap1.lina@example.org", 2)).Single(x => x.GetProperty("subject").GetString() == "Appointment Request");
             Assert.Contains("Your appointment request is created successfully.", mail.GetProperty("body").GetString());
@@ -463,6 +465,8 @@ namespace Dornevio.Tests
 
             var modes = (await api.Post("Appointment/GetZohoPaymentModes", new { ZohoReferenceId = contactId }, token)).GetProperty("data");
             Assert.Contains("Cash", modes.EnumerateArray().Select(x => x.GetProperty("name").GetString()));
+            var unknown = await api.Post("Appointment/GetZohoPaymentModes", new { ZohoReferenceId = "no-such-contact" }, token);
+            Assert.Equal((false, "Zoho error NotFound"), (unknown.GetProperty("status").GetBoolean(), Message(unknown)));
         }
 
         [Fact]
