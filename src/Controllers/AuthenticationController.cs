@@ -34,7 +34,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -53,7 +53,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
 
         }
@@ -68,7 +68,7 @@ namespace DORNEVIO.Controllers
                 if (res != null)
                     return Ok(new { status = res.status, message = res.message, data = res.data });
                 else
-                    return Ok(new { status = res.status, message = res.message });
+                    return Ok(new { status = false, message = "Failed to send mail. Please try again later!!" });
             }
             catch (Exception ex)
             {
@@ -94,7 +94,7 @@ namespace DORNEVIO.Controllers
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
 
         }
