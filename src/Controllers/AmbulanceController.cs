@@ -23,7 +23,7 @@ namespace DORNEVIO.Controllers
                 Ret ret = (dbtoken.IstokenExpired == true) ? dbtoken : (permission.status ? model.Save(entity, dbtoken.data) : permission);
                 return Ok(new { status = ret.status, IsTokenExpired = dbtoken.IstokenExpired ?? false, message = ret.message, data = ret.data });
             }
-            catch (Exception ex) { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            catch (Exception ex) { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
         [HttpPost]
         [Route("GetById")]
@@ -37,7 +37,7 @@ namespace DORNEVIO.Controllers
                 Ret ret = (dbtoken.IstokenExpired == true) ? dbtoken : (permission.status ? model.GetById(onlyid.Id) : permission);
                 return Ok(new { status = ret.status, IsTokenExpired = dbtoken.IstokenExpired ?? false, message = ret.message, data = ret.data });
             }
-            catch (Exception ex) { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            catch (Exception ex) { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
         [HttpPost]
         [Route("GetAll")]
@@ -51,7 +51,7 @@ namespace DORNEVIO.Controllers
                 Ret ret = (dbtoken.IstokenExpired == true) ? dbtoken : (permission.status ? model.GetAll() : permission);
                 return Ok(new { status = ret.status, IsTokenExpired = dbtoken.IstokenExpired ?? false, message = ret.message, data = ret.data });
             }
-            catch (Exception ex) { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            catch (Exception ex) { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
     }
 }

@@ -44,7 +44,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -152,7 +152,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -183,7 +183,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -220,7 +220,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -257,7 +257,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -288,7 +288,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -319,7 +319,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -350,7 +350,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -381,7 +381,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -409,7 +409,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -437,7 +437,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -466,7 +466,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -494,7 +494,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -521,7 +521,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -552,7 +552,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -583,7 +583,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -614,7 +614,7 @@ public class AppointmentController : ControllerBase
             return Ok(new
             {
                 status = "Error",
-                message = "Failed to load data. Error: " + ex.InnerException
+                message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
             });
         }
     }
@@ -646,7 +646,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -678,7 +678,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -709,7 +709,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -740,7 +740,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -771,7 +771,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -802,7 +802,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -833,7 +833,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -864,7 +864,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -892,7 +892,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -920,7 +920,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -947,7 +947,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -974,7 +974,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1000,7 +1000,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1027,7 +1027,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1054,7 +1054,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1085,7 +1085,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1116,7 +1116,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1147,7 +1147,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1175,7 +1175,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1203,7 +1203,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1230,7 +1230,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1257,7 +1257,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1285,7 +1285,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1313,7 +1313,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}
@@ -1341,7 +1341,7 @@ public class AppointmentController : ControllerBase
 			return Ok(new
 			{
 				status = "Error",
-				message = "Failed to load data. Error: " + ex.InnerException
+				message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message
 			});
 		}
 	}

@@ -31,7 +31,7 @@ namespace DORNEVIO.Controllers
             catch (Exception ex)
             {
                 Log.Information("SaveEmployeeEducation at " + DateTime.Now + " message " + ex.Message);
-                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -51,7 +51,7 @@ namespace DORNEVIO.Controllers
             catch (Exception ex)
             {
                 Log.Information("GetById at " + DateTime.Now + " message " + ex.Message);
-                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -71,7 +71,7 @@ namespace DORNEVIO.Controllers
             catch (Exception ex)
             {
                 Log.Information("GetAll at " + DateTime.Now + " message " + ex.Message);
-                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
     }

@@ -61,7 +61,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -83,7 +83,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -102,7 +102,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -119,7 +119,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -136,7 +136,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -154,7 +154,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -170,7 +170,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -298,7 +298,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 
@@ -317,7 +317,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + ex.InnerException });
+                return Ok(new { resCode = "Error", resMessage = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
     }

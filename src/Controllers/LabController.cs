@@ -25,7 +25,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
 
@@ -43,7 +43,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
         [HttpPost]
@@ -59,7 +59,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
 
@@ -77,7 +77,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
     }

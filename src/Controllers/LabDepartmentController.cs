@@ -25,7 +25,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
 
@@ -42,7 +42,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
         [HttpPost]
@@ -58,7 +58,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
 
@@ -75,7 +75,7 @@ namespace DORNEVIO.Controllers
                 return Ok(new { data.status, tokenExpired = (tokenStatus.IstokenExpired ?? false), data.message, data = data.data });
             }
             catch (Exception ex)
-            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException }); }
+            { return Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message }); }
         }
 
     }

@@ -30,7 +30,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -49,7 +49,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -64,7 +64,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -79,7 +79,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -99,7 +99,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -114,7 +114,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
     }

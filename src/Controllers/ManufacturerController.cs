@@ -32,7 +32,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -53,7 +53,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -72,7 +72,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
 
@@ -93,7 +93,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception e)
             {
-                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + e.InnerException));
+                return Ok(new ErrorResponse<string, string>("Error", "Failed to load data. Error: " + (e.InnerException ?? e).Message));
             }
         }
     }

@@ -33,7 +33,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
 
@@ -53,7 +53,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
 
@@ -71,7 +71,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
 
@@ -91,7 +91,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
     }

@@ -32,7 +32,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
 
@@ -52,7 +52,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
 
@@ -67,7 +67,7 @@ namespace DORNEVIO.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(new { status = "Error", message = $"Failed to load data. Error: {ex.InnerException}" });
+                return Ok(new { status = "Error", message = $"Failed to load data. Error: {(ex.InnerException ?? ex).Message}" });
             }
         }
 

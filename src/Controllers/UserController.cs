@@ -29,7 +29,7 @@ namespace DORNEVIO.Controllers
             catch (Exception ex)
             {
                 Log.Information("RegisterPatient at " + DateTime.Now + " message " + ex.Message);
-                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + ex.InnerException?.ToString() });
+                return this.Ok(new { status = "Error", message = "Failed to load data. Error: " + (ex.InnerException ?? ex).Message });
             }
         }
 

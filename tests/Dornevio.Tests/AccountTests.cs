@@ -76,6 +76,7 @@ namespace Dornevio.Tests
             Assert.True((await api.Post("Home/LoginDecrypt", new { }, ApiFactory.AdminEmail)).GetProperty("IstokenExpired").GetBoolean());
             var malformed = await api.Post("Home/LoginDecrypt", new { }, "not base64!");
             Assert.Equal("Error", malformed.GetProperty("resCode").GetString());
+            Assert.Contains("Base-64", malformed.GetProperty("resMessage").GetString());
         }
 
         [Fact]
